@@ -1,0 +1,699 @@
+using Acr.UserDialogs;
+using System;
+using Xamarin.Forms;
+
+using InventoryLib = GalleDor.InventoryLib;
+
+namespace GalleDor
+{
+    /// <summary>
+    /// List row for one stock transaction. Rows are laid out top to bottom in a five-column grid:
+    /// column 0 holds captions, column 1 the grey "before" figures, column 2 this transaction's
+    /// figures, and columns 3–4 the resulting available quantity.
+    /// </summary>
+    public class B2_TransactionCell : ViewCell
+    {
+        Label TxTypeLabel;
+        /// <summary>
+        /// Registered under the name "CellItem" so that it matches the CLR property below. TwoWay
+        /// lets the value assigned in OnBindingContextChanged flow back to a binding.
+        /// </summary>
+        public static readonly BindableProperty ItemProperty = BindableProperty.Create("CellItem", typeof(Transaction), typeof(B2_TransactionCell), null, BindingMode.TwoWay, null, null, null, null);
+        Label Prdtl2IdLabel, PltnmeLabel, Label1, Label2, Label3, Label4, Label5, Label6, Label7, Label8, Label9, Label10, Label11, Label12, Label13, Label14, Label15, Label16, Label17, Label18, Label19, Label20;
+        Grid _mygrid;
+        TapGestureRecognizer _doubleTapped;
+        const int transtypeidx = 0;
+        const int rowtypeidx = 0, rowtypecolspan = 1;
+        const int nameidx = 1, namecolumnspan = 4;
+        const int prevvaluecolumnidx = 1, prevvaluecolspan = 1, currentvaluecolumnidx = 2, currentvaluecolspan = 1;
+        const int qtyidx = 3, qtycolspan = 2;
+
+        public Transaction CellItem
+        {
+            get => (Transaction)GetValue(ItemProperty);
+            set => SetValue(ItemProperty, value);
+        }
+
+        public B2_TransactionCell()
+        {
+            _mygrid = new Grid { Padding = new Thickness(2, 2, 2, 2), Margin = new Thickness(4, 0, 4, 0)};
+            _mygrid.RowSpacing = 2;
+            _mygrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
+            // Star widths 1.5 : 1 : 1 : 0.5 : 0.5 add up to 4.5. The caption column therefore gets
+            // a third of the row, and each of columns 3 and 4 gets one ninth.
+            _mygrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1.5, GridUnitType.Star) });
+            _mygrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+            _mygrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+            _mygrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(0.5, GridUnitType.Star) });
+            _mygrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(0.5, GridUnitType.Star) });
+            View = _mygrid;
+            MenuItem x = new MenuItem() { Text = "Delete", IsDestructive = true };
+            // Binding "." passes the row's own binding context, the Transaction, as the menu
+            // item's CommandParameter. The Clicked handler reads it back from there.
+            x.SetBinding(MenuItem.CommandParameterProperty, new Binding("."));
+            x.Clicked += async (sender, e) =>
+            {
+                Transaction victim = (Transaction)((MenuItem)sender).CommandParameter;
+                OnDelete(victim);
+            };
+            ContextActions.Add(x);
+
+            _doubleTapped = new TapGestureRecognizer();
+            // A double tap leads to the same confirmation and deletion as the Delete context
+            // action.
+            _doubleTapped.NumberOfTapsRequired = 2;
+            _doubleTapped.Tapped += async (sender, e) =>
+            {
+                OnDelete(CellItem);
+            };
+            View.GestureRecognizers.Add(_doubleTapped);
+        }
+
+        /// <summary>
+        /// Asks the user before deleting, because the removal cannot be undone. As an async void
+        /// method, callers cannot await it or catch its exceptions.
+        /// </summary>
+        public async void OnDelete(Transaction victim)
+        {
+            string msg = "Do you want to completely remove this transaction? It cannot be undone.";
+            ConfirmConfig config = new ConfirmConfig();
+            config.SetTitle("Just Checking");
+            config.SetMessage(msg);
+            config.UseYesNo();
+            if (await UserDialogs.Instance.ConfirmAsync(config))
+            {
+                // Any notes record found for this row is deleted before the transaction itself is
+                // removed.
+                var temp = InventoryLib.Repository.NotesDB.FindNotes(CellItem);
+                if (temp != null)
+                {
+                    InventoryLib.Repository.NotesDB.DeleteChanges(temp);
+                }
+                InventoryLib.Repository.TransactionDB.DeleteTransaction(victim);
+                // Listeners subscribed to "Repaint" from this cell type are expected to redraw the
+                // list, which no longer contains the deleted transaction.
+                MessagingCenter.Send<B2_TransactionCell>(this, "Repaint");
+            }
+        }
+
+        private Label MakeALabel(TextAlignment alignment)
+        {
+            Label myLabel = new Label
+            {
+                LineBreakMode = LineBreakMode.NoWrap,
+                VerticalTextAlignment = TextAlignment.Center,
+                HorizontalTextAlignment = alignment,
+            };
+            myLabel.Style = (Xamarin.Forms.Style)Application.Current.Resources["SmallText"];
+            return myLabel;
+        }
+
+        protected override void OnBindingContextChanged()
+        {
+            base.OnBindingContextChanged();
+
+            // The binding context is copied into CellItem, so the rest of the method reads only
+            // CellItem.
+            CellItem = (Transaction)BindingContext;
+            if (CellItem == null)
+            {
+                // On a null context, the row shows a placeholder message spanning columns 1–3 and
+                // skips everything else.
+                Prdtl2IdLabel = MakeALabel(TextAlignment.Center);
+                Prdtl2IdLabel.Text = "Received a null CellItem!";
+                _mygrid.Children.Add(Prdtl2IdLabel, 1, 0);
+                Grid.SetColumnSpan(Prdtl2IdLabel, 3);
+                return;
+            }
+
+            var transdescr = CellItem.ReasonStr;
+            var beforestr = "Before:";
+            var before = CellItem.FromPrdtl2.QtyStr;
+            var beforechanges = "";
+            var before_un = CellItem.FromPrdtl2.UnsaleableStr;
+            var before_res = CellItem.FromPrdtl2.ReservedStr;
+            var current = "";
+            var otherchanges = InventoryLib.Repository.TransactionDB.GetOtherChanges(CellItem);
+            var start = "";
+            var change = "";
+            var unsaleable = "";
+            var reserved = "";
+            double dummy = 0;
+            var owner = "";
+            double intduummy = 0;
+            // Quantity available at the source once the other changes are applied and unsaleable
+            // and reserved stock is taken out. Example: Qty 1000, otherchanges −200, Unsaleable
+            // 10, Reserved 5 gives 785.
+            var ctuserloc = (CellItem.FromPrdtl2.Qty + otherchanges - CellItem.FromPrdtl2.Unsaleable - CellItem.FromPrdtl2.Reserved);
+            // The grey "current" figure appears only when that result differs from the raw Qty.
+            if (ctuserloc != CellItem.FromPrdtl2.Qty)  // there were earlier tx!
+                current = string.Format("{0:#,0}", Convert.ToInt32(ctuserloc));
+
+            if (CellItem.DeltaQty != 0)
+                change = string.Format("{0:#,0}", Convert.ToInt32(CellItem.DeltaQty));
+
+            // Unsaleable and reserved amounts appear only when positive; zero or negative leaves
+            // the field empty and hides the row.
+            if (CellItem.Unsaleable > 0)
+                unsaleable = string.Format("{0:#,0}", Convert.ToInt32(CellItem.Unsaleable));
+
+            if (CellItem.Reserved > 0)
+                reserved = string.Format("{0:#,0}", Convert.ToInt32(CellItem.Reserved));
+
+            // With no earlier changes and no recorded unsaleable or reserved amount, only the
+            // start quantity is shown. Clearing "before" also removes the "Before:/This Tx:"
+            // header row.
+            if (CellItem.FromPrdtl2.Qty == ctuserloc && string.IsNullOrEmpty(before_un) && string.IsNullOrEmpty(before_res))
+            {
+                start = before;
+                beforestr = "";
+                before = "";
+            }
+            else
+            {
+                beforechanges = string.Format("{0:#,0}", Convert.ToInt32(otherchanges));
+                // Start quantity including the earlier changes. Example: Qty 1000 plus
+                // otherchanges −200 gives 800.
+                intduummy = CellItem.FromPrdtl2.Qty + otherchanges;
+                start = string.Format("{0:#,0}", Convert.ToInt32(intduummy));
+            }
+
+            var s2Prdctline = "";
+            var s2PltName = "";
+            var s4Prdctline = "";
+            var s4PltName = "";
+            var s2Trackid = "";
+            var s2Srcname = "";
+            var ProductionTypeStr = "";
+            var s4Trackid = "";
+            var s4Srcname = "";
+            var strSLocsegDescr = "";
+            var strSCatDescr = "";
+            var strDRowSeqStr = "";
+            var strPickOrder = "";
+            var strDPlant = "";
+            var strDSell = "";
+
+            switch (CellItem.TransType)
+            {
+                case "Loss":
+                    s2Prdctline = CellItem.FromPrdtl2.ProductStr;
+                    s2PltName = CellItem.FromPrdtl2.Pltnme;
+                    s2Trackid = CellItem.FromTrackid;
+                    s2Srcname = CellItem.FromPrdtl2.SourceName;
+                    // A loss is shown as the negated DeltaQty.
+                    change = string.Format("{0:#,0}", Convert.ToInt32(-CellItem.DeltaQty));
+                    // For a loss, DeltaQty is subtracted from the source. Example: 1000 − 200 − 50
+                    // − 10 − 5 leaves 735 available.
+                    dummy = CellItem.FromPrdtl2.Qty + otherchanges - CellItem.DeltaQty - CellItem.Unsaleable - CellItem.Reserved;
+                    owner = string.Format("{0:#,0}", Convert.ToInt32(dummy));
+                    break;
+
+                case "Move":
+                    s2Prdctline = CellItem.FromPrdtl2.ProductStr;
+                    s2PltName = CellItem.FromPrdtl2.Pltnme;
+                    s2Trackid = "Fr: " + CellItem.FromTrackid;
+                    s2Srcname = CellItem.FromPrdtl2.SourceName;
+                    s4Trackid = "To: " + CellItem.ToTrackid;
+                    s4Srcname = CellItem.ToPrdtl2.SourceName;
+                    // For a move and for new stock, the available figure comes only from the
+                    // quantity moved or added. Example: DeltaQty 100, Unsaleable 10, Reserved 5
+                    // gives 85.
+                    dummy = CellItem.DeltaQty - CellItem.Unsaleable - CellItem.Reserved;
+                    owner = string.Format("{0:#,0}", Convert.ToInt32(dummy));
+                    strSLocsegDescr = CellItem.ToPrdtl2.LocsegDescr;
+                    strDRowSeqStr = CellItem.ToPrdtl2.RowSeqStr;
+                    strDSell = CellItem.ToPrdtl2.SellDateStr;
+                    // For a move, the grey column header reads "From Loc:" instead of "Before:".
+                    beforestr = "From Loc:";
+                    // The source's unsaleable and reserved amounts replace the string values only
+                    // when positive. Otherwise the values read earlier stay in place.
+                    if (CellItem.FromPrdtl2.Unsaleable > 0)
+                    {
+                        before_un = string.Format("{0:#,0}", Convert.ToInt32(CellItem.FromPrdtl2.Unsaleable));
+                    }
+                    if (CellItem.FromPrdtl2.Reserved > 0)
+                        before_res = string.Format("{0:#,0}", Convert.ToInt32(CellItem.FromPrdtl2.Reserved));
+                    break;
+
+                case "Adj":
+                    s2Prdctline = CellItem.FromPrdtl2.ProductStr;
+                    s2PltName = CellItem.FromPrdtl2.Pltnme;
+                    s2Trackid = CellItem.FromTrackid;
+                    s2Srcname = CellItem.FromPrdtl2.SourceName;
+                    // The "Fr:"/"To:" prefixes and the second tracking row are added only when the
+                    // adjustment changes the source.
+                    if (CellItem.ToPrdtl2.Source != CellItem.FromPrdtl2.Source)
+                    {
+                        s2Trackid = "Fr: " + s2Trackid;
+                        s4Trackid = "To: " + CellItem.ToTrackid;
+                        s4Srcname = CellItem.ToPrdtl2.SourceName;
+                    }
+                    // Unlike a loss, an adjustment adds DeltaQty. Example: 1000 − 200 + 30 − 10 −
+                    // 5 gives 815.
+                    dummy = CellItem.FromPrdtl2.Qty + otherchanges + CellItem.DeltaQty - CellItem.Unsaleable - CellItem.Reserved;
+                    owner = string.Format("{0:#,0}", Convert.ToInt32(dummy));
+                    strSLocsegDescr = CellItem.ToPrdtl2.LocsegDescr;
+                    strSCatDescr = CellItem.ToPrdtl2.CategoryDescr;
+                    strDRowSeqStr = CellItem.ToPrdtl2.RowSeqStr;
+                    strPickOrder = CellItem.ToPrdtl2.PickOrderStr;
+                    strDPlant = CellItem.ToPrdtl2.PlantDateStr;
+                    strDSell = CellItem.ToPrdtl2.SellDateStr;
+                    break;
+
+                // New stock has no source, so only the destination ("To") fields are filled.
+                case "New":
+                    s4Prdctline = CellItem.ToPrdtl2.ProductStr;
+                    s4PltName = CellItem.ToPrdtl2.Pltnme;
+                    s4Trackid = CellItem.ToTrackid;
+                    s4Srcname = CellItem.ToPrdtl2.SourceName;
+                    dummy = CellItem.DeltaQty - CellItem.Unsaleable - CellItem.Reserved;
+                    owner = string.Format("{0:#,0}", Convert.ToInt32(dummy));
+                    ProductionTypeStr = CellItem.ToPrdtl2.ProductionTypeStr;
+                    strSLocsegDescr = CellItem.ToPrdtl2.LocsegDescr;
+                    strSCatDescr = CellItem.ToPrdtl2.CategoryDescr;
+                    strDRowSeqStr = CellItem.ToPrdtl2.RowSeqStr;
+                    strPickOrder = CellItem.ToPrdtl2.PickOrderStr;
+                    strDPlant = CellItem.ToPrdtl2.PlantDateStr;
+                    strDSell = CellItem.ToPrdtl2.SellDateStr;
+                    break;
+
+                case "Notes":
+                    s2Prdctline = CellItem.FromPrdtl2.ProductStr;
+                    s2PltName = CellItem.FromPrdtl2.Pltnme;
+                    s2Trackid = CellItem.FromTrackid;
+                    s2Srcname = CellItem.FromPrdtl2.SourceName;
+                    break;
+
+                default:
+                    break;
+            } // end of switch statement
+
+            int rownum = 0;
+
+            TxTypeLabel = MakeALabel(TextAlignment.Start);
+            TxTypeLabel.FontAttributes = FontAttributes.Bold;
+            // IsNotesOnly overrides the label text, so it shows "Notes" whatever TransType says.
+            if (CellItem.IsNotesOnly)
+            {
+                TxTypeLabel.Text = "Notes";
+            }
+            else
+            {
+                TxTypeLabel.Text = CellItem.TransType;
+            }
+            _mygrid.Children.Add(TxTypeLabel, 0, rownum);
+            Grid.SetColumnSpan(TxTypeLabel, 1);
+            if (!(String.IsNullOrEmpty(s2Prdctline)))
+            {
+                Label1 = MakeALabel(TextAlignment.Center);
+                Label1.FontAttributes = FontAttributes.Bold;
+                Label1.Text = s2Prdctline;
+                _mygrid.Children.Add(Label1, 0, rownum);
+                Grid.SetColumnSpan(Label1, 1);
+
+                Label2 = MakeALabel(TextAlignment.Start);
+                Label2.FontAttributes = FontAttributes.Bold;
+                Label2.Text = s2PltName;
+                _mygrid.Children.Add(Label2, 1, rownum);
+                Grid.SetColumnSpan(Label2, namecolumnspan);
+            }
+            // The first row is always used up, even when no source product line is shown.
+            rownum++;
+
+            if (!(String.IsNullOrEmpty(s4Prdctline)))
+            {
+                Label3 = MakeALabel(TextAlignment.Center);
+                Label3.Text = s4Prdctline;
+                _mygrid.Children.Add(Label3, 0, rownum);
+                Grid.SetColumnSpan(Label3, 1);
+
+                Label4 = MakeALabel(TextAlignment.Start);
+                Label4.Text = s4PltName;
+                _mygrid.Children.Add(Label4, 1, rownum);
+                Grid.SetColumnSpan(Label4, namecolumnspan);
+                rownum++;
+            }
+
+            if (!(String.IsNullOrEmpty(s2Trackid)))
+            {
+                Label7 = MakeALabel(TextAlignment.Center);
+                Label7.Text = s2Trackid;
+                _mygrid.Children.Add(Label7, 0, rownum);
+                Grid.SetColumnSpan(Label7, 1);
+
+                Label8 = MakeALabel(TextAlignment.Start);
+                Label8.Text = s2Srcname;
+                _mygrid.Children.Add(Label8, 1, rownum);
+                Grid.SetColumnSpan(Label8, namecolumnspan);
+                rownum++;
+            }
+
+            // Notes-only rows stop after the identity rows. They show notes instead of quantities,
+            // reason and placement.
+            if (CellItem.IsNotesOnly)
+            {
+                AddNotes(rownum);
+                return;
+            }
+
+            if (!(String.IsNullOrEmpty(s4Trackid)))
+            {
+                Label11 = MakeALabel(TextAlignment.Center);
+                Label11.Text = s4Trackid;
+                _mygrid.Children.Add(Label11, 0, rownum);
+                Grid.SetColumnSpan(Label11, 1);
+
+                Label12 = MakeALabel(TextAlignment.Start);
+                Label12.Text = s4Srcname;
+                _mygrid.Children.Add(Label12, 1, rownum);
+                Grid.SetColumnSpan(Label12, namecolumnspan);
+                rownum++;
+            }
+
+
+            // Column headers for the grey "before" column and this transaction's column, shown
+            // only when a before quantity exists.
+            if (!string.IsNullOrEmpty(before))
+            {
+                var label = MakeALabel(TextAlignment.Center);
+                label.TextColor = Color.Gray;
+                label.Text = beforestr;
+                _mygrid.Children.Add(label, 1, rownum);
+                Grid.SetColumnSpan(label, 1);
+
+                var label2 = MakeALabel(TextAlignment.Center);
+                label2.Text = "This Tx:";
+                _mygrid.Children.Add(label2, 2, rownum);
+                Grid.SetColumnSpan(label2, 1);
+                rownum++;
+            }
+
+            // The row is shown unless both start and before are empty. The non-short-circuit &
+            // behaves the same as && here, because both operands are plain checks.
+            if (!(String.IsNullOrEmpty(start) & (String.IsNullOrEmpty(before))))
+            {
+                Label13 = MakeALabel(TextAlignment.Center);
+                Label13.Text = ("Start Qty:");
+                _mygrid.Children.Add(Label13, 0, rownum);
+                Grid.SetColumnSpan(Label13, 1);
+
+                var label = MakeALabel(TextAlignment.Center);
+                label.TextColor = Color.Gray;
+                label.Text = before;
+                _mygrid.Children.Add(label, 1, rownum);
+                Grid.SetColumnSpan(label, 1);
+
+                Label14 = MakeALabel(TextAlignment.Center);
+                Label14.Text = start;
+                _mygrid.Children.Add(Label14, 2, rownum);
+                Grid.SetColumnSpan(Label14, 1);
+
+                rownum++;
+            }
+
+            // The transaction quantity row is always shown, even when change is empty.
+            Label8 = MakeALabel(TextAlignment.Center);
+            Label8.Text = ("Trans. Qty:");
+            _mygrid.Children.Add(Label8, 0, rownum);
+            Grid.SetColumnSpan(Label8, 1);
+
+            if (!string.IsNullOrEmpty(beforechanges))
+            {
+                Label9 = MakeALabel(TextAlignment.Center);
+                Label9.TextColor = Color.Gray;
+                Label9.Text = beforechanges;
+                _mygrid.Children.Add(Label9, 1, rownum);
+                Grid.SetColumnSpan(Label9, 1);
+            }
+
+            Label10 = MakeALabel(TextAlignment.Center);
+            Label10.Text = change;
+            _mygrid.Children.Add(Label10, 2, rownum);
+            Grid.SetColumnSpan(Label10, 1);
+            rownum++;
+
+            // The row appears when either this transaction's unsaleable amount or the source's
+            // unsaleable amount is present.
+            if (!(String.IsNullOrEmpty(unsaleable) & String.IsNullOrEmpty(before_un)))
+            {
+                Label11 = MakeALabel(TextAlignment.Center);
+                Label11.Text = ("Unsaleable:");
+                _mygrid.Children.Add(Label11, 0, rownum);
+                Grid.SetColumnSpan(Label11, 1);
+
+                var label = MakeALabel(TextAlignment.Center);
+                label.TextColor = Color.Gray;
+                label.Text = before_un;
+                _mygrid.Children.Add(label, 1, rownum);
+                Grid.SetColumnSpan(label, 1);
+
+                Label13 = MakeALabel(TextAlignment.Center);
+                Label13.Text = unsaleable;
+                _mygrid.Children.Add(Label13, 2, rownum);
+                Grid.SetColumnSpan(Label13, 1);
+                rownum++;
+            }
+
+            // Same rule as the unsaleable row, applied to reserved amounts.
+            if (!(String.IsNullOrEmpty(reserved) & String.IsNullOrEmpty(before_res)))
+            {
+                Label14 = MakeALabel(TextAlignment.Center);
+                Label14.Text = ("Reserved:");
+                _mygrid.Children.Add(Label14, 0, rownum);
+                Grid.SetColumnSpan(Label14, 1);
+
+                var label = MakeALabel(TextAlignment.Center);
+                label.TextColor = Color.Gray;
+                label.Text = before_res;
+                _mygrid.Children.Add(label, 1, rownum);
+                Grid.SetColumnSpan(label, 1);
+
+                Label16 = MakeALabel(TextAlignment.Center);
+                Label16.Text = reserved;
+                _mygrid.Children.Add(Label16, 2, rownum);
+                Grid.SetColumnSpan(Label16, 1);
+                rownum++;
+            }
+
+            // The Available row is always present. Its bold figure spans the two narrow columns
+            // 3–4.
+            Label17 = MakeALabel(TextAlignment.Center);
+            Label17.Text = "Available:";
+            _mygrid.Children.Add(Label17, 0, rownum);
+            Grid.SetColumnSpan(Label17, 1);
+            if (!string.IsNullOrEmpty(current))
+            {
+                Label18 = MakeALabel(TextAlignment.Center);
+                Label18.TextColor = Color.Gray;
+                Label18.Text = current;
+                _mygrid.Children.Add(Label18, 1, rownum);
+                Grid.SetColumnSpan(Label18, 1);
+            }
+            Label19 = MakeALabel(TextAlignment.Center);
+            Label19.FontAttributes = FontAttributes.Bold;
+            Label19.Text = owner;
+            _mygrid.Children.Add(Label19, 3, rownum);
+            Grid.SetColumnSpan(Label19, 2);
+            rownum++;
+
+            if (!(String.IsNullOrEmpty(transdescr)))
+            {
+                Label20 = MakeALabel(TextAlignment.Center);
+                Label20.Text = ("Reason:");
+                _mygrid.Children.Add(Label20, 0, rownum);
+                Grid.SetColumnSpan(Label20, 1);
+
+                var label20a = MakeALabel(TextAlignment.Start);
+                label20a.Text = transdescr;
+                _mygrid.Children.Add(label20a, 1, rownum);
+                Grid.SetColumnSpan(label20a, namecolumnspan);
+                rownum++;
+            }
+
+            if (!(String.IsNullOrEmpty(ProductionTypeStr)))
+            {
+                var label20b = MakeALabel(TextAlignment.Center);
+                label20b.Text = ("Production Type:");
+                _mygrid.Children.Add(label20b, 0, rownum);
+                Grid.SetColumnSpan(label20b, 1);
+
+                var label20c = MakeALabel(TextAlignment.Start);
+                label20c.Text = ProductionTypeStr;
+                _mygrid.Children.Add(label20c, 1, rownum);
+                Grid.SetColumnSpan(label20c, namecolumnspan);
+                rownum++;
+            }
+
+            if (!(String.IsNullOrEmpty(strSLocsegDescr)))
+            {
+                var label20b = MakeALabel(TextAlignment.Center);
+                // The caption text for this row comes from the settings rather than a fixed
+                // string.
+                label20b.Text = (CPGlobals.Settings.Iseg01Label);
+                _mygrid.Children.Add(label20b, 0, rownum);
+                Grid.SetColumnSpan(label20b, 1);
+
+                var label20c = MakeALabel(TextAlignment.Start);
+                label20c.Text = strSLocsegDescr;
+                _mygrid.Children.Add(label20c, 1, rownum);
+                Grid.SetColumnSpan(label20c, namecolumnspan);
+                rownum++;
+            }
+
+            if (!(String.IsNullOrEmpty(strSCatDescr)))
+            {
+                var label20b = MakeALabel(TextAlignment.Center);
+                label20b.Text = ("Category:");
+                _mygrid.Children.Add(label20b, 0, rownum);
+                Grid.SetColumnSpan(label20b, 1);
+
+                var label20c = MakeALabel(TextAlignment.Start);
+                label20c.Text = strSCatDescr;
+                _mygrid.Children.Add(label20c, 1, rownum);
+                Grid.SetColumnSpan(label20c, namecolumnspan);
+                rownum++;
+            }
+            if (!(String.IsNullOrEmpty(strDRowSeqStr)))
+            {
+                var label20b = MakeALabel(TextAlignment.Center);
+                label20b.Text = ("Row:");
+                _mygrid.Children.Add(label20b, 0, rownum);
+                Grid.SetColumnSpan(label20b, 1);
+
+                var label20c = MakeALabel(TextAlignment.Start);
+                label20c.Text = strDRowSeqStr;
+                _mygrid.Children.Add(label20c, 1, rownum);
+                Grid.SetColumnSpan(label20c, namecolumnspan);
+                rownum++;
+            }
+
+            if (!(String.IsNullOrEmpty(strPickOrder)))
+            {
+                var label20b = MakeALabel(TextAlignment.Center);
+                label20b.Text = ("Pick Order:");
+                _mygrid.Children.Add(label20b, 0, rownum);
+                Grid.SetColumnSpan(label20b, 1);
+
+                var label20c = MakeALabel(TextAlignment.Start);
+                label20c.Text = strPickOrder;
+                _mygrid.Children.Add(label20c, 1, rownum);
+                Grid.SetColumnSpan(label20c, namecolumnspan);
+                rownum++;
+            }
+
+            if (!(String.IsNullOrEmpty(strDPlant)))
+            {
+                var label20b = MakeALabel(TextAlignment.Center);
+                // Captions for the plant date and sell date rows come from the settings, followed
+                // by a colon.
+                label20b.Text = (CPGlobals.Settings.PlantDateLabel + ":");
+                _mygrid.Children.Add(label20b, 0, rownum);
+                Grid.SetColumnSpan(label20b, 1);
+
+                var label20c = MakeALabel(TextAlignment.Start);
+                label20c.Text = strDPlant;
+                _mygrid.Children.Add(label20c, 1, rownum);
+                Grid.SetColumnSpan(label20c, namecolumnspan);
+                rownum++;
+            }
+
+            if (!(String.IsNullOrEmpty(strDSell)))
+            {
+                var label20b = MakeALabel(TextAlignment.Center);
+                label20b.Text = (CPGlobals.Settings.SellDateLabel + ":");
+                _mygrid.Children.Add(label20b, 0, rownum);
+                Grid.SetColumnSpan(label20b, 1);
+
+                var label20c = MakeALabel(TextAlignment.Start);
+                label20c.Text = strDSell;
+                _mygrid.Children.Add(label20c, 1, rownum);
+                Grid.SetColumnSpan(label20c, namecolumnspan);
+                rownum++;
+            }
+
+        }
+
+        /// <summary>
+        /// Adds one row per non-empty notes field, starting at startrowidx. Nothing is added unless
+        /// the destination's NotesFlagStr is non-empty and a notes record exists for FromTrackid.
+        /// </summary>
+        private void AddNotes(int startrowidx)
+        {
+            int rownum = startrowidx;
+            if (CellItem.ToPrdtl2.NotesFlagStr.Length > 0)
+            {
+                var temp = InventoryLib.Repository.NotesDB.FindNotes(CellItem.FromTrackid);
+                if (temp != null)
+                {
+                    if (!String.IsNullOrEmpty(temp.Notes))
+                    {
+                        Label19 = MakeALabel(TextAlignment.Center);
+                        Label19.Text = ("Notes: ");
+                        _mygrid.Children.Add(Label19, 0, rownum);
+                        Grid.SetColumnSpan(Label19, 1);
+                        var label355 = MakeALabel(TextAlignment.Start);
+                        // The outer check already rules out empty values, so the fallback to ""
+                        // never applies here. The same holds for the fields below.
+                        label355.Text = (String.IsNullOrEmpty(temp.Notes)) ? "" : temp.Notes;
+                        _mygrid.Children.Add(label355, 1, rownum);
+                        Grid.SetColumnSpan(label355, namecolumnspan);
+                        rownum++;
+                    }
+
+                    if (!String.IsNullOrEmpty(temp.Notes1))
+                    {
+                        Label20 = MakeALabel(TextAlignment.Center);
+                        Label20.Text = ("Notes1: ");
+                        _mygrid.Children.Add(Label20, 0, rownum);
+                        Grid.SetColumnSpan(Label20, 1);
+                        var label356 = MakeALabel(TextAlignment.Start);
+                        label356.Text = (String.IsNullOrEmpty(temp.Notes1)) ? "" : temp.Notes1;
+                        _mygrid.Children.Add(label356, 1, rownum);
+                        Grid.SetColumnSpan(label356, namecolumnspan);
+                        rownum++;
+                    }
+
+                    if (!String.IsNullOrEmpty(temp.Notes2))
+                    {
+                        Label20 = MakeALabel(TextAlignment.Center);
+                        Label20.Text = ("Notes2: ");
+                        _mygrid.Children.Add(Label20, 0, rownum);
+                        Grid.SetColumnSpan(Label20, 1);
+                        var label357 = MakeALabel(TextAlignment.Start);
+                        label357.Text = (String.IsNullOrEmpty(temp.Notes2)) ? "" : temp.Notes2;
+                        _mygrid.Children.Add(label357, 1, rownum);
+                        Grid.SetColumnSpan(label357, namecolumnspan);
+                        rownum++;
+                    }
+
+                    if (!String.IsNullOrEmpty(temp.Notes3))
+                    {
+                        Label20 = MakeALabel(TextAlignment.Center);
+                        Label20.Text = ("Notes3: ");
+                        _mygrid.Children.Add(Label20, 0, rownum);
+                        Grid.SetColumnSpan(Label20, 1);
+                        var label358 = MakeALabel(TextAlignment.Start);
+                        label358.Text = (String.IsNullOrEmpty(temp.Notes3)) ? "" : temp.Notes3;
+                        _mygrid.Children.Add(label358, 1, rownum);
+                        Grid.SetColumnSpan(label358, namecolumnspan);
+                        rownum++;
+                    }
+
+                    if (!(String.IsNullOrEmpty(temp.Spec01)))
+                    {
+                        Label20 = MakeALabel(TextAlignment.Center);
+                        Label20.Text = ("Spec01: ");
+                        _mygrid.Children.Add(Label20, 0, rownum);
+                        Grid.SetColumnSpan(Label20, 1);
+                        var label359 = MakeALabel(TextAlignment.Start);
+                        label359.Text = (String.IsNullOrEmpty(temp.Spec01)) ? "" : temp.Spec01;
+                        _mygrid.Children.Add(label359, 1, rownum);
+                        Grid.SetColumnSpan(label359, namecolumnspan);
+                        rownum++;
+                    }
+                }
+            }
+        }
+    }
+}

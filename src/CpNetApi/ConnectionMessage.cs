@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace CpNetApi
+{
+    public class ConnectionMessage
+    {
+        public void SendConnectMessage()
+        {
+        }
+    }
+}

@@ -1,0 +1,133 @@
+using System;
+
+using Plugin.Settings;
+using Acr.UserDialogs;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+using CpApi_CS;
+using CpApi_CS.Messages;
+using CpApi_CS.Server;
+using CpNetApi;
+
+namespace GalleDor
+{
+	public partial class DebugTransactionPage : ContentPage
+	{
+		private DebugTransactionPageViewModel _viewmodel;
+
+		/// <summary>
+		/// Cells come from DebugTransactionCell, and the navigation bar is hidden, so GoBack and
+		/// the hardware back button are the only ways to leave this page.
+		/// </summary>
+		public DebugTransactionPage()
+		{
+			InitializeComponent();
+
+			_viewmodel = new DebugTransactionPageViewModel();
+			BindingContext = _viewmodel;
+
+			DataTemplate t = new DataTemplate(typeof(DebugTransactionCell));
+			itemList.ItemTemplate = t;
+
+			NavigationPage.SetHasNavigationBar(this, false);
+		}
+
+		protected override void OnAppearing()
+		{
+			// Listening starts on each appearance and is stopped in OnDisappearing, so it is
+			// active only while the page is shown.
+			_viewmodel.StartListenForMessages();
+		}
+
+		protected override void OnDisappearing()
+		{
+			if (_viewmodel != null ) 
+			{
+				_viewmodel.StopListenForMessages();
+			}
+		}
+
+		void GoBack(object sender, EventArgs e)
+		{
+			CPGlobals.Click();
+			base.OnBackButtonPressed();
+		}
+
+		protected override bool OnBackButtonPressed()
+		{
+			
+			// Returning true marks the back press as handled, so the pop here is the only
+			// navigation it causes.
+			Navigation.PopAsync();
+			return true;
+		}
+
+		public void GoUpload(object sender, EventArgs e)
+		{
+			CPGlobals.Click();
+			uploadtouchup();  
+		}
+
+		public async void GoClear(object sender, EventArgs e)
+		{
+			CPGlobals.Click();
+
+			string msg = "Do you want to completely remove all transactions? It cannot be undone.";
+			ConfirmConfig cf = new ConfirmConfig();
+			cf.SetTitle("Just Checking");
+			cf.SetMessage(msg);
+			cf.UseYesNo();
+
+
+			// Transactions are removed only on an explicit Yes; No or dismissing the dialog leaves
+			// them untouched.
+			bool answer = await UserDialogs.Instance.ConfirmAsync(cf);
+			if (answer == true)
+			{
+				_viewmodel.ClearTransactions();
+			}
+		}
+
+        private async void uploadtouchup()
+        {
+			// check for network access
+			if (CPGlobals.CPServer.CanConnect() != ServerResult.SUCCESS)
+			{
+				UserDialogs.Instance.Alert("Unable to connect to the FenlaLio server. Check your internet and/or try again later.");
+				return;
+			}
+
+			bool success = false;
+			try
+			{
+				success = CPGlobals.TransactionRepository.UploadAllTransactions();
+			}
+			catch (Exception e)
+			{
+				cputilities.Log("Upload: Exception thrown: " + e.Message);
+				// stop showing syncing msg
+				CPGlobals.CPServer.StopTransaction();
+				return;
+			}
+
+
+			if (success == false)
+			{
+				string error = CPGlobals.TransactionRepository.LastError;
+				UserDialogs.Instance.Alert(error, "Error!");
+			}
+			else
+			{
+				UserDialogs.Instance.Alert("Upload Complete", "");
+			}
+
+			// Runs after both success and failure, so the list is refreshed either way.
+			_viewmodel.Reset();
+  
+        }
+
+
+    }
+}
