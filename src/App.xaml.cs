@@ -90,7 +90,9 @@ namespace GalleDor
             // Both locations must be set before InitializeRepository uses them.
             InventoryLib.Repository.DBLocation = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
 
+#if __ANDROID__
             var fs = Android.Content.Res.Resources.System.Configuration.FontScale;
+#endif
 
             InventoryLib.Repository.InitializeRepository();
         }

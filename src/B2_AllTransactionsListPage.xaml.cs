@@ -1,4 +1,4 @@
-using GalleDor.InventoryLib.Repository;
+using static GalleDor.InventoryLib.Repository;
 using System;
 using System.Threading.Tasks;
 using System.Threading;

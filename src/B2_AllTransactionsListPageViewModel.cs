@@ -2,18 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Xamarin.Forms;
-using GalleDor.InventoryLib.Repository;
+using static GalleDor.InventoryLib.Repository;
 using GalleDor.InventoryLib;
 using System.ComponentModel;
 using System.Collections.ObjectModel;
 using CpNetApi;
-using SeldeRaLib;
 
 
-using Plugin.CurrentActivity;
-using static GalleDor.CPORMLib.CPORM;
-using GalleDor.CPORM.DataModels;
-using CPTransactionLib.SAPI;
 
 namespace GalleDor
 {

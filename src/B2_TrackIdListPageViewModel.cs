@@ -1,5 +1,5 @@
 using GalleDor.InventoryLib;
-using GalleDor.InventoryLib.Repository;
+using static GalleDor.InventoryLib.Repository;
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;

@@ -1,7 +1,7 @@
 using System;
 using Xamarin.Forms;
 using GalleDor.InventoryLib;
-using GalleDor.InventoryLib.Repository;
+using static GalleDor.InventoryLib.Repository;
 using Acr.UserDialogs;
 using System.Threading;
 using System.Threading.Tasks;

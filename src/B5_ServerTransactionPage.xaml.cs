@@ -5,9 +5,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
 
-using CpApi_CS;
-using CpApi_CS.Messages;
-using CpApi_CS.Server;
 
 namespace GalleDor
 {

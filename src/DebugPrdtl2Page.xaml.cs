@@ -4,7 +4,7 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using GalleDor.InventoryLib.Repository;
+using static GalleDor.InventoryLib.Repository;
 using GalleDor.InventoryLib;
 
 namespace GalleDor

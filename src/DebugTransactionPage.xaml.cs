@@ -6,9 +6,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using CpApi_CS;
-using CpApi_CS.Messages;
-using CpApi_CS.Server;
 using CpNetApi;
 
 namespace GalleDor

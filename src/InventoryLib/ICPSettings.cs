@@ -1,5 +1,7 @@
+#if __ANDROID__
 using Android.App;
 using Android.OS;
+#endif
 
 namespace InventoryLib
 {

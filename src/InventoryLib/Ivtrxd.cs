@@ -1,5 +1,4 @@
 using System;
-using CPCommonLib;
 using GalleDor.InventoryLib;
 
 namespace GalleDor.InventoryLib

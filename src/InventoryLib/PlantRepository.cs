@@ -8,7 +8,6 @@ using System.Data;
 using GalleDor.InventoryLib;
 using System.Collections.ObjectModel;
 using CpNetApi;
-using CPCustomerLib;
 using Acr.UserDialogs;
 using Xamarin.Forms;
 using System.Threading;

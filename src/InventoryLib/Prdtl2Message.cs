@@ -5,7 +5,6 @@ using GalleDor.InventoryLib;
 using CpNetApi;
 using Acr.UserDialogs;
 using Xamarin.Forms;
-using CPCoreLib;
 
 namespace GalleDor.InventoryLib
 {

@@ -4,7 +4,7 @@ using System.Data;
 using System.Linq;
 using System.Threading;
 using CpNetApi;
-using CPGlobals;
+using static GalleDor.CPGlobals;
 using SQLite;
 
 namespace GalleDor.InventoryLib

@@ -1,4 +1,3 @@
-using CPCommonLib;
 using SQLite;
 using System;
 
