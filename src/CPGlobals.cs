@@ -1,4 +1,5 @@
 using CpNetApi;
+using GalleDor.InventoryLib;
 
 namespace GalleDor
 {
@@ -13,6 +14,16 @@ namespace GalleDor
 
         /// <summary>"Large" or "Small", from the screen width at start.</summary>
         public static string DisplayType { get; set; }
+
+        public static CategoryRepository CategoryRepository { get { return Repository.CategoryDB; } }
+        public static LocationRepository LocationRepository { get { return Repository.LocationDB; } }
+        public static LocsegRepository LocsegRepository { get { return Repository.LocsegDB; } }
+        public static PlantRepository PlantRepository { get { return Repository.PlantDB; } }
+        public static Prdtl2Repository Prdtl2Repository { get { return Repository.Prdtl2DB; } }
+        public static ProductRepository ProductRepository { get { return Repository.ProductDB; } }
+        public static ProductionTypeRepository ProductionTypeRepository { get { return Repository.ProductionTypeDB; } }
+        public static ReasonRepository ReasonRepository { get { return Repository.ReasonDB; } }
+        public static TransactionRepository TransactionRepository { get { return Repository.TransactionDB; } }
 
         public static int ServerCallCount { get; set; }
         public static int ConnectCount { get; set; }

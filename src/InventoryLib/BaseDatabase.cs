@@ -26,7 +26,7 @@ namespace GalleDor.InventoryLib
             dbLocation = dbfile;
         }
 
-        public IEnumerable<T> GetElements<T>() where T : IHasId, new()
+        public List<T> GetElements<T>() where T : IHasId, new()
         {
             lock (locker)
             {

@@ -16,6 +16,7 @@ namespace GalleDor.InventoryLib
         /// </summary>
         public string DivisionName {get;set;}
         public string SectionName {get;set;}
+        public bool FilterFlag { get; set; }
 
         public Location()
         {

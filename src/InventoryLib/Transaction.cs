@@ -26,7 +26,7 @@ namespace GalleDor.InventoryLib
         #endregion
 
         /// <summary>
-        /// SQLite-net assigns this on insert; it is 0 until then.
+        /// -1 until SQLite-net assigns it on insert, so that SaveElement inserts a new transaction.
         /// </summary>
         [PrimaryKey, AutoIncrement]
         public int Id { get; set; }
@@ -183,6 +183,57 @@ namespace GalleDor.InventoryLib
             }
         }
 #endregion
+
+        #region From and To records
+        // The source record; the empty record where there is none (New).
+        public Prdtl2 FromPrdtl2
+        {
+            get { return this.FromPrdtl2ForDisplay; }
+        }
+
+        /// <summary>Id of the record a New transaction created; -1 for the other types.</summary>
+        public int ToPrdtl2Id { get; set; } = -1;
+
+        /// <summary>
+        /// Where the stock goes: the New record, or for the other types a record made of the To
+        /// values on the source's trackid.
+        /// </summary>
+        public Prdtl2 ToPrdtl2
+        {
+            get
+            {
+                if (this.ToPrdtl2Id >= 0)
+                {
+                    return CPGlobals.Prdtl2Repository.GetPrdtl2(this.ToPrdtl2Id);
+                }
+                return new Prdtl2()
+                {
+                    TrackId = this.FromTrackid,
+                    RecordType = "To",
+                    SourceId = this.ToLocationId,
+                    ProductId = this.ToProductId,
+                    PlantId = this.ToPlantId,
+                    ProductionTypeId = this.ToProductionTypeId,
+                    CategoryId = this.ToCategoryId,
+                    Locseg = this.ToLocsegStr,
+                    RowSeq = this.ToRowSeq,
+                    PickOrder = this.ToPickOrder,
+                    PlantDate = this.ToPlantDate,
+                    SellDate = this.ToSellDate
+                };
+            }
+        }
+
+        public string ToTrackid
+        {
+            get { return this.ToPrdtl2?.TrackId ?? ""; }
+        }
+
+        public bool IsNotesOnly
+        {
+            get { return this.TransType == "Notes"; }
+        }
+        #endregion
 
         #region ToProduct
         private Product _toproduct = null;
@@ -691,6 +742,19 @@ namespace GalleDor.InventoryLib
                 return this._toreason.Name;
             }
         }
+
+        // The reason's code, as the server keeps it.
+        public string Reason
+        {
+            get
+            {
+                if (this._toToReasonId < 0)
+                {
+                    return "";
+                }
+                return CPGlobals.ReasonRepository.GetReason(this._toToReasonId)?.ReasonCode ?? "";
+            }
+        }
         #endregion
 
         #region ToQty
@@ -709,6 +773,12 @@ namespace GalleDor.InventoryLib
                     OnPropertyChanged("Qty");
                 }
             }
+        }
+
+        // The signed change of the stock: the adjustment for "Adj", otherwise Qty.
+        public double DeltaQty
+        {
+            get { return this.TransType == "Adj" ? this._adjustedQty : this._toQty; }
         }
         #endregion
 
@@ -762,6 +832,11 @@ namespace GalleDor.InventoryLib
                 return string.Format("{0:#,0}", Convert.ToInt32(this._tounsalable));
             }
         }
+
+        public double Unsaleable
+        {
+            get { return this._tounsalable; }
+        }
         #endregion
 
         #region ToReserved
@@ -788,6 +863,11 @@ namespace GalleDor.InventoryLib
             {
                 return string.Format("{0:#,0}", Convert.ToInt32(this._toreserved));
             }
+        }
+
+        public double Reserved
+        {
+            get { return this._toreserved; }
         }
         #endregion
 
@@ -981,6 +1061,7 @@ namespace GalleDor.InventoryLib
 
         public Transaction()
         {
+            this.Id = -1;
             this.TransType = "";
             // Going through the setter normalises the id and clears the cached source. The setters
             // below find the fields already holding these values, so they raise nothing.
@@ -991,7 +1072,7 @@ namespace GalleDor.InventoryLib
             this.ToSellDate = DateTime.MinValue;
         }
 
-        public Transaction(Prdtl2 prdtl2, string txtype)
+        public Transaction(Prdtl2 prdtl2, string txtype) : this()
         {
             // * txtype New or Move handler.
             // * Quiz type will use TrackingId scanned that will search hh_db

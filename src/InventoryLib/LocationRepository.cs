@@ -9,13 +9,13 @@ using Xamarin.Essentials;
 namespace GalleDor.InventoryLib
 {
     /// <summary>
-    /// Local store for Location rows, kept in its own Locations.db3 file under the given folder.
+    /// Local store for Location rows, kept in its own Locations.db3 file under Repository.DBLocation.
     /// Every access takes the shared locker so calls from different threads do not interleave on
     /// the connection.
     /// </summary>
-    public class LocationDatabase : BaseDatabase
+    public class LocationRepository : BaseDatabase
     {
-        public LocationDatabase(string dbpath) : base(Path.Combine(dbpath, "Locations.db3"))
+        public LocationRepository() : base(Path.Combine(Repository.DBLocation, "Locations.db3"))
         {
             // Creates the table on first open and leaves existing rows in place, so constructing
             // the store again keeps earlier data.
@@ -95,7 +95,7 @@ namespace GalleDor.InventoryLib
                 return i.Title;
             }
         }
-        public IEnumerable<Location> GetAllLocations()
+        public List<Location> GetAllLocations()
         {
             lock (locker)
             {

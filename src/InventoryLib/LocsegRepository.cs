@@ -12,9 +12,9 @@ namespace GalleDor.InventoryLib
     /// <summary>
     /// Local store for Locseg rows in Locsegs.db3, mapping server segment ids to local row ids.
     /// </summary>
-    public class dbLocsegs : BaseDatabase
+    public class LocsegRepository : BaseDatabase
     {
-        public dbLocsegs(string dbpath) : base(Path.Combine(dbpath, "Locsegs.db3"))
+        public LocsegRepository() : base(Path.Combine(Repository.DBLocation, "Locsegs.db3"))
         {
             CreateTable<Locseg>();
         }

@@ -8,14 +8,14 @@ namespace GalleDor.InventoryLib
     /// <summary>
     /// Wraps Transactions.db3; reads and deletes share the one locker with the other methods.
     /// </summary>
-    public class TransactionDatabase : BaseDatabase
+    public class TransactionRepository : BaseDatabase
     {
         /// <summary>
         /// Creates the database connection and makes sure tables
         /// Transactions exists.  Note that it will be created only
         /// The first time this method is called.
         /// </summary>
-        public TransactionDatabase(string dbpath) : base(Path.Combine(dbpath, "Transactions.db3"))
+        public TransactionRepository() : base(Path.Combine(Repository.DBLocation, "Transactions.db3"))
         {
             CreateTable<Transaction>();
         }
