@@ -14,6 +14,7 @@ namespace CpNetApi
         private readonly CPConnection _connection = new CPConnection();
         private bool _initialized = false;
         private bool _intransaction = false;
+        private bool _connected = false;
         private string _lasterror = "";
 
         public string LastError { get { return _lasterror; } }
@@ -45,10 +46,29 @@ namespace CpNetApi
                 if (result != (int)ErrorCodes.Success)
                 {
                     // A dead or refused connection is dropped, so the next call connects again.
-                    _connection.Disconnect();
-                    _intransaction = false;
+                    Disconnect();
+                }
+                else
+                {
+                    SetConnected(true);
                 }
                 return result;
+            }
+        }
+
+        private void Disconnect()
+        {
+            _connection.Disconnect();
+            _intransaction = false;
+            SetConnected(false);
+        }
+
+        private void SetConnected(bool connected)
+        {
+            if (_connected != connected)
+            {
+                _connected = connected;
+                new ConnectionMessage().SendConnectMessage(connected);
             }
         }
 
@@ -121,9 +141,9 @@ namespace CpNetApi
         {
             lock (_connection)
             {
+                Disconnect();
                 _connection.Reset();
                 _initialized = false;
-                _intransaction = false;
             }
         }
 
@@ -131,8 +151,7 @@ namespace CpNetApi
         {
             lock (_connection)
             {
-                _connection.Disconnect();
-                _intransaction = false;
+                Disconnect();
             }
         }
 

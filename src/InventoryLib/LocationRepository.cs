@@ -1,10 +1,13 @@
+using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Linq;
 using System.IO;
 
 using SQLite;
 using Xamarin.Forms;
 using Xamarin.Essentials;
+using CpNetApi;
 
 namespace GalleDor.InventoryLib
 {
@@ -134,6 +137,83 @@ namespace GalleDor.InventoryLib
                 }
                 return i.Id;
             }
+        }
+    
+        /// <summary>
+        /// Chooser list of the locations: Code is the source code, DisplayName the title.
+        /// </summary>
+        public NameValueList GetLocationList()
+        {
+            return GetLocationListWithout("");
+        }
+
+        /// <summary>
+        /// The same list without the location whose source is the given code.
+        /// </summary>
+        public NameValueList GetLocationListWithout(string source)
+        {
+            NameValueList li = new NameValueList();
+            foreach (Location loc in GetAllLocations().OrderBy(x => x.Title))
+            {
+                if (loc.Source != source)
+                {
+                    li.Add(new CodeNamePair() { Code = loc.Source, DisplayName = loc.Title });
+                }
+            }
+            return li;
+        }
+
+        public int DownloadLocations_BG()
+        {
+            // As with the other tables, the old rows go before the server is asked.
+            Clear();
+
+            _lasterror = "";
+
+            string strsql = "SELECT `source`,`sourced`,`sourcem`,`title` FROM `locations` ORDER BY `title`";
+
+            CP_RESULT _listobj = CPGlobals.CPServer.Query(strsql);
+            if (_listobj == null || _listobj.RowCount <= 0)
+            {
+                _lasterror = "DownloadLocations: No rows were returned from query: " + strsql;
+                if (CPGlobals.CPServer.LastError.Length > 0)
+                {
+                    _lasterror += "\nCPServer LastError: " + CPGlobals.CPServer.LastError;
+                }
+                cputilities.Log(_lasterror);
+                return -1;
+            }
+
+            DataColumn _idxsource = _listobj.ColumnByFieldname("source");
+            DataColumn _idxsourced = _listobj.ColumnByFieldname("sourced");
+            DataColumn _idxsourcem = _listobj.ColumnByFieldname("sourcem");
+            DataColumn _idxtitle = _listobj.ColumnByFieldname("title");
+            if (_idxsource == null || _idxsourced == null || _idxsourcem == null || _idxtitle == null)
+            {
+                _lasterror = "DownloadLocations: source, sourced, sourcem or title column not returned from locations query.";
+                cputilities.Log(_lasterror);
+                return -1;
+            }
+
+            try
+            {
+                foreach (DataRow _row in _listobj.FieldValues.Rows)
+                {
+                    Location loc = new Location();
+                    loc.Source = (string)_row[_idxsource];
+                    loc.Sourced = (string)_row[_idxsourced];
+                    loc.Sourcem = (string)_row[_idxsourcem];
+                    loc.Title = (string)_row[_idxtitle];
+                    SaveElement<Location>(loc);
+                }
+            }
+            catch (Exception _e)
+            {
+                _lasterror = "DownloadLocations: Exception thrown while processing rows: " + _e.Message;
+                cputilities.Log(_lasterror);
+                return -1;
+            }
+            return 0;
         }
     }
 }

@@ -1,10 +1,13 @@
+using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Linq;
 using System.IO;
 
 using SQLite;
 using Xamarin.Forms;
 using Xamarin.Essentials;
+using CpNetApi;
 
 
 namespace GalleDor.InventoryLib
@@ -89,6 +92,54 @@ namespace GalleDor.InventoryLib
 
                 return i.ServerLocsegId;
             }
+        }
+    
+        public int DownloadLocsegs_BG()
+        {
+            Clear();
+
+            _lasterror = "";
+
+            string strsql = "SELECT `locseg`,`name` FROM `locsegs` ORDER BY `name`";
+
+            CP_RESULT _listobj = CPGlobals.CPServer.Query(strsql);
+            if (_listobj == null || _listobj.RowCount <= 0)
+            {
+                _lasterror = "DownloadLocsegs: No rows were returned from query: " + strsql;
+                if (CPGlobals.CPServer.LastError.Length > 0)
+                {
+                    _lasterror += "\nCPServer LastError: " + CPGlobals.CPServer.LastError;
+                }
+                cputilities.Log(_lasterror);
+                return -1;
+            }
+
+            DataColumn _idxlocseg = _listobj.ColumnByFieldname("locseg");
+            DataColumn _idxname = _listobj.ColumnByFieldname("name");
+            if (_idxlocseg == null || _idxname == null)
+            {
+                _lasterror = "DownloadLocsegs: locseg or name column not returned from locsegs query.";
+                cputilities.Log(_lasterror);
+                return -1;
+            }
+
+            try
+            {
+                foreach (DataRow _row in _listobj.FieldValues.Rows)
+                {
+                    Locseg ls = new Locseg();
+                    ls.ServerLocsegId = (string)_row[_idxlocseg];
+                    ls.Name = (string)_row[_idxname];
+                    SaveElement<Locseg>(ls);
+                }
+            }
+            catch (Exception _e)
+            {
+                _lasterror = "DownloadLocsegs: Exception thrown while processing rows: " + _e.Message;
+                cputilities.Log(_lasterror);
+                return -1;
+            }
+            return 0;
         }
     }
 }

@@ -27,5 +27,16 @@ namespace GalleDor.InventoryLib
         {
             return FindNotes(tx.ToTrackid);
         }
+
+        /// <summary>Forgets the local changes of these notes: none of them is uploaded.</summary>
+        public void DeleteChanges(NoteFields notes)
+        {
+            notes.NotesChanged = false;
+            notes.Notes1Changed = false;
+            notes.Notes2Changed = false;
+            notes.Notes3Changed = false;
+            notes.Spec01Changed = false;
+            SaveElement(notes);
+        }
     }
 }

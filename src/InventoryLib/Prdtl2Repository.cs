@@ -190,6 +190,50 @@ namespace GalleDor.InventoryLib
             }
         }
 
+        /// <summary>The record of a trackid (the downloaded one, else the New one), or null.</summary>
+        public Prdtl2 FindPrdtl2(string trackid)
+        {
+            return FindDownloadPrdtl2(trackid) ?? FindToPrdtl2(trackid);
+        }
+
+        /// <summary>
+        /// Keeps the notes of the record, marking the fields that changed so that the next upload
+        /// sends them; a record with no pending transaction gets a notes-only one to carry them.
+        /// Returns "" or the error.
+        /// </summary>
+        public string SaveNotes(Prdtl2 prdtl2)
+        {
+            try
+            {
+                NoteFields nf = Repository.NotesDB.FindNotes(prdtl2.TrackId) ?? new NoteFields() { TrackId = prdtl2.TrackId };
+                nf.NotesChanged |= nf.Notes != prdtl2.Notes;
+                nf.Notes = prdtl2.Notes;
+                nf.Notes1Changed |= nf.Notes1 != prdtl2.Notes1;
+                nf.Notes1 = prdtl2.Notes1;
+                nf.Notes2Changed |= nf.Notes2 != prdtl2.Notes2;
+                nf.Notes2 = prdtl2.Notes2;
+                nf.Notes3Changed |= nf.Notes3 != prdtl2.Notes3;
+                nf.Notes3 = prdtl2.Notes3;
+                nf.Spec01Changed |= nf.Spec01 != prdtl2.Spec01;
+                nf.Spec01 = prdtl2.Spec01;
+                Repository.NotesDB.SaveElement(nf);
+
+                if (Repository.TransactionDB.GetTransactionsForPrdtl2(prdtl2.Id, null).Count == 0)
+                {
+                    Transaction tx = new Transaction(prdtl2, "Adj");
+                    tx.TransType = "Notes";
+                    Repository.TransactionDB.SaveTransaction(tx);
+                }
+            }
+            catch (Exception ex)
+            {
+                _lasterror = "SaveNotes: " + ex.Message;
+                cputilities.Log(_lasterror);
+                return _lasterror;
+            }
+            return "";
+        }
+
         public void SavePrdtl2(Prdtl2 itm)
         {
             if (itm == null)

@@ -1,3 +1,7 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+
 namespace GalleDor.InventoryLib
 {
    /// <summary>
@@ -115,6 +119,32 @@ namespace GalleDor.InventoryLib
             _pntdb = new ProductionTypeRepository();
             _reasondb = new ReasonRepository();
             _notesdb = new NotesRepository();
+        }
+    
+        /// <summary>
+        /// Downloads every table in the order the later ones need, stopping at the first that
+        /// fails: "" when all came, otherwise that repository's LastError.
+        /// </summary>
+        public static string DownloadAll_BG(CancellationTokenSource cancelTokenSrc)
+        {
+            var steps = new List<(BaseDatabase, Func<int>)>
+            {
+                (ReasonDB, ReasonDB.DownloadReasons_BG),
+                (CategoryDB, CategoryDB.DownloadCategories_BG),
+                (ProductionTypeDB, ProductionTypeDB.DownloadProductionTypes_BG),
+                (PlantDB, () => PlantDB.DownloadPlants_BG(cancelTokenSrc)),
+                (LocsegDB, LocsegDB.DownloadLocsegs_BG),
+                (LocationDB, LocationDB.DownloadLocations_BG),
+                (Prdtl2DB, () => Prdtl2DB.DownloadPrdtl2s_BG(cancelTokenSrc))
+            };
+            foreach (var (db, download) in steps)
+            {
+                if (cancelTokenSrc.IsCancellationRequested)
+                    return "Download cancelled by user.";
+                if (download() < 0)
+                    return db.LastError;
+            }
+            return "";
         }
     }
 }
