@@ -18,13 +18,13 @@ namespace GalleDor.Tests
         {
             var cat = new Category { ServerCategoryId = "C1", Description = "First" };
             Repository.CategoryDB.SaveElement(cat);
-            var plant = new Plant { Pltno = "P100", Pltnme = "Petunia" };
+            var plant = new Plant { Pltno = "Q100", Pltnme = "Petunia" };
             Repository.PlantDB.SavePlant(plant);
             var line = new Prdtl2 { TrackId = "T1", RecordType = "Download", PlantId = plant.Id, CategoryId = cat.Id, Qty = 40 };
             Repository.Prdtl2DB.SavePrdtl2(line);
 
             Assert.Equal("First", Repository.CategoryDB.FindCategory("C1").Description);
-            Assert.Equal("Petunia", Repository.PlantDB.FindPlant("P100").Pltnme);
+            Assert.Equal("Petunia", Repository.PlantDB.FindPlant("Q100").Pltnme);
             Prdtl2 found = Repository.Prdtl2DB.FindDownloadPrdtl2("T1");
             Assert.Equal(40, found.Qty);
             Assert.Equal("Petunia", found.Pltnme);
@@ -34,7 +34,7 @@ namespace GalleDor.Tests
             Repository.PlantDB.Clear();
             Repository.Prdtl2DB.Clear();
             Assert.Equal(-2, Repository.CategoryDB.FindCategory("C1").Id);
-            Assert.Null(Repository.PlantDB.FindPlant("P100"));
+            Assert.Null(Repository.PlantDB.FindPlant("Q100"));
             Assert.Null(Repository.Prdtl2DB.FindDownloadPrdtl2("T1"));
         }
 
