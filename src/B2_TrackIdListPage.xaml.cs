@@ -106,9 +106,9 @@ namespace GalleDor
             // Go to the transaction details entry page
             _navigating = true;
             var stack = base.Navigation.NavigationStack;
-            if (stack[stack.Count - 1].GetType() != typeof(B3_LossAdjPage))
+            if (stack[stack.Count - 1].GetType() != typeof(B3_LossPage))
             {
-                base.Navigation.PushAsync(new B3_LossAdjPage(_viewmodel.SelectedItem.AsDownloaded, "Loss"));
+                base.Navigation.PushAsync(new B3_LossPage(_viewmodel.SelectedItem.AsDownloaded.Id));
             }
             _navigating = false;
         }
@@ -136,9 +136,9 @@ namespace GalleDor
                 // Go to the transaction details entry page
                 _navigating = true;
                 var stack = base.Navigation.NavigationStack;
-                if (stack[stack.Count - 1].GetType() != typeof(B3_LossAdjPage))
+                if (stack[stack.Count - 1].GetType() != typeof(B3_AdjustmentPage))
                 {
-                    base.Navigation.PushAsync(new B3_LossAdjPage(_viewmodel.SelectedItem.AsDownloaded, "Adj"));
+                    base.Navigation.PushAsync(new B3_AdjustmentPage(_viewmodel.SelectedItem.AsDownloaded.Id));
                 }
                 _navigating = false;
             }
@@ -170,9 +170,9 @@ namespace GalleDor
 
                 _navigating = true;
                 var stack = base.Navigation.NavigationStack;
-                if (stack[stack.Count - 1].GetType() != typeof(B4_NotesPage))
+                if (stack[stack.Count - 1].GetType() != typeof(B4_DetailsPage))
                 {
-                    base.Navigation.PushAsync(new B4_NotesPage(_viewmodel.SelectedItem.AsDownloaded.TrackId));
+                    base.Navigation.PushAsync(new B4_DetailsPage(_viewmodel.SelectedItem.AsDownloaded.TrackId));
                 }
                 _navigating = false;
             }
