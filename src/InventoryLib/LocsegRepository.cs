@@ -93,6 +93,19 @@ namespace GalleDor.InventoryLib
                 return i.ServerLocsegId;
             }
         }
+
+        /// <summary>
+        /// Chooser list of the locsegs: Code is the ServerLocsegId, DisplayName the name.
+        /// </summary>
+        public NameValueList GetLocsegList()
+        {
+            NameValueList li = new NameValueList();
+            foreach (Locseg ls in GetAllLocsegs().OrderBy(x => x.Name))
+            {
+                li.Add(new CodeNamePair() { Code = ls.ServerLocsegId, DisplayName = ls.Name });
+            }
+            return li;
+        }
     
         public int DownloadLocsegs_BG()
         {
