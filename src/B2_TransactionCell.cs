@@ -2,6 +2,7 @@ using Acr.UserDialogs;
 using System;
 using Xamarin.Forms;
 
+using GalleDor.InventoryLib;
 using InventoryLib = GalleDor.InventoryLib;
 
 namespace GalleDor

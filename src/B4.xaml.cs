@@ -584,7 +584,7 @@ namespace GalleDor
         {
             if (_listening)
             {
-                MessagingCenter.Unsubscribe<InventoryLib.TransactionMessage, bool>(this, "ConnectionChange");
+                MessagingCenter.Unsubscribe<ConnectionMessage, bool>(this, "ConnectionChange");
                 if (!string.IsNullOrEmpty(_subscribeto))
                 {
                     MessagingCenter.Unsubscribe<InventoryLib.TransactionMessage>(this, _subscribeto);

@@ -189,7 +189,7 @@ namespace GalleDor
 
         {
 			if (_listening == true) {
-				MessagingCenter.Unsubscribe<TransactionMessage, Boolean> (this, "ConnectionChange");
+				MessagingCenter.Unsubscribe<ConnectionMessage, Boolean> (this, "ConnectionChange");
 				if ((string.IsNullOrEmpty (_subscribeto) == false)) {
 					MessagingCenter.Unsubscribe<TransactionMessage> (this, _subscribeto);
 				}

@@ -38,7 +38,7 @@ namespace GalleDor
 		void GoBack(object sender, EventArgs e)
 		{
 			CPGlobals.Click();
-			base.OnBackButtonPressed();
+			OnBackButtonPressed();
 		}
 
 		protected override bool OnBackButtonPressed()

@@ -462,7 +462,7 @@ namespace GalleDor
 
                         // As with Reserved, the old side is converted with ToString and the new
                         // side uses its string form.
-                        if (CellItem.FromUnsalable != CellItem.ToUnsalable)
+                        if (CellItem.FromUnsaleable != CellItem.ToUnsaleable)
                         {
                             grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
                             Xamarin.Forms.Label label = MakeALabel();
@@ -472,12 +472,12 @@ namespace GalleDor
                             grid.Children.Add(label, 0, cnt);
 
                             Xamarin.Forms.Label fromLabel = MakeALabel();
-                            fromLabel.Text = CellItem.FromUnsalable.ToString();
+                            fromLabel.Text = CellItem.FromUnsaleable.ToString();
                             fromLabel.FontAttributes = Xamarin.Forms.FontAttributes.Bold;
                             grid.Children.Add(fromLabel, 1, cnt);
 
                             Xamarin.Forms.Label toLabel = MakeALabel();
-                            toLabel.Text = CellItem.ToUnsalableStr;
+                            toLabel.Text = CellItem.ToUnsaleableStr;
                             toLabel.FontAttributes = Xamarin.Forms.FontAttributes.Bold;
                             grid.Children.Add(toLabel, 3, cnt);
                             cnt++;

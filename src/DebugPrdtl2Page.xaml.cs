@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -9,6 +10,26 @@ using GalleDor.InventoryLib;
 
 namespace GalleDor
 {
+    public class dbvm
+    {
+        //list of prdtl2 records
+        private List<Prdtl2> _items;
+
+        public List<Prdtl2> Prdtl2List
+        {
+            get { return _items; }
+        }
+
+        /// <summary>
+        /// Records are read once when the page is built. A plain List is not observable, so later
+        /// changes are not shown.
+        /// </summary>
+        public dbvm()
+        {
+            _items = GalleDor.InventoryLib.Repository.Prdtl2DB.GetAllPrdtl2s();
+        }
+    }
+
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DebugPrdtl2Page : ContentPage
     {

@@ -232,7 +232,7 @@ namespace GalleDor
 						_mygrid.Children.Add (Label3, 5, n + row);
 						row++;
 					}
-					if (CellItem.ToUnsalable != to.Unsalable) {
+					if (CellItem.ToUnsalable != to.Unsaleable) {
 						if (row > 0) {
 							_mygrid.RowDefinitions.Add (new RowDefinition () { Height = new GridLength (1, GridUnitType.Auto) });
 						}
