@@ -1,6 +1,13 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Runtime.CompilerServices;
+using System.Threading;
+using System.Threading.Tasks;
+using Acr.UserDialogs;
+using GalleDor.Host;
+using Xamarin.Forms;
 using Xunit;
 
 // The repositories are shared by the whole program, as in the app.
@@ -20,13 +27,56 @@ namespace GalleDor.Tests
             Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.Create);
         }
 
-        // What App.InitializeGlobals sets up, without the pages.
-        internal static void Globals()
+        // The app as the host starts it, with dialogs the tests answer.
+        internal static TestDialogs Globals()
         {
-            CPGlobals.Settings = new CPSettings();
-            CPGlobals.CPServer = CpNetApi.CpNetService.InitializeService(CPGlobals.Settings);
-            InventoryLib.Repository.DBLocation = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-            InventoryLib.Repository.InitializeRepository();
+            HostPlatform.StartApp();
+            var dialogs = new TestDialogs();
+            UserDialogs.Instance = dialogs;
+            return dialogs;
+        }
+
+        internal static Page Top()
+        {
+            return ((NavigationPage)Application.Current.MainPage).CurrentPage;
+        }
+
+        internal static void Press(Page page, string text)
+        {
+            HostPlatform.Run(() => page.Descendants().OfType<Button>().First(b => b.Text == text && b.IsVisible).SendClicked());
+        }
+
+        internal static void TapRow(Page page, int index)
+        {
+            HostPlatform.Run(() => page.FindByName<ListView>("itemList").NotifyRowTapped(index, null));
+        }
+    }
+
+    /// <summary>Records the alerts and answers confirmations with Answer.</summary>
+    class TestDialogs : IUserDialogs, IProgressDialog
+    {
+        public List<string> Alerts = new List<string>();
+        public bool Answer = true;
+        public string Title { get; set; }
+
+        public IDisposable Alert(string message, string title = null, string okText = null)
+        {
+            Alerts.Add(message);
+            return this;
+        }
+
+        public Task<bool> ConfirmAsync(ConfirmConfig config, CancellationToken? cancelToken = null)
+        {
+            return Task.FromResult(Answer);
+        }
+
+        public IProgressDialog Loading(string title = null, Action onCancel = null, string cancelText = null, bool show = true, MaskType? maskType = null)
+        {
+            return this;
+        }
+
+        public void Dispose()
+        {
         }
     }
 }

@@ -1,0 +1,119 @@
+using System.Linq;
+using GalleDor.Host;
+using GalleDor.InventoryLib;
+using Xamarin.Forms;
+using Xunit;
+
+namespace GalleDor.Tests
+{
+    public class AppTests
+    {
+        readonly TestDialogs _dialogs;
+
+        public AppTests()
+        {
+            _dialogs = TestSetup.Globals();
+            CpServerFixture.PointSettingsAtServer();
+        }
+
+        static string[] Rows(Page page)
+        {
+            return HostPlatform.Texts(page).Where(t => t.StartsWith("  ")).Select(t => t.Trim()).ToArray();
+        }
+
+        [Fact]
+        public void DownloadListsTheLocationsAndATapOpensOne()
+        {
+            Page main = TestSetup.Top();
+            Assert.IsType<B1_SourceListPage>(main);
+
+            TestSetup.Press(main, "Download");
+
+            Assert.Equal(new[] { "Download Complete" }, _dialogs.Alerts);
+            Assert.Equal(new[] { "Field North", "Greenhouse 1", "Greenhouse 2" }, Rows(main));
+
+            TestSetup.TapRow(main, 1);
+            var list = Assert.IsType<B2_TrackIdListPage>(TestSetup.Top());
+            Assert.Equal("Greenhouse 1", list.FindByName<Label>("location").Text);
+            Assert.Equal(4, list.FindByName<ListView>("itemList").ItemsSource.Cast<Prdtl2Bundle>().Count());
+        }
+
+        [Fact]
+        public void DownloadWithoutServerAlertsWhy()
+        {
+            CpServerFixture.PointSettingsAtServer("wrong");
+            TestSetup.Press(TestSetup.Top(), "Download");
+            Assert.Contains("Login failed", Assert.Single(_dialogs.Alerts));
+        }
+
+        static SettingsPage OpenSettings()
+        {
+            TestSetup.Press(TestSetup.Top(), "Settings");
+            return Assert.IsType<SettingsPage>(TestSetup.Top());
+        }
+
+        // The entry under the label with this caption.
+        static Entry EntryFor(SettingsPage page, string caption)
+        {
+            return page.Descendants().SkipWhile(e => (e as Label)?.Text != caption).OfType<Entry>().First();
+        }
+
+        [Fact]
+        public void AnotherServerClearsTheLocalTables()
+        {
+            TestSetup.Press(TestSetup.Top(), "Download");
+            SettingsPage settings = OpenSettings();
+
+            HostPlatform.Run(() => EntryFor(settings, "Server Address").Text = "127.0.0.2");
+            TestSetup.Press(settings, "OK");
+
+            Assert.IsType<B1_SourceListPage>(TestSetup.Top());
+            Assert.Empty(Rows(TestSetup.Top()));
+            Assert.Empty(Repository.Prdtl2DB.GetAllPrdtl2s());
+            Assert.Equal("127.0.0.2", CPGlobals.Settings.ServerAddress);
+        }
+
+        [Fact]
+        public void CancelRestoresTheStoredSettings()
+        {
+            SettingsPage settings = OpenSettings();
+            HostPlatform.Run(() =>
+            {
+                EntryFor(settings, "User Name").Text = "somebody";
+                EntryFor(settings, "Server Port").Text = "7000";
+            });
+            Assert.Equal("somebody", CPGlobals.Settings.Username);
+
+            TestSetup.Press(settings, "Cancel");
+
+            Assert.Equal("worker", CPGlobals.Settings.Username);
+            Assert.Equal(CpServerFixture.Port, CPGlobals.Settings.ServerPort);
+        }
+
+        [Fact]
+        public void AnEmptyPasswordIsInvalid()
+        {
+            SettingsPage settings = OpenSettings();
+            var viewmodel = (SettingsPageViewModel)settings.BindingContext;
+            Assert.True(viewmodel.AllValid);
+
+            HostPlatform.Run(() => EntryFor(settings, "Password").Text = "");
+
+            Assert.False(viewmodel.AllValid);
+            Assert.Equal(Color.FromHex("#E07976"), EntryFor(settings, "Password").BackgroundColor);
+        }
+
+        [Fact]
+        public void PortsBelow6000AndShortAddressesAreInvalid()
+        {
+            var viewmodel = new SettingsPageViewModel { ServerPort = 5999 };
+            Assert.False(viewmodel.AllValid);
+            viewmodel.ServerPort = 6000;
+            viewmodel.ServerAddress = "10.1";
+            Assert.False(viewmodel.AllValid);
+            viewmodel.ServerAddress = "10.0.0.1";
+            Assert.True(viewmodel.AllValid);
+            viewmodel.Cancel();
+        }
+    }
+}
