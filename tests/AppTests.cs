@@ -52,19 +52,13 @@ namespace GalleDor.Tests
             return Assert.IsType<SettingsPage>(TestSetup.Top());
         }
 
-        // The entry under the label with this caption.
-        static Entry EntryFor(SettingsPage page, string caption)
-        {
-            return page.Descendants().SkipWhile(e => (e as Label)?.Text != caption).OfType<Entry>().First();
-        }
-
         [Fact]
         public void AnotherServerClearsTheLocalTables()
         {
             TestSetup.Press(TestSetup.Top(), "Download");
             SettingsPage settings = OpenSettings();
 
-            HostPlatform.Run(() => EntryFor(settings, "Server Address").Text = "127.0.0.2");
+            TestSetup.Type(settings, "Server Address", "127.0.0.2");
             TestSetup.Press(settings, "OK");
 
             Assert.IsType<B1_SourceListPage>(TestSetup.Top());
@@ -77,11 +71,8 @@ namespace GalleDor.Tests
         public void CancelRestoresTheStoredSettings()
         {
             SettingsPage settings = OpenSettings();
-            HostPlatform.Run(() =>
-            {
-                EntryFor(settings, "User Name").Text = "somebody";
-                EntryFor(settings, "Server Port").Text = "7000";
-            });
+            TestSetup.Type(settings, "User Name", "somebody");
+            TestSetup.Type(settings, "Server Port", "7000");
             Assert.Equal("somebody", CPGlobals.Settings.Username);
 
             TestSetup.Press(settings, "Cancel");
@@ -97,10 +88,10 @@ namespace GalleDor.Tests
             var viewmodel = (SettingsPageViewModel)settings.BindingContext;
             Assert.True(viewmodel.AllValid);
 
-            HostPlatform.Run(() => EntryFor(settings, "Password").Text = "");
+            TestSetup.Type(settings, "Password", "");
 
             Assert.False(viewmodel.AllValid);
-            Assert.Equal(Color.FromHex("#E07976"), EntryFor(settings, "Password").BackgroundColor);
+            Assert.Equal(Color.FromHex("#E07976"), TestSetup.EntryFor(settings, "Password").BackgroundColor);
         }
 
         [Fact]

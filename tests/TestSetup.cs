@@ -48,7 +48,32 @@ namespace GalleDor.Tests
 
         internal static void TapRow(Page page, int index)
         {
-            HostPlatform.Run(() => page.FindByName<ListView>("itemList").NotifyRowTapped(index, null));
+            HostPlatform.Run(() => page.Descendants().OfType<ListView>().First().NotifyRowTapped(index, null));
+        }
+
+        // Taps the chooser row of a page and picks the entry with this code (null: the first).
+        internal static void Choose(Page page, string name, string code = null)
+        {
+            View view = page.FindByName<View>(name);
+            HostPlatform.Run(() => ((TapGestureRecognizer)view.GestureRecognizers[0]).SendTapped(view), false);
+            for (int i = 0; i < 3000 && Top() == page; i++)
+            {
+                Thread.Sleep(10);
+                HostPlatform.Run(() => { }, false);
+            }
+            var chooser = (ChooseAStringViewModel)Top().BindingContext;
+            TapRow(Top(), code == null ? 0 : chooser.FilteredList.FindIndex(p => p.Code == code));
+        }
+
+        // The entry under the label with this caption.
+        internal static Entry EntryFor(Page page, string caption)
+        {
+            return page.Descendants().SkipWhile(e => (e as Label)?.Text != caption).OfType<Entry>().First();
+        }
+
+        internal static void Type(Page page, string caption, string text)
+        {
+            HostPlatform.Run(() => EntryFor(page, caption).Text = text);
         }
     }
 

@@ -19,7 +19,7 @@ namespace GalleDor.Host
 {
     public static class HostPlatform
     {
-        static readonly MainThread _mainThread = new MainThread();
+        static MainThread _mainThread = new MainThread();
         static bool _initialized;
 
         /// <summary>Sets up the platform once; App can then be created inside Run.</summary>
@@ -35,17 +35,19 @@ namespace GalleDor.Host
 
         /// <summary>
         /// Runs the action on the main thread and returns when it, the async handlers it started
-        /// and the work they posted back are done.
+        /// and the work they posted back are done; with waitForHandlers false, as soon as nothing
+        /// is queued (for a handler that waits for the user, such as a chooser).
         /// </summary>
-        public static void Run(Action action)
+        public static void Run(Action action, bool waitForHandlers = true)
         {
-            _mainThread.Run(action);
+            _mainThread.Run(action, waitForHandlers);
         }
 
         /// <summary>Creates and starts the app, and shows its main page.</summary>
         public static App StartApp()
         {
             Init();
+            _mainThread = new MainThread();
             App app = null;
             Run(() =>
             {
@@ -117,18 +119,19 @@ namespace GalleDor.Host
                 _queue.Add(() => { });
             }
 
-            public void Run(Action action)
+            public void Run(Action action, bool waitForHandlers)
             {
                 SynchronizationContext previous = Current;
                 SetSynchronizationContext(this);
                 Thread = Thread.CurrentThread;
+                int waiting = waitForHandlers ? 0 : _operations + 1;
                 try
                 {
                     action();
-                    while (_operations > 0 || _queue.Count > 0)
+                    while (_operations > waiting || _queue.Count > 0)
                     {
-                        if (!_queue.TryTake(out Action work, TimeSpan.FromSeconds(60)))
-                            throw new TimeoutException("The main thread waited 60 seconds for work that never came.");
+                        if (!_queue.TryTake(out Action work, TimeSpan.FromSeconds(30)))
+                            throw new TimeoutException("The main thread waited 30 seconds for work that never came.");
                         work();
                     }
                 }
