@@ -588,6 +588,7 @@ namespace GalleDor
                 if (!string.IsNullOrEmpty(_subscribeto))
                 {
                     MessagingCenter.Unsubscribe<InventoryLib.TransactionMessage>(this, _subscribeto);
+                    _subscribeto = "";
                 }
                 MessagingCenter.Unsubscribe<InventoryLib.TransactionMessage>(this, InventoryLib.TxMessageType.ClearAll.Value);
                 _listening = false;

@@ -192,6 +192,7 @@ namespace GalleDor
 				MessagingCenter.Unsubscribe<ConnectionMessage, Boolean> (this, "ConnectionChange");
 				if ((string.IsNullOrEmpty (_subscribeto) == false)) {
 					MessagingCenter.Unsubscribe<TransactionMessage> (this, _subscribeto);
+					_subscribeto = "";
 				}
 				MessagingCenter.Unsubscribe<TransactionMessage> (this, TxMessageType.ClearAll.Value);
 				_listening = false;

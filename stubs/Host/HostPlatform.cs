@@ -51,6 +51,8 @@ namespace GalleDor.Host
             App app = null;
             Run(() =>
             {
+                // An app started before goes away first, as its activity would.
+                Application.Current?.MainPage?.SendDisappearing();
                 app = new App();
                 app.SendStart();
                 var navigation = (NavigationPage)app.MainPage;
