@@ -5,6 +5,8 @@ using Android.Widget;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(GalleDor.ExtendedButton), typeof(GalleDor.ExtendedButtonRenderer))]
+
 namespace GalleDor
 {
     /// <summary>
@@ -16,7 +18,7 @@ namespace GalleDor
         {
         }
 
-        protected override void OnElementChanged(ElementChangedEventArgs<Button> e)
+        protected override void OnElementChanged(ElementChangedEventArgs<Xamarin.Forms.Button> e)
         {
             base.OnElementChanged(e);
 

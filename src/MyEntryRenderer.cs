@@ -10,6 +10,10 @@ using GalleDor.Droid;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(GalleDor.MyEntryField), typeof(GalleDor.MyEntryRenderer))]
+[assembly: ExportRenderer(typeof(GalleDor.ExtendedDatePicker), typeof(GalleDor.androidDatePickerRenderer))]
+[assembly: ExportRenderer(typeof(GalleDor.MyEditorField), typeof(GalleDor.MyEditorRenderer))]
+
 namespace GalleDor
 {
     public class MyEntryRenderer : EntryRenderer
@@ -25,12 +29,12 @@ namespace GalleDor
                 // Focusing the field selects its whole text, so typing replaces the old value
                 // instead of appending to it.
                 Control.SetSelectAllOnFocus(true);
-                Control.Background = Context.GetDrawable(Resource.Drawable.form_background);
+                Control.Background = Context.GetDrawable(GalleDor.Droid.Resource.Drawable.form_background);
                 Control?.SetPadding(10, 2, 10, 1);
                 var entry = (MyEntryField)this.Element;
                 if (entry != null)
                 {
-                    if (entry.HorizontalTextAlignment == TextAlignment.Center)
+                    if (entry.HorizontalTextAlignment == Xamarin.Forms.TextAlignment.Center)
                         Control.Gravity = GravityFlags.Center;
                     if (entry.VerticalTextAlignment == "Center")
                         Control.Gravity = GravityFlags.Center;
