@@ -106,5 +106,21 @@ namespace GalleDor.Tests
             Assert.True(viewmodel.AllValid);
             viewmodel.Cancel();
         }
+    
+        [Fact]
+        public void SleepDropsTheConnectionAndWakeBringsItBack()
+        {
+            var told = new System.Collections.Concurrent.ConcurrentQueue<bool>();
+            MessagingCenter.Subscribe<CpNetApi.ConnectionMessage, bool>(this, "ConnectionChange", (m, up) => told.Enqueue(up));
+            Assert.Equal(0, CPGlobals.CPServer.CanConnect());
+
+            Application.Current.SendSleep();
+            Application.Current.SendResume();
+            for (int i = 0; i < 500 && told.Count < 3; i++)
+                System.Threading.Thread.Sleep(10);
+
+            MessagingCenter.Unsubscribe<CpNetApi.ConnectionMessage, bool>(this, "ConnectionChange");
+            Assert.Equal(new[] { true, false, true }, told);
+        }
     }
 }

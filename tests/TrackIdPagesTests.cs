@@ -48,9 +48,22 @@ namespace GalleDor.Tests
             TestSetup.Press(details, "Back");
 
             Assert.Equal("Needs spacing", Repository.NotesDB.FindNotes("T25-0010").Notes);
+            details = Push(new B4_DetailsPage("T25-0010"));
+            Assert.Equal("Needs spacing", details.Descendants().OfType<MyEditorField>().First().Text);
             Assert.True(Repository.TransactionDB.UploadAllTransactions(), Repository.TransactionDB.LastError);
             var sent = CPGlobals.CPServer.Query("SELECT `trackid`,`notes` FROM `ivtrxd`").FieldValues.Rows.Cast<System.Data.DataRow>();
             Assert.Equal("Needs spacing", sent.Last(r => (string)r["trackid"] == "T25-0010")["notes"]);
+        }
+
+        [Fact]
+        public void ClearOnTheDetailsRemovesTheTrackIdsTransactions()
+        {
+            Loss("T25-0005", 3);
+            Loss("T25-0008", 2);
+            Page details = Push(new B4_DetailsPage("T25-0005"));
+            TestSetup.Press(details, "Clear");
+            Assert.Equal("T25-0008", Repository.TransactionDB.GetAllTransactions().Single().FromTrackid);
+            Assert.False(((B4_DetailsPageViewModel)details.BindingContext).IsTransactionsEnabled);
         }
 
         [Fact]
