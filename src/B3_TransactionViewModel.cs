@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel;
 using System.Globalization;
 using GalleDor.InventoryLib;
 
@@ -9,21 +8,8 @@ namespace GalleDor
     /// Binding context of the Loss, Adjustment and Move pages: one Transaction of that type made
     /// from the downloaded record fromid. Nothing is stored until Save.
     /// </summary>
-    public class B3_TransactionViewModel : INotifyPropertyChanged
+    public class B3_TransactionViewModel : B3_EntryViewModel
     {
-        #region PropertyChanged plumbing
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        protected virtual void OnPropertyChanged(string propertyName)
-        {
-            if (PropertyChanged != null)
-            {
-                PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
-            }
-        }
-        #endregion
-
-        private Transaction _transaction;
         private string _txtype;
         private string _qtystr = "";
         private string _unsaleablestr = "";
@@ -40,11 +26,6 @@ namespace GalleDor
             }
             _txtype = txtype;
             _transaction = new Transaction(prdtl2, txtype);
-        }
-
-        public Transaction Transaction
-        {
-            get { return _transaction; }
         }
 
         #region Display values
@@ -176,56 +157,6 @@ namespace GalleDor
             get { return _transaction.ReasonStr; }
         }
 
-        public string LocationStr
-        {
-            get { return _transaction.ToLocationId < 0 ? "" : _transaction.ToSourceStr; }
-            set
-            {
-                Location location = Repository.LocationDB.FindLocation(value?.Trim());
-                _transaction.ToLocationId = location == null ? -1 : location.Id;
-                OnPropertyChanged("LocationStr");
-                OnPropertyChanged("LocationName");
-            }
-        }
-
-        public string LocationName
-        {
-            get { return _transaction.ToSourceName; }
-        }
-
-        public string Locseg
-        {
-            get { return _transaction.ToLocsegStr; }
-            set
-            {
-                InventoryLib.Locseg locseg = Repository.LocsegDB.FindLocseg(value?.Trim());
-                _transaction.ToLocsegId = locseg == null ? -1 : locseg.Id;
-                OnPropertyChanged("Locseg");
-                OnPropertyChanged("LocsegName");
-            }
-        }
-
-        public string LocsegName
-        {
-            get { return _transaction.ToLocsegName; }
-        }
-
-        /// <summary>Any negative id (-1, or the -2 of the category placeholder) is none.</summary>
-        public int CategoryId
-        {
-            get { return _transaction.ToCategoryId; }
-            set
-            {
-                _transaction.ToCategoryId = value < 0 ? -1 : value;
-                OnPropertyChanged("CategoryId");
-                OnPropertyChanged("CategoryName");
-            }
-        }
-
-        public string CategoryName
-        {
-            get { return _transaction.ToCategoryDescr; }
-        }
         #endregion
 
         #region Adjustment panel
@@ -244,105 +175,6 @@ namespace GalleDor
             _isadjustpanelvisible = !_isadjustpanelvisible;
             OnPropertyChanged("IsAdjustPanelVisible");
             OnPropertyChanged("IsAdjustPanelHidden");
-        }
-        #endregion
-
-        #region Dates: DateTime.MinValue is no date; the pickers show today until one is set
-        public bool IsPlantDateVisible
-        {
-            get { return _transaction.ToPlantDate > DateTime.MinValue; }
-        }
-
-        public bool IsPlantDateHidden
-        {
-            get { return !IsPlantDateVisible; }
-        }
-
-        public DateTime PlantDate
-        {
-            get { return IsPlantDateVisible ? _transaction.ToPlantDate : DateTime.Today; }
-            set
-            {
-                _transaction.ToPlantDate = value.Date;
-                PlantDateChanged();
-            }
-        }
-
-        public string PlantDateStr
-        {
-            get { return _transaction.ToPlantDateStr; }
-        }
-
-        public string SetDefaultPlantDate()
-        {
-            if (!IsPlantDateVisible)
-            {
-                PlantDate = DateTime.Today;
-            }
-            return "";
-        }
-
-        /// <summary>The picker closed: the date it showed is taken when none was set.</summary>
-        public void PlantDateUnfocused()
-        {
-            SetDefaultPlantDate();
-            PlantDateChanged();
-        }
-
-        private void PlantDateChanged()
-        {
-            OnPropertyChanged("PlantDate");
-            OnPropertyChanged("PlantDateStr");
-            OnPropertyChanged("IsPlantDateVisible");
-            OnPropertyChanged("IsPlantDateHidden");
-        }
-
-        public bool IsSellDateVisible
-        {
-            get { return _transaction.ToSellDate > DateTime.MinValue; }
-        }
-
-        public bool IsSellDateHidden
-        {
-            get { return !IsSellDateVisible; }
-        }
-
-        public DateTime SellDate
-        {
-            get { return IsSellDateVisible ? _transaction.ToSellDate : DateTime.Today; }
-            set
-            {
-                _transaction.ToSellDate = value.Date;
-                SellDateChanged();
-            }
-        }
-
-        public string SellDateStr
-        {
-            get { return _transaction.ToSellDateStr; }
-        }
-
-        public string SetDefaultSellDate()
-        {
-            if (!IsSellDateVisible)
-            {
-                SellDate = DateTime.Today;
-            }
-            return "";
-        }
-
-        public void SellDateUnfocused()
-        {
-            SetDefaultSellDate();
-            SellDateChanged();
-        }
-
-        private void SellDateChanged()
-        {
-            OnPropertyChanged("SellDate");
-            OnPropertyChanged("SellDateStr");
-            OnPropertyChanged("IsSellDateVisible");
-            OnPropertyChanged("IsSellDateHidden");
         }
         #endregion
 

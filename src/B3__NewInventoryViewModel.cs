@@ -1,7 +1,6 @@
 using System;
-using System.ComponentModel;
-using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using GalleDor.InventoryLib;
 
 namespace GalleDor
@@ -11,22 +10,9 @@ namespace GalleDor
     /// made it. The choices go into the transaction; Save copies them into the record and stores
     /// both.
     /// </summary>
-    public class B3__NewInventoryViewModel : INotifyPropertyChanged
+    public class B3__NewInventoryViewModel : B3_EntryViewModel
     {
-        #region PropertyChanged plumbing
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        protected virtual void OnPropertyChanged(string propertyName)
-        {
-            if (PropertyChanged != null)
-            {
-                PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
-            }
-        }
-        #endregion
-
         private Prdtl2 _record;
-        private Transaction _transaction;
         private string _qtystr = "";
 
         /// <summary>A new record at the location, numbered from Settings.NextTrackid.</summary>
@@ -50,35 +36,8 @@ namespace GalleDor
             // A fresh copy, so that the caller's record is not changed before Save.
             _record = Repository.Prdtl2DB.GetPrdtl2(toPrdtl2.Id) ?? toPrdtl2;
 
-            List<Transaction> list = Repository.TransactionDB.GetTransactionsForPrdtl2(_record.Id, "New");
-            if (list.Count > 0)
-            {
-                _transaction = list[0];
-            }
-            else
-            {
-                _transaction = new Transaction(_record, "New");
-                _transaction.ToLocationId = _record.SourceId;
-                _transaction.ToPlantId = _record.PlantId;
-                _transaction.ToProductId = _record.ProductId;
-                _transaction.ToProductionTypeId = _record.ProductionTypeId;
-                _transaction.ToLocsegId = Repository.LocsegDB.GetLocsegId(_record.Locseg);
-                _transaction.ToCategoryId = _record.CategoryId;
-                _transaction.ToPlantDate = _record.PlantDate;
-                _transaction.ToSellDate = _record.SellDate;
-                _transaction.Qty = _record.Qty;
-            }
+            _transaction = Repository.TransactionDB.GetTransactionsForPrdtl2(_record.Id, "New").First();
             _qtystr = _transaction.Qty > 0 ? _transaction.Qty.ToString() : "";
-        }
-
-        public Prdtl2 Record
-        {
-            get { return _record; }
-        }
-
-        public Transaction Transaction
-        {
-            get { return _transaction; }
         }
 
         public string TrackId
@@ -96,22 +55,6 @@ namespace GalleDor
                 OnPropertyChanged("LocationId");
                 OnPropertyChanged("LocationName");
             }
-        }
-
-        /// <summary>Set with a Location.Source code; " " is none.</summary>
-        public string LocationStr
-        {
-            get { return _transaction.ToLocationId < 0 ? "" : _transaction.ToSourceStr; }
-            set
-            {
-                Location location = Repository.LocationDB.FindLocation(value?.Trim());
-                LocationId = location == null ? -1 : location.Id;
-            }
-        }
-
-        public string LocationName
-        {
-            get { return _transaction.ToSourceName; }
         }
         #endregion
 
@@ -187,7 +130,7 @@ namespace GalleDor
         }
         #endregion
 
-        #region Production type, locseg and category; a negative id is none
+        #region Production type; a negative id is none
         public int ProductionTypeId
         {
             get { return _transaction.ToProductionTypeId; }
@@ -204,38 +147,6 @@ namespace GalleDor
             get { return _transaction.ToProductionTypeDescr; }
         }
 
-        /// <summary>Set with a locseg code; " " is none.</summary>
-        public string Locseg
-        {
-            get { return _transaction.ToLocsegStr; }
-            set
-            {
-                _transaction.ToLocsegId = Repository.LocsegDB.GetLocsegId(value?.Trim());
-                OnPropertyChanged("Locseg");
-                OnPropertyChanged("LocsegName");
-            }
-        }
-
-        public string LocsegName
-        {
-            get { return _transaction.ToLocsegName; }
-        }
-
-        public int CategoryId
-        {
-            get { return _transaction.ToCategoryId; }
-            set
-            {
-                _transaction.ToCategoryId = value < 0 ? -1 : value;
-                OnPropertyChanged("CategoryId");
-                OnPropertyChanged("CategoryName");
-            }
-        }
-
-        public string CategoryName
-        {
-            get { return _transaction.ToCategoryDescr; }
-        }
         #endregion
 
         /// <summary>Kept as typed; Save reads it.</summary>
@@ -250,87 +161,6 @@ namespace GalleDor
                 OnPropertyChanged("QtyStr");
             }
         }
-
-        #region Dates: DateTime.MinValue is no date; the pickers show today until one is set
-        public bool IsPlantDateVisible
-        {
-            get { return _transaction.ToPlantDate > DateTime.MinValue; }
-        }
-
-        public bool IsPlantDateHidden
-        {
-            get { return !IsPlantDateVisible; }
-        }
-
-        public DateTime PlantDate
-        {
-            get { return IsPlantDateVisible ? _transaction.ToPlantDate : DateTime.Today; }
-            set
-            {
-                _transaction.ToPlantDate = value.Date;
-                PlantDateChanged();
-            }
-        }
-
-        /// <summary>The picker closed: the date it showed is taken when none was set.</summary>
-        public void PlantDateUnfocused()
-        {
-            if (!IsPlantDateVisible)
-            {
-                _transaction.ToPlantDate = DateTime.Today;
-            }
-            PlantDateChanged();
-        }
-
-        private void PlantDateChanged()
-        {
-            OnPropertyChanged("PlantDate");
-            OnPropertyChanged("IsPlantDateVisible");
-            OnPropertyChanged("IsPlantDateHidden");
-        }
-
-        public bool IsSellDateVisible
-        {
-            get { return _transaction.ToSellDate > DateTime.MinValue; }
-        }
-
-        public bool IsSellDateHidden
-        {
-            get { return !IsSellDateVisible; }
-        }
-
-        public DateTime SellDate
-        {
-            get { return IsSellDateVisible ? _transaction.ToSellDate : DateTime.Today; }
-            set
-            {
-                _transaction.ToSellDate = value.Date;
-                SellDateChanged();
-            }
-        }
-
-        public string SetDefaultSellDate()
-        {
-            if (!IsSellDateVisible)
-            {
-                SellDate = DateTime.Today;
-            }
-            return "";
-        }
-
-        public void SellDateUnfocused()
-        {
-            SetDefaultSellDate();
-            SellDateChanged();
-        }
-
-        private void SellDateChanged()
-        {
-            OnPropertyChanged("SellDate");
-            OnPropertyChanged("IsSellDateVisible");
-            OnPropertyChanged("IsSellDateHidden");
-        }
-        #endregion
 
         /// <summary>
         /// Stores the record and its New transaction. Returns "" when stored, otherwise the text
