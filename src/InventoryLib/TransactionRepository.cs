@@ -187,13 +187,18 @@ namespace GalleDor.InventoryLib
                 tx.ToPrdtl2Id = newrecord.Id;
             }
             SaveElement(tx);
-            Prdtl2 changed = tx.ToPrdtl2Id >= 0 ? tx.ToPrdtl2 : tx.FromPrdtl2;
+            TellList(tx.ToPrdtl2Id >= 0 ? tx.ToPrdtl2 : tx.FromPrdtl2, "SaveTransaction Id: " + tx.Id.ToString());
+        }
+
+        // Tells the track-id list that shows the record that its stock changed.
+        private static void TellList(Prdtl2 changed, string sentby)
+        {
             Prdtl2Message.SendMyMessage(new Prdtl2Message()
             {
                 Operation = TxMessageType.Update,
                 Trackid = changed.TrackId,
                 LocationId = changed.SourceId,
-                SentBy = "SaveTransaction Id: " + tx.Id.ToString()
+                SentBy = sentby
             });
         }
 
@@ -208,13 +213,7 @@ namespace GalleDor.InventoryLib
             }
             else
             {
-                Prdtl2Message.SendMyMessage(new Prdtl2Message()
-                {
-                    Operation = TxMessageType.Update,
-                    Trackid = from.TrackId,
-                    LocationId = from.SourceId,
-                    SentBy = "DeleteTransaction Id: " + tx.Id.ToString()
-                });
+                TellList(from, "DeleteTransaction Id: " + tx.Id.ToString());
             }
             TransactionMessage msg = new TransactionMessage() { Operation = TxMessageType.Delete, TransactionId = tx.Id };
             MessagingCenter.Send(msg, TxMessageType.Delete.Value);
