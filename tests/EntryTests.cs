@@ -117,7 +117,8 @@ namespace GalleDor.Tests
             var viewmodel = (B3__NewInventoryViewModel)page.BindingContext;
             string trackid = viewmodel.TrackId;
             TestSetup.Choose(page, "PlantLabel", "P300");
-            TestSetup.Choose(page, "ProductLabel");
+            var products = TestSetup.Choose(page, "ProductLabel").FilteredList.Select(p => p.Code).ToList();
+            Assert.Equal(new[] { "P300-1G-A", "P300-72-A" }, products.OrderBy(p => p));
             TestSetup.Choose(page, "PntLabel", "CT");
             TestSetup.Type(page, "Quantity", "25");
             TestSetup.Press(page, "Back");

@@ -52,7 +52,7 @@ namespace GalleDor.Tests
         }
 
         // Taps the chooser row of a page and picks the entry with this code (null: the first).
-        internal static void Choose(Page page, string name, string code = null)
+        internal static ChooseAStringViewModel Choose(Page page, string name, string code = null)
         {
             View view = page.FindByName<View>(name);
             HostPlatform.Run(() => ((TapGestureRecognizer)view.GestureRecognizers[0]).SendTapped(view), false);
@@ -63,6 +63,7 @@ namespace GalleDor.Tests
             }
             var chooser = (ChooseAStringViewModel)Top().BindingContext;
             TapRow(Top(), code == null ? 0 : chooser.FilteredList.FindIndex(p => p.Code == code));
+            return chooser;
         }
 
         // The entry under the label with this caption.

@@ -509,7 +509,8 @@ namespace GalleDor.InventoryLib
                         }
 
                         prod.PlantId = plt.Id;
-                        prodlist.Add(prod);
+                        if (FindProduct(prod.ServerProductId) == null)
+                            prodlist.Add(prod);
                         cnt++;
 
                         if (cancelTokenSrc.IsCancellationRequested)
