@@ -1,6 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using CpNetApi;
 using Xunit;
 
@@ -71,6 +77,61 @@ namespace GalleDor.Tests
             string text = "list^trackid^\nlist^T1^X^\n";
             var report = new ReportResult();
             Assert.Contains("Additional data", report.ParseReport(new PacketParser(new List<byte>(Encoding.Latin1.GetBytes(text)))));
+
+            // The data may end right after a row's last field.
+            report = new ReportResult();
+            Assert.Equal("", report.ParseReport(new PacketParser(new List<byte>(Encoding.Latin1.GetBytes("list^trackid^\nlist^T1^\nlist^T2^")))));
+            Assert.Equal(2, report.GetTable("list").RowCount);
+        }
+
+        [Fact]
+        public void UnconfiguredConnectionAsksForSettings()
+        {
+            ReportResult report = new CPConnection().RunReport("cl", "mob_getinventory3", "", new Dictionary<string, string>());
+            Assert.StartsWith("RunReport: Please configure settings.", report.ErrorMessage);
+        }
+
+        [Fact]
+        public void QueryArgumentsGoInAsLiterals()
+        {
+            var connection = new CPConnection();
+            connection.Initialize("127.0.0.1", CpServerFixture.Port, "cp", "worker", "secret");
+            string error = "";
+            Assert.Equal(0, connection.ReConnect(ref error));
+
+            Assert.Equal("Bob's bench", connection.Query("SELECT {0} AS `v`", "Bob's bench").FieldValues.Rows[0]["v"]);
+            Assert.Equal(0, connection.Sql("DELETE FROM `ivtrxd` WHERE `trackid` = {0}", "Bob's"));
+            Assert.Equal("", connection.ErrorMessage);
+        }
+
+        [Fact]
+        public void ReplyHeaderMayArriveInPieces()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var server = Task.Run(() =>
+            {
+                using NetworkStream stream = listener.AcceptTcpClient().GetStream();
+                var reader = new BinaryReader(stream);
+                // Server info, then login.
+                foreach (List<byte> reply in new[] { Payload((byte)32, (short)7, (byte)0), Payload(7, 1, 0) })
+                {
+                    reader.ReadBytes(reader.ReadInt32() + 1);
+                    byte[] frame = BitConverter.GetBytes(reply.Count).Append((byte)0).Concat(reply).ToArray();
+                    stream.Write(frame, 0, 2);
+                    Thread.Sleep(100);
+                    stream.Write(frame, 2, frame.Length - 2);
+                }
+            });
+            var connection = new CPConnection();
+            connection.Initialize("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port, "cp", "worker", "secret");
+            string error = "";
+
+            Assert.Equal(0, connection.ReConnect(ref error));
+            Assert.Equal("", error);
+            Assert.Equal(7, connection.ServerVersion);
+            server.Wait();
+            listener.Stop();
         }
 
         [Fact]

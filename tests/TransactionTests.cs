@@ -74,7 +74,7 @@ namespace GalleDor.Tests
         public void ChangedNotesTravelWithTheNextUpload()
         {
             Prdtl2 hosta = Repository.Prdtl2DB.FindPrdtl2("T25-0007");
-            hosta.Notes = "Moved to bench 9";
+            hosta.Notes = "Moved to bench {9}";
             Assert.Equal("", Repository.Prdtl2DB.SaveNotes(hosta));
             Transaction notes = Repository.TransactionDB.GetTransactionsForPrdtl2(hosta.Id).Single();
             Assert.True(notes.IsNotesOnly);
@@ -83,7 +83,7 @@ namespace GalleDor.Tests
 
             DataTable rows = CPGlobals.CPServer.Query("SELECT `trackid`,`notes`,`notes1` FROM `ivtrxd`").FieldValues;
             DataRow sent = rows.Rows.Cast<DataRow>().Last(r => (string)r["trackid"] == "T25-0007");
-            Assert.Equal("Moved to bench 9", sent["notes"]);
+            Assert.Equal("Moved to bench {9}", sent["notes"]);
             Assert.Equal("", sent["notes1"]);
             Assert.False(Repository.NotesDB.FindNotes("T25-0007").NotesChanged);
         }

@@ -208,7 +208,7 @@ namespace CpNetApi
 
             CP_RESULT result = new CP_RESULT("");
 
-            string queryString = string.Format(query, list);
+            string queryString = list.Length == 0 ? query : string.Format(query, Array.ConvertAll(list, SqlLiteral));
 
             Packet packet = new Packet();
 
@@ -252,7 +252,7 @@ namespace CpNetApi
 
             int sql_rows = 0;
 
-            string queryString = string.Format(query, list);
+            string queryString = list.Length == 0 ? query : string.Format(query, Array.ConvertAll(list, SqlLiteral));
 
             Packet packet = new Packet();
 
@@ -310,8 +310,7 @@ namespace CpNetApi
 
             if (tcpClient == null || NStream == null)
             {
-                if (this.Host.Length == 0 || this.Port == 0 ||
-                    this.Database.Length == 0 || this.Username.Length == 0 || this.HashedPassword.Length == 0)
+                if (!Initialized)
                 {
                     return ("ERROR: Please configure settings. They are required to download data.");
                 }
@@ -373,8 +372,7 @@ namespace CpNetApi
 
             if (tcpClient == null || NStream == null)
             {
-                if (this.Host.Length == 0 || this.Port == 0 ||
-                    this.Database.Length == 0 || this.Username.Length == 0 || this.HashedPassword.Length == 0)
+                if (!Initialized)
                 {
                     report.ErrorMessage = "RunReport: Please configure settings. They are required to download data.";
                     return (report);
@@ -463,8 +461,7 @@ namespace CpNetApi
 
             if (tcpClient == null || NStream == null)
             {
-                if (this.Host.Length == 0 || this.Port == 0 ||
-                    this.Database.Length == 0 || this.Username.Length == 0 || this.HashedPassword.Length == 0)
+                if (!Initialized)
                 {
                     process.ErrorMessage = "RunProcess: Please configure settings. They are required to download data.";
                     return (process);
@@ -586,6 +583,12 @@ namespace CpNetApi
             return (int)ErrorCodes.Success;
         }
 
+        // A format argument goes into the statement as a quoted literal, never as SQL text.
+        private static object SqlLiteral(object value)
+        {
+            return value == null ? "NULL" : "'" + Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture).Replace("\\", "\\\\").Replace("'", "''") + "'";
+        }
+
         public byte[] GenerateMD5(string str)
         {
             MD5 md5 = new MD5CryptoServiceProvider();
@@ -658,7 +661,9 @@ namespace CpNetApi
 
             tcpClient.ReceiveTimeout = _shortTimeout;
 
-            this.GetServerInfo(ref error_msg);
+            // The login's reply decides whether the connection succeeded.
+            string info_msg = "";
+            this.GetServerInfo(ref info_msg);
 
             Packet packet = new Packet();
 
@@ -841,7 +846,12 @@ namespace CpNetApi
 
             try
             {
-                req_data_length = NStream.Read(data, 0, data.Length);
+                int header_bytes;
+                req_data_length = 0;
+                while (req_data_length < data.Length && (header_bytes = NStream.Read(data, req_data_length, data.Length - req_data_length)) > 0)
+                {
+                    req_data_length += header_bytes;
+                }
             }
             catch (Exception ex)
             {
@@ -849,7 +859,7 @@ namespace CpNetApi
                 return (int)ErrorCodes.Invalid_Buffer;
             }
 
-            if (req_data_length <= 0)
+            if (req_data_length < data.Length)
             {
                 ErrorMessage = "Receive: No packet header received.";
                 result = (int)ErrorCodes.Invalid_Host;

@@ -307,8 +307,8 @@ namespace CpNetApi
 						break;
 					}
 					// After the expected fields the next field must be empty, marking the row's
-					// end; anything else means the row has too many fields.
-					if (call.get_field().Length != 0)
+					// end, or the data must end; anything else means the row has too many fields.
+					if (!string.IsNullOrEmpty(call.get_field()))
 					{
 						ErrorMessage = "ParseReport: Additional data found on the end of a row.";
 						cputilities.Log(ErrorMessage);
