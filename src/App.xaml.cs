@@ -73,8 +73,6 @@ namespace GalleDor
                 Application.Current.Resources["GiantFontSize"] = howbig;
                 howbig = (double)Application.Current.Resources["StdFontSize"] * 1.3;
                 Application.Current.Resources["StdFontSize"] = howbig;
-                howbig = (double)Application.Current.Resources["StdFontSize"] * 1.3;
-                Application.Current.Resources["StdFontSize"] = howbig;
                 howbig = (double)Application.Current.Resources["StdRowHeight"] * 1.4;
                 Application.Current.Resources["StdRowHeight"] = howbig;
                 // LgRowHeight must be stored as a short, or the unbox fails. The result is rounded

@@ -198,7 +198,7 @@ namespace GalleDor
                         // A negative id skips removal, but the view is still refreshed.
                         if (id >= 0)
                         {
-                            var victim = _items.First(x => x.Id == id);
+                            var victim = _items.FirstOrDefault(x => x.Id == id);
                             _items.Remove(victim);
                         }
               

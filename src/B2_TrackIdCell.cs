@@ -267,10 +267,8 @@ namespace GalleDor
                 CellItem = (Prdtl2Bundle)BindingContext;
 
                 #region refresh the cell
-                // The early-return key is built from AsDownloaded.Id, but the subscription key
-                // below is built from TrackId. The early return only applies when those two
-                // produce the same string.
-                if ("P" + Convert.ToString(CellItem.AsDownloaded.Id) == _subscribeto)
+                // The early-return key is built from TrackId, as the subscription key below is.
+                if ("P" + CellItem.TrackId == _subscribeto)
                 {
                     // Resubscribe is the same as subscribed
                     return;

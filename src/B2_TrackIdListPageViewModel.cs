@@ -148,16 +148,16 @@ namespace GalleDor
 				(msg) =>
 				{
 					// Update messages are ignored here because they do not add or remove rows.
-					// Only those changes require a full reload.
+					// Only those changes require a full reload, done on the main thread that shows the list.
 					if (msg != null && msg.Operation.Value != TxMessageType.Update.Value)     //we only do restfresh when a new record is added or removed from our view
-						Refresh(true);
+						Device.BeginInvokeOnMainThread(() => Refresh(true));
 				});
 			//Also need to clear everything because someone has cleared si/so
 			MessagingCenter.Subscribe<Prdtl2Message>(this, TxMessageType.ClearAll.Value,
 				(msg) =>
 				{
 					if (msg != null)
-						Refresh(true);
+						Device.BeginInvokeOnMainThread(() => Refresh(true));
 				});
 		}
 
@@ -179,6 +179,8 @@ namespace GalleDor
 			if (forcereload)
 			{
 				_prdtl2List.Clear();
+				// The selected bundle is no longer listed.
+				SelectedItem = null;
 				ObservableCollection<Prdtl2> prdtlList = new ObservableCollection<Prdtl2>(Prdtl2DB.GetPrdtl2sForLocation(_location.Id));
 				foreach (Prdtl2 prdtl in prdtlList)
 				{

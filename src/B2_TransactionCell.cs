@@ -112,6 +112,8 @@ namespace GalleDor
         protected override void OnBindingContextChanged()
         {
             base.OnBindingContextChanged();
+            // A reused cell starts from an empty grid.
+            _mygrid.Children.Clear();
 
             // The binding context is copied into CellItem, so the rest of the method reads only
             // CellItem.
@@ -310,14 +312,14 @@ namespace GalleDor
                 Label1 = MakeALabel(TextAlignment.Center);
                 Label1.FontAttributes = FontAttributes.Bold;
                 Label1.Text = s2Prdctline;
-                _mygrid.Children.Add(Label1, 0, rownum);
+                _mygrid.Children.Add(Label1, 1, rownum);
                 Grid.SetColumnSpan(Label1, 1);
 
                 Label2 = MakeALabel(TextAlignment.Start);
                 Label2.FontAttributes = FontAttributes.Bold;
                 Label2.Text = s2PltName;
-                _mygrid.Children.Add(Label2, 1, rownum);
-                Grid.SetColumnSpan(Label2, namecolumnspan);
+                _mygrid.Children.Add(Label2, 2, rownum);
+                Grid.SetColumnSpan(Label2, namecolumnspan - 1);
             }
             // The first row is always used up, even when no source product line is shown.
             rownum++;

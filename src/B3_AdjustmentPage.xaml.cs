@@ -152,7 +152,7 @@ namespace GalleDor
             NameValueList categoryList = CPGlobals.CategoryRepository.GetCategoryList();
             categoryList.Add(emptylocation);
             _chooseCategoryVM = new ChooseAStringViewModel(categoryList);
-            _chooseCategoryVM.ScreenTitle = "Choose a Locseg";
+            _chooseCategoryVM.ScreenTitle = "Choose a Category";
             _chooseCategoryPage = new ChooseAStringPage(Navigation, _chooseCategoryVM);
             _categoryTapped = new TapGestureRecognizer();
             _categoryTapped.Tapped += async (sender, e) =>

@@ -163,7 +163,7 @@ namespace GalleDor
 
             DataLayout.Children.Add(PltnmeLabel, 1, 1);
 
-            DataLayout.Children.Add(ProdDescrLabel, 2, 1);
+            DataLayout.Children.Add(ProdDescrLabel, 1, 2);
 
 
             //Set the View property so we display the contents of our layout

@@ -178,11 +178,11 @@ namespace GalleDor
                     if (sender != null)
                     {
                         int id = sender.TransactionId;
-                        // A negative id skips removal but still refreshes. First throws if no
-                        // listed item has that id.
+                        // A negative id skips removal but still refreshes; an id that is not
+                        // listed removes nothing.
                         if (id >= 0)
                         {
-                            Transaction victim = _items.First(x => x.Id == id);
+                            Transaction victim = _items.FirstOrDefault(x => x.Id == id);
                             _items.Remove(victim);
                         }
                         OnPropertyChanged(string.Empty); // cause page to update the view

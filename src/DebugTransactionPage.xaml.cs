@@ -106,7 +106,6 @@ namespace GalleDor
 				cputilities.Log("Upload: Exception thrown: " + e.Message);
 				// stop showing syncing msg
 				CPGlobals.CPServer.StopTransaction();
-				return;
 			}
 
 

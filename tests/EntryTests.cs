@@ -1,4 +1,7 @@
+using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
+using GalleDor.Host;
 using GalleDor.InventoryLib;
 using Xamarin.Forms;
 using Xunit;
@@ -112,6 +115,7 @@ namespace GalleDor.Tests
         [Fact]
         public void ANewRecordIsListedAndOpensAgain()
         {
+            TestSetup.TapRow(_list, 0);
             TestSetup.Press(_list, "New");
             var page = Assert.IsType<B3_NewPage>(TestSetup.Top());
             var viewmodel = (B3__NewInventoryViewModel)page.BindingContext;
@@ -124,12 +128,28 @@ namespace GalleDor.Tests
             TestSetup.Press(page, "Back");
 
             Assert.Same(_list, TestSetup.Top());
+            // The list was read again, and the row selected before is no longer selected.
+            Assert.Null(((B2_TrackIdListPageViewModel)_list.BindingContext).SelectedItem);
             Prdtl2Bundle row = Rows().Single(b => b.TrackId == trackid);
             Assert.Equal("25", row.NetQtyStr);
             Assert.Equal("New", Pending(trackid).TransType);
 
             Page again = Open(trackid, "Adj");
             Assert.Equal(trackid, ((B3__NewInventoryViewModel)Assert.IsType<B3_NewPage>(again).BindingContext).TrackId);
+            TestSetup.Press(again, "Back");
+
+            // An upload in the background removes the uploaded record; the list changes on the
+            // main thread only.
+            var threads = new List<Thread>();
+            ((B2_TrackIdListPageViewModel)_list.BindingContext).Prdtl2List.CollectionChanged += (s, e) => threads.Add(Thread.CurrentThread);
+            bool uploaded = false;
+            var upload = new Thread(() => uploaded = Repository.TransactionDB.UploadAllTransactions());
+            upload.Start();
+            upload.Join();
+            Assert.True(uploaded);
+            HostPlatform.Run(() => { });
+            Assert.DoesNotContain(Rows(), b => b.TrackId == trackid);
+            Assert.All(threads, t => Assert.Same(Thread.CurrentThread, t));
         }
     }
 }

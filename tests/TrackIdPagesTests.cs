@@ -126,6 +126,11 @@ namespace GalleDor.Tests
             Assert.Equal(3, Count(all));
 
             var cell = new B2_TransactionCell { BindingContext = first };
+            // A reused cell shows only its new transaction.
+            int shown = ((Grid)cell.View).Children.Count;
+            cell.BindingContext = null;
+            cell.BindingContext = first;
+            Assert.Equal(shown, ((Grid)cell.View).Children.Count);
             HostPlatform.Run(() => ((IMenuItemController)cell.ContextActions.Single(m => m.Text == "Delete")).Activate());
             Assert.Equal(2, Count(all));
 
@@ -148,7 +153,11 @@ namespace GalleDor.Tests
         public void TheDebugPagesOpenAndListTheirTables()
         {
             Loss("T25-0001", 1);
-            Assert.Equal(1, Count(Push(new DebugTransactionPage())));
+            Page debug = Push(new DebugTransactionPage());
+            Assert.Equal(1, Count(debug));
+            // A transaction kept after the page was filled is deleted without harm.
+            Repository.TransactionDB.DeleteTransaction(Loss("T25-0002", 1));
+            Assert.Equal(1, Count(debug));
             Assert.Equal(Repository.Prdtl2DB.GetAllPrdtl2s().Count, Count(Push(new DebugPrdtl2Page())));
             Assert.Equal(Repository.ProductDB.GetAllProducts().Count, Count(Push(new DebugProductsPage())));
             TestSetup.Press(TestSetup.Top(), "Back");
