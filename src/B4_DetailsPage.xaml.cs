@@ -108,12 +108,9 @@ namespace GalleDor
 
             _navigating = true;
 
-			// downloadwrapper is async void and returns at its first await, so the flag is cleared
-			// here before the download finishes. downloadtouchupBG clears it again when it is
-			// done.
+			// downloadwrapper is async void and returns at its first await; the flag stays set
+			// until downloadtouchupBG is done, or the server cannot be reached.
 			downloadwrapper();
-
-            _navigating = false;
         }
 
 		public void GoTransactions(object sender, System.EventArgs e)
@@ -151,6 +148,7 @@ namespace GalleDor
                     errmsg = "Unknown error attempting to connect to the server.";
                     Acr.UserDialogs.UserDialogs.Instance.Alert(errmsg, "Error!");
                 }
+                _navigating = false;
                 return;
             }
 
@@ -200,6 +198,8 @@ namespace GalleDor
             catch (System.Exception e)
             {
                 cputilities.Log("DownloadTransactions: Exception thrown: " + e.Message);
+                Device.BeginInvokeOnMainThread(
+                    () => Acr.UserDialogs.UserDialogs.Instance.Alert("DownloadTransactions: " + e.Message, "Error!"));
 
                 // StopTransaction is called on both the failure and the success path once
                 // StartTransaction has succeeded.

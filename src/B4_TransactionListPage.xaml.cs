@@ -97,11 +97,9 @@ namespace GalleDor
             if (!_navigating)
             {
                 _navigating = true;
-                // downloadwrapper is async void and returns at its first await. The flag is
-                // therefore reset here before the download finishes. The background worker also
-                // resets it when it completes.
+                // downloadwrapper is async void and returns at its first await. The flag stays set
+                // until the background worker completes, or the server cannot be reached.
                 downloadwrapper();
-                _navigating = false;
             }
         }
 
@@ -130,6 +128,7 @@ namespace GalleDor
                     msg = "Unknown error attempting to connect to the server.";
                     UserDialogs.Instance.Alert(msg, "Error!", null);
                 }
+                _navigating = false;
                 return;
             }
             B5_ServerTransactionPageViewModel B5vm = new B5_ServerTransactionPageViewModel(_viewmodel.FromTrackId);
@@ -175,6 +174,7 @@ namespace GalleDor
             catch (Exception ex)
             {
                 CpNetApi.cputilities.Log("DownloadTransactions: Exception thrown: " + ex.Message);
+                Device.BeginInvokeOnMainThread(() => UserDialogs.Instance.Alert("DownloadTransactions: " + ex.Message, "Error!", null));
                 // StopTransaction runs on the exception path too, because StartTransaction has
                 // already succeeded by this point.
                 CPGlobals.CPServer.StopTransaction();
@@ -240,9 +240,9 @@ namespace GalleDor
             }
             catch (Exception ex)
             {
+                // result stays false, so the error alert below is shown.
                 CpNetApi.cputilities.Log("Upload: Exception thrown: " + ex.Message);
                 CPGlobals.CPServer.StopTransaction();
-                return;
             }
 
             if (!result)

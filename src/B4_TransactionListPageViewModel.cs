@@ -154,7 +154,7 @@ namespace GalleDor
 							} else if (msg.Operation.Value == TxMessageType.Delete.Value) {
 								int removeid = msg.TransactionId;
 								if (removeid >= 0) {
-									Transaction t = _displayList.First (x => x.Id == removeid);
+									Transaction t = _displayList.FirstOrDefault (x => x.Id == removeid);
 									_displayList.Remove (t);
 								}
 							}

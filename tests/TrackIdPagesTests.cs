@@ -106,6 +106,9 @@ namespace GalleDor.Tests
         {
             Transaction kept = Loss("T25-0006", 4);
             Page list = Push(new B4_TransactionListPage("T25-0006"));
+            // A transaction kept after the list was filled is deleted without harm.
+            Repository.TransactionDB.DeleteTransaction(Loss("T25-0006", 1));
+            Assert.Equal(1, Count(list));
             Push(new B4_DetailsPage("T25-0006"));
             TestSetup.Press(TestSetup.Top(), "Back");
             Assert.Same(list, TestSetup.Top());
@@ -113,6 +116,13 @@ namespace GalleDor.Tests
 
             Repository.TransactionDB.DeleteTransaction(kept);
             Assert.Empty(Repository.TransactionDB.GetAllTransactions());
+        }
+
+        [Fact]
+        public void AServerHistoryThatCannotBeReadIsAFailure()
+        {
+            CpServerFixture.PointSettingsAtServer("wrong");
+            Assert.False(new B5_ServerTransactionPageViewModel("T25-0006").DownloadTransactions());
         }
 
         [Fact]
