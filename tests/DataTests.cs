@@ -64,6 +64,23 @@ namespace GalleDor.Tests
         }
 
         [Fact]
+        public void ChoosingAProductMovesThePlant()
+        {
+            Prdtl2 line = DownloadedLine();
+            var other = new Plant { Pltno = "P8", Pltnme = "Coleus" };
+            Repository.PlantDB.SavePlant(other);
+            var tx = new Transaction { ToPlantId = other.Id };
+
+            tx.ToProductId = line.ProductId;
+            Assert.Equal("Begonia", tx.ToPltnme);
+            // A product whose plant is not held leaves no plant.
+            var stray = new Product { ServerProductId = "X1", Pltno = "P9" };
+            Repository.ProductDB.SaveProduct(stray);
+            tx.ToProductId = stray.Id;
+            Assert.Equal("", tx.ToPltnme);
+        }
+
+        [Fact]
         public void IvtrxdFormatsTheInsertOfALoss()
         {
             var loss = new Transaction(DownloadedLine(), "Loss") { Qty = 5, ToUnsalable = 1 };

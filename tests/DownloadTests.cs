@@ -40,10 +40,16 @@ namespace GalleDor.Tests
         [Fact]
         public void DownloadStopsAtTheFirstErrorWithItsMessage()
         {
+            Assert.Equal("", Repository.DownloadAll_BG(new CancellationTokenSource()));
             CpServerFixture.PointSettingsAtServer("wrong");
             string error = Repository.DownloadAll_BG(new CancellationTokenSource());
             Assert.StartsWith("DownloadReasons", error);
             Assert.Contains("Login failed", error);
+
+            // What the earlier download brought stays.
+            Assert.Equal(5, Repository.ReasonDB.GetReasons().Count);
+            Assert.Equal(-1, Repository.CategoryDB.DownloadCategories_BG());
+            Assert.Equal("On hold", Repository.CategoryDB.FindCategory("HLD").Description);
         }
 
         [Fact]
@@ -60,15 +66,27 @@ namespace GalleDor.Tests
         [Fact]
         public void ProductsOfOnePlantArrive()
         {
-            Repository.PlantDB.DownloadPlants_BG(new CancellationTokenSource());
-            Repository.ProductDB.Clear();
-            Plant plant = Repository.PlantDB.FindPlant("P300");
+            // A row without a product code is passed over.
+            CPGlobals.CPServer.Sql("INSERT INTO `products` (`product`,`pltno`) VALUES ('','P300')");
+            try
+            {
+                Repository.PlantDB.DownloadPlants_BG(new CancellationTokenSource());
+                Repository.ProductDB.Clear();
+                Plant plant = Repository.PlantDB.FindPlant("P300");
 
-            Assert.Equal(0, Repository.ProductDB.DownloadProductsForPlant_BG(plant, new CancellationTokenSource()));
+                Assert.Equal(0, Repository.ProductDB.DownloadProductsForPlant_BG(plant, new CancellationTokenSource()));
 
-            var products = Repository.ProductDB.GetAllProducts();
-            Assert.Equal(2, products.Count);
-            Assert.All(products, p => Assert.Equal("P300", p.Pltno));
+                var products = Repository.ProductDB.GetAllProducts();
+                Assert.Equal(2, products.Count);
+                Assert.All(products, p => Assert.Equal("P300", p.Pltno));
+
+                Assert.Equal(0, Repository.ProductDB.DownloadProducts_BG(new CancellationTokenSource()));
+                Assert.Equal(8, Repository.ProductDB.GetAllProducts().Count);
+            }
+            finally
+            {
+                CPGlobals.CPServer.Sql("DELETE FROM `products` WHERE `product` = ''");
+            }
         }
 
         [Fact]

@@ -131,10 +131,6 @@ namespace GalleDor.InventoryLib
 
         public int DownloadCategories_BG()
         {
-            // Existing rows are removed before the server is queried, so any failure below leaves
-            // the table empty.
-            Clear();
-
             _lasterror = "";
 
             string strsql = $"SELECT `trxcategory`,`description` FROM `trxcategories` ORDER BY `description`";
@@ -179,6 +175,9 @@ namespace GalleDor.InventoryLib
                 return -1;
             }
 
+            // Existing rows are removed only once the server's rows are in hand, so a failure
+            // above keeps them.
+            Clear();
             try
             {
                 foreach (System.Data.DataRow _row in _listobj.FieldValues.Rows)

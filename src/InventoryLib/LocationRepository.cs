@@ -165,9 +165,6 @@ namespace GalleDor.InventoryLib
 
         public int DownloadLocations_BG()
         {
-            // As with the other tables, the old rows go before the server is asked.
-            Clear();
-
             _lasterror = "";
 
             string strsql = "SELECT `source`,`sourced`,`sourcem`,`title` FROM `locations` ORDER BY `title`";
@@ -195,6 +192,8 @@ namespace GalleDor.InventoryLib
                 return -1;
             }
 
+            // As with the other tables, the old rows go once the server's rows are in hand.
+            Clear();
             try
             {
                 foreach (DataRow _row in _listobj.FieldValues.Rows)

@@ -109,8 +109,6 @@ namespace GalleDor.InventoryLib
     
         public int DownloadLocsegs_BG()
         {
-            Clear();
-
             _lasterror = "";
 
             string strsql = "SELECT `locseg`,`name` FROM `locsegs` ORDER BY `name`";
@@ -136,6 +134,7 @@ namespace GalleDor.InventoryLib
                 return -1;
             }
 
+            Clear();
             try
             {
                 foreach (DataRow _row in _listobj.FieldValues.Rows)

@@ -213,10 +213,6 @@ namespace GalleDor.InventoryLib
         //return -9.
         public int DownloadPlants_BG(CancellationTokenSource cancelTokenSrc)
         {
-            // The table is emptied before the server is queried, so any failure or cancellation
-            // below leaves it empty rather than holding the old rows.
-            Clear(); //delete everything in the table now, so we can start fresh
-
             _lasterror = "";
 
             string qry = string.Format("SELECT `pltno`,`pltnme`,`genus` FROM `plants` WHERE `mobile_active`=1 ORDER BY `pltnme`");
@@ -275,6 +271,10 @@ namespace GalleDor.InventoryLib
                 return -2;
             }
 
+            // The table is emptied once the server's rows are in hand, so a failure or
+            // cancellation above keeps the old rows.
+            Clear(); //delete everything in the table now, so we can start fresh
+
             List<Plant> plantlist = new List<Plant>();
             // nrows counts every row visited, including those skipped for an empty pltno, and
             // starts at 1.
@@ -289,7 +289,8 @@ namespace GalleDor.InventoryLib
                     if (pid.Length > 0)
                     {
                         // When a row repeats a pltno already in the list, that Plant object is
-                        // overwritten with this row's values rather than a new one being made.
+                        // overwritten with this row's values rather than a new one being made or
+                        // listed again.
                         p = plantlist.FirstOrDefault(y => y.Pltno == pid);
                         if (p == null)
                         {
@@ -300,7 +301,8 @@ namespace GalleDor.InventoryLib
                         p.Pltnme = (string)custrow[pltnmeCol];
                         p.Genus = (string)custrow[genusCol];
 
-                        plantlist.Add(p);
+                        if (!plantlist.Contains(p))
+                            plantlist.Add(p);
                     }
                     nrows += 1;
                     //Download has been given a token that the User can cancel

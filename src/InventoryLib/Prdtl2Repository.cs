@@ -426,15 +426,6 @@ namespace GalleDor.InventoryLib
                 return -1;
             }
 
-            //First, reset this location in the database.
-            //Will remove all downloaded records for the location.
-            List<Prdtl2> llist = GetPrdtl2sForLocation(loc.Id);
-            foreach (Prdtl2 lp in llist)
-            {
-                if (lp.IsDownloadRecord)
-                    DeletePrdtl2(lp);
-            }
-
             string source = loc.Source;
 
             //run the cl::mob_getinventory3 report
@@ -490,6 +481,15 @@ namespace GalleDor.InventoryLib
                 _lasterror = "DownloadPrdtl2s: Error loading list dataset from " + scriptname + ", result is null";
                 cputilities.Log(_lasterror);
                 return -2;
+            }
+
+            //Once the report is in hand, reset this location in the database.
+            //Will remove all downloaded records for the location.
+            List<Prdtl2> llist = GetPrdtl2sForLocation(loc.Id);
+            foreach (Prdtl2 lp in llist)
+            {
+                if (lp.IsDownloadRecord)
+                    DeletePrdtl2(lp);
             }
 
             // IsLoading is raised around the parse so saves do not send per-record messages. It is
@@ -880,8 +880,8 @@ namespace GalleDor.InventoryLib
                 // Rows are parsed into memory first and written here in one transaction, so a
                 // cancel or a bad cast during parsing leaves the location's table with no new rows
                 // instead of a partial set. The downloaded records for the location were already
-                // deleted before the report ran, so a failure there leaves the location empty
-                // until the next download.
+                // deleted once the report arrived, so a failure there leaves the location empty
+                // until the next download; a failed save is rolled back.
                 BeginTransaction();
 
                 foreach (Prdtl2 lp in lplist)
@@ -902,6 +902,8 @@ namespace GalleDor.InventoryLib
             }
             catch (Exception ex)
             {
+                // A save that failed inside the transaction leaves it open: it is undone.
+                Rollback();
                 _lasterror = "DownloadPrdtl2s: Exception thrown while processing rows: " + ex.Message;
                 cputilities.Log(_lasterror);
                 return -1;

@@ -148,11 +148,6 @@ namespace GalleDor.InventoryLib
             public int DownloadProducts_BG(CancellationTokenSource cancelTokenSrc)
             {
                 // Load all products at one time
-                Repository.PlantDB.Clear();
-                // Both the plant and product stores are emptied before the server is called. A
-                // failed or cancelled download therefore leaves the device with no plants and no
-                // products.
-                Clear();
                 CpNetApi.ReportResult res = null;
                 string rptid = "";
                 Dictionary<string, string> rptparams = new Dictionary<string, string>();
@@ -249,6 +244,11 @@ namespace GalleDor.InventoryLib
                     return -2;
                 }
 
+                // Both the plant and product stores are emptied once the report is in hand. A
+                // failed download before this point leaves them as they were.
+                Repository.PlantDB.Clear();
+                Clear();
+
                 Product prod = null;
                 List<Product> prodlist = new List<Product>();
                 // Plants already saved are loaded once and then extended in memory. This way each
@@ -260,9 +260,7 @@ namespace GalleDor.InventoryLib
                 {
                     foreach (DataRow aRow in rtable.FieldValues.Rows)
                     {
-                        // A blank product code skips the field copy, but prod still holds the
-                        // previous row. That row is then added to the list again. On the very
-                        // first row, prod is still null and the next line throws.
+                        // A row with a blank product code is skipped.
                         string prodval = (string)aRow[prodcol];
                         if (prodval.Length > 0)
                         {
@@ -278,6 +276,8 @@ namespace GalleDor.InventoryLib
                             prod.Type = (string)aRow[typecol];
                             prod.Grade = (string)aRow[gradecol];
                         }
+                        else
+                            continue;
 
                         // Add a plant (if not already in the plant database)
                         Plant plant = plantlist.Find(x => x.Pltno == prod.Pltno);
@@ -294,12 +294,18 @@ namespace GalleDor.InventoryLib
                         // plant.Id is valid here only because SavePlant has already stored the new
                         // plant.
                         prod.PlantId = plant.Id;
-                        prodlist.Add(prod);
+                        // A product code repeated by the server is listed once.
+                        if (!prodlist.Contains(prod))
+                            prodlist.Add(prod);
 
                         // Cancelling inside the loop returns before InsertAll. In that case the
                         // product store stays empty, but plants saved so far are kept.
                         if (cancelTokenSrc.IsCancellationRequested)
+                        {
+                            _lasterror = "DownloadProducts: Operation cancelled by user.";
+                            CpNetApi.cputilities.Log(LastError);
                             return -9;
+                        }
                     }
                     if (prodlist.Count > 0)
                     {
@@ -495,6 +501,8 @@ namespace GalleDor.InventoryLib
                             prod.Type = (string)aRow[typecol];
                             prod.Grade = (string)aRow[gradecol];
                         }
+                        else
+                            continue;
 
                         // Add a plant (if not already in the plant database)
                         Plant plt = plantlist.Find(x => x.Pltno == prod.Pltno);
@@ -509,7 +517,7 @@ namespace GalleDor.InventoryLib
                         }
 
                         prod.PlantId = plt.Id;
-                        if (FindProduct(prod.ServerProductId) == null)
+                        if (FindProduct(prod.ServerProductId) == null && !prodlist.Contains(prod))
                             prodlist.Add(prod);
                         cnt++;
 

@@ -103,12 +103,11 @@ namespace GalleDor.InventoryLib
 
         /// <summary>
         /// Clears the table and reloads only the types with mobile_active=1. It returns 0 on
-        /// success and -1 on any failure. An empty server result also counts as failure, and by
-        /// then the local table has already been cleared.
+        /// success and -1 on any failure. An empty server result also counts as failure, and
+        /// leaves the local table as it was.
         /// </summary>
         public int DownloadProductionTypes_BG()
         {
-            Clear();
             _lasterror = "";
             string qsql = string.Format("SELECT `productiontype`,`description` FROM `productiontypes` WHERE `mobile_active`=1 ORDER BY `description`");
             CpNetApi.CP_RESULT rtable = CPGlobals.CPServer.Query(qsql);
@@ -142,6 +141,7 @@ namespace GalleDor.InventoryLib
                 CpNetApi.cputilities.Log(LastError);
                 return -1;
             }
+            Clear();
             try
             {
                 foreach (DataRow aRow in rtable.FieldValues.Rows)

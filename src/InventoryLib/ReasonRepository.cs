@@ -104,9 +104,6 @@ namespace GalleDor.InventoryLib
 
         public int DownloadReasons_BG()
         {
-            // The table is cleared before the query runs. If the query fails or returns no rows,
-            // the device is left with no reasons.
-            Clear();
             _lasterror = "";
             string qsql = string.Format("SELECT `reason`,`name` FROM `ireasons` ORDER BY `name`");
             CpNetApi.CP_RESULT rtable = CPGlobals.CPServer.Query(qsql);
@@ -140,6 +137,9 @@ namespace GalleDor.InventoryLib
                 CpNetApi.cputilities.Log(LastError);
                 return -1;
             }
+            // The table is cleared only once the query has returned its rows. If the query fails
+            // or returns no rows, the device keeps its reasons.
+            Clear();
             try
             {
                 foreach (DataRow aRow in rtable.FieldValues.Rows)

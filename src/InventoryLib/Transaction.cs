@@ -259,12 +259,13 @@ namespace GalleDor.InventoryLib
                     // Change plant in the hand-held automatically
                     if ((this._toproduct != null) && !string.IsNullOrEmpty(this._toproduct.Pltno))
                     {
-                        // Writes the plant field directly instead of going through ToPlantId, then
+                        // Writes the plant fields directly instead of going through ToPlantId, then
                         // raises the three plant notifications here. Selecting a product therefore
-                        // moves the plant to that product's plant. If ToPlantId is assigned after
-                        // ToProductId, the later plant wins; if it is assigned before, this line
-                        // overwrites it.
-                        this._toplantid = CPGlobals.PlantRepository.FindPlant(this._toproduct.Pltno).Id;
+                        // moves the plant to that product's plant, or to none when that plant is
+                        // not held. If ToPlantId is assigned after ToProductId, the later plant
+                        // wins; if it is assigned before, these lines overwrite it.
+                        this._toplant = CPGlobals.PlantRepository.FindPlant(this._toproduct.Pltno);
+                        this._toplantid = this._toplant?.Id ?? -1;
                         OnPropertyChanged("ToPlantId");
                         OnPropertyChanged("ToPltno");
                         OnPropertyChanged("ToPltnme");
