@@ -586,7 +586,7 @@ namespace CpNetApi
         // A format argument goes into the statement as a quoted literal, never as SQL text.
         private static object SqlLiteral(object value)
         {
-            return value == null ? "NULL" : "'" + Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture).Replace("\\", "\\\\").Replace("'", "''") + "'";
+            return value == null ? "NULL" : "'" + GalleDor.InventoryLib.Ivtrxd.SqlEscape(Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture)) + "'";
         }
 
         public byte[] GenerateMD5(string str)

@@ -26,7 +26,7 @@ namespace GalleDor.InventoryLib
         /// literal. Null and empty input come back unchanged, so a null value concatenates as an
         /// empty literal ''.
         /// </summary>
-        private static string SqlEscape(string value)
+        internal static string SqlEscape(string value)
         {
             if (string.IsNullOrEmpty(value))
             {
