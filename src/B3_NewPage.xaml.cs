@@ -188,7 +188,7 @@ namespace GalleDor
 
 
             //Choose Productions Type
-            NameValueList list2 = ProductionTypeDB.GetProdutionTypeList();
+            NameValueList list2 = ProductionTypeDB.GetProductionTypeList();
             list2.Add(_none);
             _choosePntVM = new ChooseAStringViewModel(list2);
             _choosePntVM.ScreenTitle = "Choose a Production Type";

@@ -97,7 +97,7 @@ namespace CpNetApi
             HashedPassword[0] = 0;
         }
 
-        public int TestP(ref string error_msg)
+        public int TestConnection(ref string error_msg)
         {
             if (tcpClient == null || NStream == null)
             {

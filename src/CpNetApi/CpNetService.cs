@@ -41,7 +41,7 @@ namespace CpNetApi
                     _initialized = true;
                 }
                 string error = "";
-                int result = _connection.TestP(ref error);
+                int result = _connection.TestConnection(ref error);
                 _lasterror = error;
                 if (result != (int)ErrorCodes.Success)
                 {

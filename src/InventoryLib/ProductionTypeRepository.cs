@@ -26,7 +26,7 @@ namespace GalleDor.InventoryLib
         /// <summary>
         /// Builds a code/display list that maps Pnt to Description, in stored row order.
         /// </summary>
-        public NameValueList GetProdutionTypeList()
+        public NameValueList GetProductionTypeList()
         {
             NameValueList nvlist = new NameValueList();
             List<ProductionType> reclist = GetElements<ProductionType>();
