@@ -529,13 +529,13 @@ namespace CpNetApi
 
             Packet packet = new Packet();
             packet.add_string(key);
-            byte[] sql_buffer = new byte[1];
-            sql_buffer[0] = Convert.ToByte(true);
-            packet.add_bytes(sql_buffer);
+            byte[] flag_buffer = new byte[1];
+            flag_buffer[0] = Convert.ToByte(true);
+            packet.add_bytes(flag_buffer);
 
-            List<byte> res_buffer = packet.MakePacket((int)PacketId.GetFileSeqInfo, false);
+            List<byte> buffer = packet.MakePacket((int)PacketId.GetFileSeqInfo, false);
 
-            int status = this.Send(res_buffer);
+            int status = this.Send(buffer);
 
             if (status != (int)ErrorCodes.Success)
             {
@@ -834,23 +834,23 @@ namespace CpNetApi
 
             buffer.Clear();
 
-            byte[] data = new byte[5];
+            byte[] header = new byte[5];
 
             ErrorMessage = string.Empty;
 
             int result = (int)ErrorCodes.Success;
 
-            int req_data_length;
+            int header_bytes_read;
 
-            req_data_length = -1;
+            header_bytes_read = -1;
 
             try
             {
                 int header_bytes;
-                req_data_length = 0;
-                while (req_data_length < data.Length && (header_bytes = NStream.Read(data, req_data_length, data.Length - req_data_length)) > 0)
+                header_bytes_read = 0;
+                while (header_bytes_read < header.Length && (header_bytes = NStream.Read(header, header_bytes_read, header.Length - header_bytes_read)) > 0)
                 {
-                    req_data_length += header_bytes;
+                    header_bytes_read += header_bytes;
                 }
             }
             catch (Exception ex)
@@ -859,7 +859,7 @@ namespace CpNetApi
                 return (int)ErrorCodes.Invalid_Buffer;
             }
 
-            if (req_data_length < data.Length)
+            if (header_bytes_read < header.Length)
             {
                 ErrorMessage = "Receive: No packet header received.";
                 result = (int)ErrorCodes.Invalid_Host;
@@ -870,14 +870,14 @@ namespace CpNetApi
 
             try
             {
-                CPbufferLength = BitConverter.ToInt32(data, 0);
+                CPbufferLength = BitConverter.ToInt32(header, 0);
             }
             catch
             {
 
             }
 
-            byte status = data[(int)PacketHeader.STATUS];
+            byte status = header[(int)PacketHeader.STATUS];
 
             bool compress = (status & (int)CP_Header_Status_Flags.COMPRESSED_DATA_HEADER) != 0;
 
@@ -885,41 +885,41 @@ namespace CpNetApi
 
             if (CPbufferLength > 0)
             {
-                byte[] data2 = null;
+                byte[] payload = null;
 
                 try
                 {
-                    data2 = new byte[CPbufferLength];
+                    payload = new byte[CPbufferLength];
                 }
                 catch (Exception ex)
                 {
                     ErrorMessage = "Receive: Exception thrown when allocating data buffer. Unable to load received data: " + ex.Message;
                     return (int)ErrorCodes.Invalid_Buffer;
                 }
-                int bytes_read_this_time = -1;
+                int payload_bytes_read = -1;
 
                 try
                 {
-                    bytes_read_this_time = NStream.Read(data2, 0, CPbufferLength);
+                    payload_bytes_read = NStream.Read(payload, 0, CPbufferLength);
                 }
                 catch (Exception ex)
                 {
                     ErrorMessage = "Receive: Exception thrown reading data: " + ex.Message;
                     return (int)ErrorCodes.Invalid_Buffer;
                 }
-                int req_data = CPbufferLength - bytes_read_this_time;
+                int req_data = CPbufferLength - payload_bytes_read;
                 try
                 {
                     while (req_data > 0)
                     {
-                        int additional_bytes = NStream.Read(data2, bytes_read_this_time, req_data);
+                        int additional_bytes = NStream.Read(payload, payload_bytes_read, req_data);
 
                         if (additional_bytes == 0)
                         {
                             break;
                         }
-                        bytes_read_this_time += additional_bytes;
-                        req_data = CPbufferLength - bytes_read_this_time;
+                        payload_bytes_read += additional_bytes;
+                        req_data = CPbufferLength - payload_bytes_read;
                     }
                 }
                 catch(Exception ex)
@@ -928,30 +928,30 @@ namespace CpNetApi
                     return (int)ErrorCodes.Invalid_Buffer;
                 }
 
-                if (bytes_read_this_time != CPbufferLength)
+                if (payload_bytes_read != CPbufferLength)
                 {
-                    ErrorMessage = "Receive: Expected: " + Convert.ToString(CPbufferLength) + " bytes, received: " + Convert.ToString(bytes_read_this_time);
+                    ErrorMessage = "Receive: Expected: " + Convert.ToString(CPbufferLength) + " bytes, received: " + Convert.ToString(payload_bytes_read);
                     result = (int)ErrorCodes.Data_Not_Sent;
                     return (result);
                 }
 
                 if (compress)
                 {
-                    int uncompressed_size = BitConverter.ToInt32(data2, 0);
+                    int uncompressed_size = BitConverter.ToInt32(payload, 0);
 
                     int compressedDataSizeToRead = CPbufferLength - 4;  //Reduce by the count for another int, holds the uncompressed data size.
 
                     byte[] compressedData = new byte[compressedDataSizeToRead]; //Hold just the compressed data.
 
-                    Array.ConstrainedCopy(data2, 4, compressedData, 0, compressedDataSizeToRead);   //Copy from data2, 4 bytes in, compressedDataSizeToRead, into compressedData. Skips the original uncompressed count.
+                    Array.ConstrainedCopy(payload, 4, compressedData, 0, compressedDataSizeToRead);   //Copy from payload, 4 bytes in, compressedDataSizeToRead, into compressedData. Skips the original uncompressed count.
 
-                    Array.Resize(ref data2, (int)uncompressed_size);
+                    Array.Resize(ref payload, (int)uncompressed_size);
 
                     try
                     {
-                        data2 = Ionic.Zlib.ZlibStream.UncompressBuffer(compressedData);
+                        payload = Ionic.Zlib.ZlibStream.UncompressBuffer(compressedData);
 
-                        buffer.InsertRange(0, data2);
+                        buffer.InsertRange(0, payload);
 
                     }
                     catch (Exception ex)
@@ -962,7 +962,7 @@ namespace CpNetApi
               }
                 else
                 {
-                    buffer.InsertRange(0, data2);
+                    buffer.InsertRange(0, payload);
                 }
 
                 if (secured)

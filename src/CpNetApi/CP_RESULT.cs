@@ -67,7 +67,7 @@ namespace CpNetApi
 		/// Returns ErrorMessage, which stays empty on success; callers should test its length
 		/// rather than expect an exception.
 		/// </summary>
-		public string ParseQuery(PacketParser call)
+		public string ParseQuery(PacketParser parser)
 		{
 			ArrayList arList;
 			FieldInfo fldinfo;
@@ -81,7 +81,7 @@ namespace CpNetApi
 			{
 				// The first byte is a format version; only version 1 is understood, and anything
 				// else is rejected below.
-				version = Convert.ToInt16(call.get_char());
+				version = Convert.ToInt16(parser.get_char());
 			}
 			catch (Exception ex)
 			{
@@ -94,15 +94,15 @@ namespace CpNetApi
 				FieldCount = 0;
 				try
 				{
-					int use_columns = Convert.ToInt16(call.get_char());
+					int use_columns = Convert.ToInt16(parser.get_char());
 					// When the flag is not 1, only a row count is read and no columns or rows are
 					// built.
 					if (use_columns == 1)		// Use columns, otherwise header columns
 					{
 						// Header order is fixed: field count, row count, then every size, then
 						// every type byte, then every name, then values row by row.
-						FieldCount = call.get_short();
-						RowCount = call.get_int();
+						FieldCount = parser.get_short();
+						RowCount = parser.get_int();
 
 						fsize = new short[FieldCount];
 						ftype = new short[FieldCount];
@@ -112,15 +112,15 @@ namespace CpNetApi
 
 						for (int x = 0; x < FieldCount; x++)
 						{
-							fsize[x] = call.get_short();
+							fsize[x] = parser.get_short();
 						}
 						for (int x = 0; x < FieldCount; x++)
 						{
-							ftype[x] = Convert.ToInt16(call.get_byte());
+							ftype[x] = Convert.ToInt16(parser.get_byte());
 						}
 						for (int x = 0; x < FieldCount; x++)
 						{
-							FieldNames[x] = call.get_string();
+							FieldNames[x] = parser.get_string();
 						}
 
 						arList = new ArrayList();
@@ -174,7 +174,7 @@ namespace CpNetApi
 							string str = "Row: ";
 							for (int x = 0; x < FieldCount; x++)
 							{
-								string val = call.get_string();
+								string val = parser.get_string();
 								// A null value means the packet ran out; the inner loop stops and
 								// the row loop breaks after adding the partial row.
 								if (val == null)
@@ -214,7 +214,7 @@ namespace CpNetApi
 					}
 					else
 					{
-						RowCount = call.get_int();
+						RowCount = parser.get_int();
 					}
 				}
 				catch (Exception ex)

@@ -23,9 +23,9 @@ namespace CpNetApi
 		/// Reads the exit status, then stdout, then stderr in that order; -1 is returned on a null
 		/// packet or a read failure.
 		/// </summary>
-		public int GetProcessResult(PacketParser pkt)
+		public int GetProcessResult(PacketParser parser)
 		{
-			if (pkt == null)
+			if (parser == null)
 			{
 				_status = -1;
 				_lasterror = "GetProcessResult: PacketParser is null.";
@@ -34,9 +34,9 @@ namespace CpNetApi
 			}
 			try
 			{
-				_status = pkt.get_int();
-				_stdout = pkt.get_string();
-				_stderr = pkt.get_string();
+				_status = parser.get_int();
+				_stdout = parser.get_string();
+				_stderr = parser.get_string();
 			}
 			catch (Exception ex)
 			{

@@ -37,7 +37,7 @@ namespace CpNetApi
 		/// Reads all header lines first, then data lines that each start with the table name;
 		/// returns ErrorMessage, empty on success.
 		/// </summary>
-		public string ParseReport(PacketParser call)
+		public string ParseReport(PacketParser parser)
 		{
 			ErrorMessage = String.Empty;
 
@@ -46,8 +46,8 @@ namespace CpNetApi
 
 			try
 			{
-				call.cleanup_carriagereturns();
-				headerline = call.get_headerline();
+				parser.cleanup_carriagereturns();
+				headerline = parser.get_headerline();
 				if (headerline.Length == 0)
 				{
 					ErrorMessage = "ParseReport: Error! No header returned.";
@@ -112,7 +112,7 @@ namespace CpNetApi
 						// A table name already seen means the headers have ended and this line is
 						// data; it is pushed back, plus its terminator, so the row loop can read
 						// it again.
-						call.BackUp(headerline.Length + 1);
+						parser.BackUp(headerline.Length + 1);
 						break;
 					}
 					ArrayList arList = new ArrayList();
@@ -215,7 +215,7 @@ namespace CpNetApi
 						rslt.FieldNames[col] = fieldInfo.fieldname;
 						col++;
 					}
-					headerline = call.get_headerline();
+					headerline = parser.get_headerline();
 				}
 			}
 			catch (Exception e)
@@ -226,9 +226,9 @@ namespace CpNetApi
 			}
 			try
 			{
-				while (!call.Eof())
+				while (!parser.Eof())
 				{
-					string tableName = call.get_field();
+					string tableName = parser.get_field();
 					if (tableName == null)
 					{
 						break;
@@ -248,11 +248,11 @@ namespace CpNetApi
 					string str = "Row: ";
 					for (int x = 0; x < rslt.FieldCount; x++)
 					{
-						if (call.Eof())
+						if (parser.Eof())
 						{
 							break;
 						}
-						string val = call.get_field();
+						string val = parser.get_field();
 						if (val == null)
 						{
 							ErrorMessage = "ParseReport: Unexpected end of file found while loading rows.";
@@ -308,7 +308,7 @@ namespace CpNetApi
 					}
 					// After the expected fields the next field must be empty, marking the row's
 					// end, or the data must end; anything else means the row has too many fields.
-					if (!string.IsNullOrEmpty(call.get_field()))
+					if (!string.IsNullOrEmpty(parser.get_field()))
 					{
 						ErrorMessage = "ParseReport: Additional data found on the end of a row.";
 						cputilities.Log(ErrorMessage);
