@@ -184,11 +184,9 @@ namespace CpNetApi
                 {
                     try
                     {
-                        char data = parser.get_char();
+                        ProtocolVersion = Convert.ToInt16(parser.get_char());
 
-                        ProtocolVersion = Convert.ToInt16(data);
-
-                        ServerVersion = Convert.ToInt16(parser.get_short());
+                        ServerVersion = parser.get_short();
 
                         SSLRequired = parser.get_bool();
                     }
@@ -330,8 +328,7 @@ namespace CpNetApi
             packet.add_string(script);
             packet.add_string(parameters);
             packet.add_int(1); //Report format.
-            short key_count = Convert.ToInt16(parms.Count);
-            packet.add_short(key_count);
+            packet.add_short(Convert.ToInt16(parms.Count));
             packet.add_short(0);
 
             foreach (KeyValuePair<string, string> entry in parms)
@@ -357,8 +354,7 @@ namespace CpNetApi
 
             if (status != (int)ErrorCodes.Success)
             {
-                error_msg = "ERROR: " + parser.ParseError();
-                return (error_msg);
+                return "ERROR: " + parser.ParseError();
             }
 
             return parser.get_string();
@@ -395,8 +391,7 @@ namespace CpNetApi
             packet.add_string(script);
             packet.add_string(parameters);
             packet.add_int(1); //Report format.
-            short key_count = Convert.ToInt16(parms.Count);
-            packet.add_short(key_count);
+            packet.add_short(Convert.ToInt16(parms.Count));
             packet.add_short(0);
 
             foreach (KeyValuePair<string, string> entry in parms)
@@ -593,8 +588,7 @@ namespace CpNetApi
         {
             MD5 md5 = new MD5CryptoServiceProvider();
             //compute hash from the bytes of text  
-            string pass = str;
-            byte[] encodedPass = System.Text.Encoding.ASCII.GetBytes(pass);
+            byte[] encodedPass = System.Text.Encoding.ASCII.GetBytes(str);
             encodedPass = md5.ComputeHash(encodedPass);
             return (encodedPass);
         }
@@ -674,7 +668,7 @@ namespace CpNetApi
             packet.add_string(Database);
             packet.add_string(Program);
             byte[] data = new byte[1];
-            data[0] = Convert.ToByte(2); // A standard Login.
+            data[0] = 2; // A standard Login.
             packet.add_bytes(data);
             data[0] = Compression;
             packet.add_bytes(data);
@@ -945,7 +939,7 @@ namespace CpNetApi
 
                     Array.ConstrainedCopy(payload, 4, compressedData, 0, compressedDataSizeToRead);   //Copy from payload, 4 bytes in, compressedDataSizeToRead, into compressedData. Skips the original uncompressed count.
 
-                    Array.Resize(ref payload, (int)uncompressed_size);
+                    Array.Resize(ref payload, uncompressed_size);
 
                     try
                     {

@@ -116,7 +116,7 @@ namespace CpNetApi
 						}
 						for (int x = 0; x < FieldCount; x++)
 						{
-							ftype[x] = Convert.ToInt16(parser.get_byte());
+							ftype[x] = parser.get_byte();
 						}
 						for (int x = 0; x < FieldCount; x++)
 						{
@@ -171,7 +171,6 @@ namespace CpNetApi
 						{
 							rows[x1] = new string[FieldCount];
 							DataRow row = FieldValues.NewRow();
-							string str = "Row: ";
 							for (int x = 0; x < FieldCount; x++)
 							{
 								string val = parser.get_string();
@@ -203,7 +202,6 @@ namespace CpNetApi
 								{
 									cputilities.Log("ParseQuery: Exception thrown while parsing(2): " + argEx.Message);
 								}
-								str += tableFieldName + "=" + val + "    ";
 							}
 							FieldValues.Rows.Add(row);
 							if (ErrorMessage.Length > 0)

@@ -245,7 +245,6 @@ namespace CpNetApi
 						break;
 					}
 					DataRow row = rslt.FieldValues.NewRow();
-					string str = "Row: ";
 					for (int x = 0; x < rslt.FieldCount; x++)
 					{
 						if (parser.Eof())
@@ -300,7 +299,6 @@ namespace CpNetApi
 							cputilities.Log(ErrorMessage);
 							break;
 						}
-						str = str + columnName + "=" + val + "    ";
 					}
 					if (ErrorMessage.Length > 0)
 					{
