@@ -147,7 +147,7 @@ namespace CpNetApi
 
             if (ServerVersion > 0)
             {
-                return 0;
+                return (int)ErrorCodes.Success;
             }
 
             Packet packet = new Packet();

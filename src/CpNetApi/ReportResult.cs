@@ -52,7 +52,7 @@ namespace CpNetApi
 				{
 					ErrorMessage = "ParseReport: Error! No header returned.";
 					cputilities.Log(ErrorMessage);
-					return "ParseReport: Error! No header returned.";
+					return ErrorMessage;
 				}
 			}
 			catch (Exception ex)
