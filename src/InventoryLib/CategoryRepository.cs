@@ -32,14 +32,14 @@ namespace GalleDor.InventoryLib
         /// Returns the placeholder with Id -2 when no row matches, never null; compare with
         /// GetCategoryId, which returns -1 instead.
         /// </summary>
-        public Category FindCategory(string serverprodid)
+        public Category FindCategory(string servercategoryid)
         {
             Category cat = null;
             lock (locker)
             {
                 // If duplicate server codes exist, only the first row the query yields is
                 // returned.
-                cat = (from y in Table<Category>() where y.ServerCategoryId == serverprodid select y).FirstOrDefault();
+                cat = (from y in Table<Category>() where y.ServerCategoryId == servercategoryid select y).FirstOrDefault();
             }
             if (cat == null)
             {
@@ -48,12 +48,12 @@ namespace GalleDor.InventoryLib
             return cat;
         }
 
-        public Category GetCategory(int prodid)
+        public Category GetCategory(int id)
         {
             Category cat = null;
             lock (locker)
             {
-                cat = (from y in Table<Category>() where y.Id == prodid select y).FirstOrDefault();
+                cat = (from y in Table<Category>() where y.Id == id select y).FirstOrDefault();
             }
             if (cat == null)
             {
@@ -103,11 +103,11 @@ namespace GalleDor.InventoryLib
             Execute("update sqlite_sequence set seq = 0 where name = 'Category';");
         }
 
-        public int GetCategoryId(string name)
+        public int GetCategoryId(string servercategoryid)
         {
             lock (locker)
             {
-                Category cat = Table<Category>().FirstOrDefault(x => x.ServerCategoryId == name);
+                Category cat = Table<Category>().FirstOrDefault(x => x.ServerCategoryId == servercategoryid);
                 if (cat == null)
                 {
                     return -1;
@@ -182,13 +182,13 @@ namespace GalleDor.InventoryLib
             {
                 foreach (System.Data.DataRow _row in _listobj.FieldValues.Rows)
                 {
-                    string sacctname = (string)_row[_idxserverId];
+                    string servercategoryid = (string)_row[_idxserverId];
                     // Rows with an empty server code are skipped. A DBNull value fails the string
                     // cast and lands in the catch block.
-                    if (sacctname.Length > 0)
+                    if (servercategoryid.Length > 0)
                     {
                         Category _cat = new Category();
-                        _cat.ServerCategoryId = sacctname;
+                        _cat.ServerCategoryId = servercategoryid;
                         _cat.Description = (string)_row[_idxDescription];
                         SaveElement<Category>(_cat);
                     }

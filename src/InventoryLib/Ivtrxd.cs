@@ -228,15 +228,15 @@ namespace GalleDor.InventoryLib
                 // which can differ from the product chosen above for New.
                 if (fromPrdtl.ProductId >= 0)
                 {
-                    Product _product = Repository.ProductDB.GetProduct(fromPrdtl.ProductId);
-                    if (_product != null)
+                    Product fromProduct = Repository.ProductDB.GetProduct(fromPrdtl.ProductId);
+                    if (fromProduct != null)
                     {
                         fields += ",`fromsize`";
-                        values += ",'" + SqlEscape(_product.Size) + "'";
+                        values += ",'" + SqlEscape(fromProduct.Size) + "'";
                         fields += ",`fromtype`";
-                        values += ",'" + SqlEscape(_product.Type) + "'";
+                        values += ",'" + SqlEscape(fromProduct.Type) + "'";
                         fields += ",`fromgrade`";
-                        values += ",'" + SqlEscape(_product.Grade) + "'";
+                        values += ",'" + SqlEscape(fromProduct.Grade) + "'";
                     }
                 }
                 fields += ",`fromqty`";

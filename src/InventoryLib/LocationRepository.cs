@@ -123,14 +123,13 @@ namespace GalleDor.InventoryLib
             }
         }
         /// <summary>
-        /// Despite the parameter name, this matches on Source, not Title. It returns -1 when
-        /// nothing matches.
+        /// Matches on Source, not Title. It returns -1 when nothing matches.
         /// </summary>
-        public int GetLocationId(string locname)
+        public int GetLocationId(string source)
         {
             lock (locker)
             {
-                var i = Table<Location>().FirstOrDefault(x => x.Source == locname);
+                var i = Table<Location>().FirstOrDefault(x => x.Source == source);
                 if (i == null)
                 {
                     return -1;

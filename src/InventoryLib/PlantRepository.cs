@@ -60,11 +60,11 @@ namespace GalleDor.InventoryLib
             }
         }
 
-        public Plant GetPlant(int pid)
+        public Plant GetPlant(int id)
         {
             lock(locker)
             {
-                return Table<Plant>().Where(x => x.Id == pid).FirstOrDefault();
+                return Table<Plant>().Where(x => x.Id == id).FirstOrDefault();
             }
         }
 
@@ -89,27 +89,27 @@ namespace GalleDor.InventoryLib
             // The caller's collection is emptied first, so it always ends up holding exactly the
             // table's rows, sorted.
             pltlist.Clear();
-            List<Plant> alist = GetElements<Plant>();
+            List<Plant> plants = GetElements<Plant>();
 
             //sort the list by Plant name using a Comparison<T> that returns
             //the name of the Plant in the list
-            alist.Sort(new Comparison<Plant>((x, y) => String.Compare(x.Pltnme, y.Pltnme, StringComparison.Ordinal)));
+            plants.Sort(new Comparison<Plant>((x, y) => String.Compare(x.Pltnme, y.Pltnme, StringComparison.Ordinal)));
 
-            foreach (Plant d in alist)
-                pltlist.Add(d);
+            foreach (Plant plant in plants)
+                pltlist.Add(plant);
 
             return;
         }
 
         public List<Plant> GetAllPlants()
         {
-            List<Plant> alist = GetElements<Plant>();
+            List<Plant> plants = GetElements<Plant>();
 
             //sort the list by Plant name using a Comparison<T> that returns
             //the name of the Plant in the list
-            alist.Sort(new Comparison<Plant>((x, y) => String.Compare(x.Pltnme, y.Pltnme, StringComparison.Ordinal)));
+            plants.Sort(new Comparison<Plant>((x, y) => String.Compare(x.Pltnme, y.Pltnme, StringComparison.Ordinal)));
 
-            return alist;
+            return plants;
         }
 
         public List<string> GetAllPlantNames()
@@ -158,11 +158,11 @@ namespace GalleDor.InventoryLib
         {
             lock (locker)
             {
-                List<Plant> belts = Repository.PlantDB.GetAllPlants();
+                List<Plant> plants = Repository.PlantDB.GetAllPlants();
                 if (!String.IsNullOrEmpty(genus))
                 {
                     List<Plant> filtered = new List<Plant>();
-                    foreach (Plant plt in belts)
+                    foreach (Plant plt in plants)
                     {
                         if (plt.Genus.Contains(genus, StringComparison.CurrentCultureIgnoreCase))
                         {
@@ -172,9 +172,9 @@ namespace GalleDor.InventoryLib
 
                     // The filtered result is ordered by genus, not by name. The unfiltered result
                     // stays in name order.
-                    belts = filtered.OrderBy<Plant, string>(x => x.Genus).ToList<Plant>();
+                    plants = filtered.OrderBy<Plant, string>(x => x.Genus).ToList<Plant>();
                 }
-                return belts;
+                return plants;
             }
         }
 
@@ -186,24 +186,24 @@ namespace GalleDor.InventoryLib
         {
             lock (locker)
             {
-                List<string> belts = null;
+                List<string> names = null;
                 // With no genus this returns the names of all plants, ordered by name and not by
                 // genus.
                 if (String.IsNullOrEmpty(genus))
                 {
-                    belts = GetAllPlantNames();
+                    names = GetAllPlantNames();
                 }
                 else
                 {
-                    belts = new List<string>();
+                    names = new List<string>();
                     //we need the names of all Plants whose genus matches the current genus
-                    List<Plant> blts = Table<Plant>().Where(i => i.Genus.Contains(genus, StringComparison.CurrentCultureIgnoreCase)).ToList();
-                    foreach (Plant plt in blts.OrderBy<Plant, string>(x => x.Genus).ToList<Plant>())
+                    List<Plant> plants = Table<Plant>().Where(i => i.Genus.Contains(genus, StringComparison.CurrentCultureIgnoreCase)).ToList();
+                    foreach (Plant plt in plants.OrderBy<Plant, string>(x => x.Genus).ToList<Plant>())
                     {
-                        belts.Add(plt.Pltnme);
+                        names.Add(plt.Pltnme);
                     }
                 }
-                return belts;
+                return names;
             }
         }
 
@@ -282,24 +282,24 @@ namespace GalleDor.InventoryLib
             Plant p = null;
             try
             {
-                foreach (DataRow custrow in rslt.FieldValues.Rows)
+                foreach (DataRow row in rslt.FieldValues.Rows)
                 {
                     // A row whose pltno is empty is skipped. Its name and genus are never read.
-                    string pid = (string)custrow[pltnoCol];
-                    if (pid.Length > 0)
+                    string pltno = (string)row[pltnoCol];
+                    if (pltno.Length > 0)
                     {
                         // When a row repeats a pltno already in the list, that Plant object is
                         // overwritten with this row's values rather than a new one being made or
                         // listed again.
-                        p = plantlist.FirstOrDefault(y => y.Pltno == pid);
+                        p = plantlist.FirstOrDefault(y => y.Pltno == pltno);
                         if (p == null)
                         {
                             p = new Plant();
                         }
 
-                        p.Pltno = (string)custrow[pltnoCol];
-                        p.Pltnme = (string)custrow[pltnmeCol];
-                        p.Genus = (string)custrow[genusCol];
+                        p.Pltno = (string)row[pltnoCol];
+                        p.Pltnme = (string)row[pltnmeCol];
+                        p.Genus = (string)row[genusCol];
 
                         if (!plantlist.Contains(p))
                             plantlist.Add(p);
@@ -328,9 +328,9 @@ namespace GalleDor.InventoryLib
 
                 }
             }
-            catch (Exception Ex)
+            catch (Exception ex)
             {
-                _lasterror = ("DownloadPlants: Exception thrown while processing rows: " + Ex.Message);
+                _lasterror = ("DownloadPlants: Exception thrown while processing rows: " + ex.Message);
                 cputilities.Log(LastError);
                 return -1;
             }

@@ -51,14 +51,14 @@ namespace GalleDor.InventoryLib
         #region Prdtl2 Table functions
 
         /// <summary>Returns one Prdtl2 record from the database, where the primary key is the Id</summary>
-        /// <param name="pid">Id (primary key) of the Prdtl2 record</param>
+        /// <param name="id">Id (primary key) of the Prdtl2 record</param>
         /// <returns>Prdtl2 record, or null if no DB record exists.</returns>
-        public Prdtl2 GetPrdtl2(int pid)
+        public Prdtl2 GetPrdtl2(int id)
         {
             lock (locker)
             {
                 IsLoading = true;
-                Prdtl2 i = Table<Prdtl2>().FirstOrDefault(y => y.Id == pid);
+                Prdtl2 i = Table<Prdtl2>().FirstOrDefault(y => y.Id == id);
                 IsLoading = false;
 
                 return i;
@@ -100,9 +100,9 @@ namespace GalleDor.InventoryLib
         }
 
         /// <summary>Get all Prdtl2 records, excluding downloaded records from the location.</summary>
-        /// <param name="tid">The trackid of the Prdtl2's to find</param>
+        /// <param name="trackid">The trackid of the Prdtl2's to find</param>
         /// <returns>list of location Prdtl2's</returns>
-        public List<Prdtl2> GetPrdtl2sForTrackId(string tid)
+        public List<Prdtl2> GetPrdtl2sForTrackId(string trackid)
         {
             List<Prdtl2> list = null;
 
@@ -111,7 +111,7 @@ namespace GalleDor.InventoryLib
                 IsLoading = true;
                 // Returns the opposite set from GetPrdtl2sForLocation, meaning transaction records
                 // such as From and To for the trackid.
-                list = Table<Prdtl2>().Where(i => i.TrackId == tid && 
+                list = Table<Prdtl2>().Where(i => i.TrackId == trackid && 
                     i.RecordType != "Download" && i.RecordType != "New")
                         .OrderBy(x => x.SortString).ToList();
                 IsLoading = false;
@@ -292,23 +292,23 @@ namespace GalleDor.InventoryLib
             Prdtl2Message.SendMyMessage(msg);
         }
 
-        /// <summary>Reset a locationProduct, usually to undo changes.</summary>
+        /// <summary>Reset a Prdtl2 record, usually to undo changes.</summary>
         /// <remarks>
         /// Cannot delete downloaded records, just recreated records!</remarks>
-        public void ResetPrdtl2(Prdtl2 victim)
+        public void ResetPrdtl2(Prdtl2 prdtl2)
         {
-            if (victim == null)
+            if (prdtl2 == null)
                 return;
 
             // A record created on the handheld has no downloaded original to go back to, so
             // resetting it deletes the record itself.
-            if (victim.IsNewInventoryRecord)
+            if (prdtl2.IsNewInventoryRecord)
             {
-                DeletePrdtl2(victim);
+                DeletePrdtl2(prdtl2);
                 return;
             }
 
-            string trackid = victim.TrackId;
+            string trackid = prdtl2.TrackId;
             lock (locker)
             {
                 IsLoading = true;
@@ -393,14 +393,14 @@ namespace GalleDor.InventoryLib
             _lasterror = "";
             // Locations are downloaded one at a time. The first failure stops the loop, so later
             // locations keep their old data and earlier ones keep their new data.
-            List<Location> llist = Repository.LocationDB.GetAllLocations();
-            if (llist == null || llist.Count == 0)
+            List<Location> locations = Repository.LocationDB.GetAllLocations();
+            if (locations == null || locations.Count == 0)
             {
                 _lasterror = "GetAllLocations: No locations found.";
                 return -1;
             }
 
-            foreach (Location loc in llist)
+            foreach (Location loc in locations)
             {
                 retval = DownloadPrdtl2sForLocation_BG(loc, cancelTokenSrc);
                 if (retval < 0)
@@ -485,8 +485,8 @@ namespace GalleDor.InventoryLib
 
             //Once the report is in hand, reset this location in the database.
             //Will remove all downloaded records for the location.
-            List<Prdtl2> llist = GetPrdtl2sForLocation(loc.Id);
-            foreach (Prdtl2 lp in llist)
+            List<Prdtl2> records = GetPrdtl2sForLocation(loc.Id);
+            foreach (Prdtl2 lp in records)
             {
                 if (lp.IsDownloadRecord)
                     DeletePrdtl2(lp);
@@ -519,7 +519,7 @@ namespace GalleDor.InventoryLib
             return retval;
         }
 
-        private int parseitems_BG(CP_RESULT result, Location grp, string scriptname, 
+        private int parseitems_BG(CP_RESULT result, Location location, string scriptname, 
             CancellationTokenSource cancelTokenSrc)
         {
             // Each ColumnByFieldname result is checked below. A missing column aborts the whole
@@ -532,11 +532,11 @@ namespace GalleDor.InventoryLib
             DataColumn colGrade = result.ColumnByFieldname("grade");
             DataColumn colProdType = result.ColumnByFieldname("productiontype");
             DataColumn colProdTypeDescr = result.ColumnByFieldname("pntypedesc");
-            DataColumn colDateMade = result.ColumnByFieldname("plant_date");
-            DataColumn colSellby = result.ColumnByFieldname("selldate");
+            DataColumn colPlantDate = result.ColumnByFieldname("plant_date");
+            DataColumn colSellDate = result.ColumnByFieldname("selldate");
             DataColumn colAvail = result.ColumnByFieldname("act_end");
-            DataColumn colUnsold = result.ColumnByFieldname("unsprd");
-            DataColumn colRsvd = result.ColumnByFieldname("rsvprd");
+            DataColumn colUnsaleable = result.ColumnByFieldname("unsprd");
+            DataColumn colReserved = result.ColumnByFieldname("rsvprd");
             DataColumn colRowSeq = result.ColumnByFieldname("rowseq");
             DataColumn colLocseg = result.ColumnByFieldname("locseg");
             DataColumn colSortString = result.ColumnByFieldname("sortstring");
@@ -600,13 +600,13 @@ namespace GalleDor.InventoryLib
                 cputilities.Log(_lasterror);
                 return -1;
             }
-            if (colDateMade == null)
+            if (colPlantDate == null)
             {
                 _lasterror = "DownloadPrdtl2s: plant_date column not found in the list dataset in " + scriptname + ".";
                 cputilities.Log(_lasterror);
                 return -1;
             }
-            if (colSellby == null)
+            if (colSellDate == null)
             {
                 _lasterror = "DownloadPrdtl2s: selldate column not found in the list dataset in " + scriptname + ".";
                 cputilities.Log(_lasterror);
@@ -618,13 +618,13 @@ namespace GalleDor.InventoryLib
                 cputilities.Log(_lasterror);
                 return -1;
             }
-            if (colUnsold == null)
+            if (colUnsaleable == null)
             {
                 _lasterror = "DownloadPrdtl2s: unsprd column not found in the list dataset in " + scriptname + ".";
                 cputilities.Log(_lasterror);
                 return -1;
             }
-            if (colRsvd == null)
+            if (colReserved == null)
             {
                 _lasterror = "DownloadPrdtl2s: rsvprd column not found in the list dataset in " + scriptname + ".";
                 cputilities.Log(_lasterror);
@@ -706,8 +706,8 @@ namespace GalleDor.InventoryLib
 
 
 
-            Prdtl2 locprod = null;
-            List<Prdtl2> lplist = new List<Prdtl2>();
+            Prdtl2 prdtl2 = null;
+            List<Prdtl2> prdtl2list = new List<Prdtl2>();
             List<NoteFields> notelist = new List<NoteFields>();
             try
             {
@@ -719,36 +719,36 @@ namespace GalleDor.InventoryLib
                         // A trackid can appear on more than one report row. Later rows for the
                         // same trackid update the record already built for it, and the "changed
                         // from" warnings below compare against the values set by the earlier row.
-                        locprod = lplist.FirstOrDefault(y => y.TrackId == trackid);
-                        if (locprod == null)
-                            locprod = new Prdtl2();
+                        prdtl2 = prdtl2list.FirstOrDefault(y => y.TrackId == trackid);
+                        if (prdtl2 == null)
+                            prdtl2 = new Prdtl2();
 
-                        locprod.SourceId = grp.Id;
-                        locprod.TrackId = trackid;
-                        locprod.RecordType = "Download";
+                        prdtl2.SourceId = location.Id;
+                        prdtl2.TrackId = trackid;
+                        prdtl2.RecordType = "Download";
 
                         string s = (string)row[colPltno];
-                        Plant pln = null;
+                        Plant plant = null;
                         if (! string.IsNullOrEmpty(s))
                         {
-                            pln = Repository.PlantDB.FindPlant(s);
-                            if (pln != null)
+                            plant = Repository.PlantDB.FindPlant(s);
+                            if (plant != null)
                             {
                                 // PlantId, ProductionTypeId and CategoryId are treated as unset
                                 // when negative, so a warning is written only when a previously
                                 // set value differs on a repeated trackid.
-                                if (locprod.PlantId >= 0 && locprod.PlantId != pln.Id)
-                                    locprod.ErrorsWarnings += "Warning! On reload, Trackid " + trackid +
-                                        " pltno changed from " + locprod.PlantId + " to " + pln.Id + "\n";
+                                if (prdtl2.PlantId >= 0 && prdtl2.PlantId != plant.Id)
+                                    prdtl2.ErrorsWarnings += "Warning! On reload, Trackid " + trackid +
+                                        " pltno changed from " + prdtl2.PlantId + " to " + plant.Id + "\n";
 
-                                 locprod.PlantId = pln.Id;
+                                 prdtl2.PlantId = plant.Id;
                             }
                             else
-                                locprod.ErrorsWarnings += "Warning! Pltno " + s + " found on Trackid " + trackid +
+                                prdtl2.ErrorsWarnings += "Warning! Pltno " + s + " found on Trackid " + trackid +
                                     " was not found in the plants table!\n";
                         }
                         else
-                            locprod.ErrorsWarnings += "Warning! Empty pltno on TrackId " + trackid + "\n";
+                            prdtl2.ErrorsWarnings += "Warning! Empty pltno on TrackId " + trackid + "\n";
 
 
                         s = (string)row[colProduct];
@@ -769,19 +769,19 @@ namespace GalleDor.InventoryLib
                                 prod.Type = (string)row[colType];
                                 prod.Grade = (string)row[colGrade];
 
-                                if (pln != null)
+                                if (plant != null)
                                 {
-                                    prod.Pltno = pln.Pltno;
-                                    prod.Pltnme = pln.Pltnme;
-                                    prod.Genus = pln.Genus;
-                                    prod.PlantId = pln.Id;
+                                    prod.Pltno = plant.Pltno;
+                                    prod.Pltnme = plant.Pltnme;
+                                    prod.Genus = plant.Genus;
+                                    prod.PlantId = plant.Id;
                                 }
 
                                 Repository.ProductDB.SaveProduct(prod);
                             }
 
                             if (prod != null)
-                                locprod.ProductId = prod.Id;
+                                prdtl2.ProductId = prod.Id;
                         }
 
                         s = (string)row[colProdType];
@@ -790,12 +790,12 @@ namespace GalleDor.InventoryLib
                             ProductionType pt = Repository.ProductionTypeDB.FindProductionType(s);
                             if (pt != null)
                             {
-                                if (locprod.ProductionTypeId >= 0 && locprod.ProductionTypeId != pt.Id)
-                                    locprod.ErrorsWarnings += "Warning! On reload, Trackid " + trackid +
-                                        " ProductionType changed from " + locprod.ProductionTypeStr + " to " 
+                                if (prdtl2.ProductionTypeId >= 0 && prdtl2.ProductionTypeId != pt.Id)
+                                    prdtl2.ErrorsWarnings += "Warning! On reload, Trackid " + trackid +
+                                        " ProductionType changed from " + prdtl2.ProductionTypeStr + " to " 
                                         + pt.Description + "\n";
 
-                                locprod.ProductionTypeId = pt.Id;
+                                prdtl2.ProductionTypeId = pt.Id;
                             }
                         }
 
@@ -806,12 +806,12 @@ namespace GalleDor.InventoryLib
                             Category cat = Repository.CategoryDB.FindCategory(s);
                             if (cat != null)
                             {
-                                if (locprod.CategoryId >= 0 && locprod.CategoryId != cat.Id)
-                                    locprod.ErrorsWarnings += "Warning! On reload, Trackid " + trackid +
-                                        " Category changed from " + locprod.CategoryDescr + " to "
+                                if (prdtl2.CategoryId >= 0 && prdtl2.CategoryId != cat.Id)
+                                    prdtl2.ErrorsWarnings += "Warning! On reload, Trackid " + trackid +
+                                        " Category changed from " + prdtl2.CategoryDescr + " to "
                                         + cat.Description + "\n";
 
-                                locprod.CategoryId = cat.Id;
+                                prdtl2.CategoryId = cat.Id;
                             }
                         }
 
@@ -819,25 +819,25 @@ namespace GalleDor.InventoryLib
                         // string values with no DBNull. A null or a differently typed column
                         // throws, and the catch below turns that into a -1 return for the whole
                         // location.
-                        DateTime dt = (DateTime)row[colDateMade];
-                        locprod.PlantDate = dt;
+                        DateTime dt = (DateTime)row[colPlantDate];
+                        prdtl2.PlantDate = dt;
 
-                        dt = (DateTime)row[colSellby];
-                        locprod.SellDate = dt;
+                        dt = (DateTime)row[colSellDate];
+                        prdtl2.SellDate = dt;
 
-                        locprod.Qty = (Double)row[colAvail];
+                        prdtl2.Qty = (Double)row[colAvail];
                         // CancelQty starts equal to the downloaded quantity, giving a baseline to
                         // compare edits against.
-                        locprod.CancelQty = locprod.Qty;
+                        prdtl2.CancelQty = prdtl2.Qty;
 
-                        locprod.RowSeq = (int)row[colRowSeq];
-                        locprod.Unsaleable = (Double)row[colUnsold];
-                        locprod.Reserved = (Double)row[colRsvd];
-                        locprod.Locseg = (string)row[colLocseg];
-                        locprod.SortString = (string)row[colSortString];
-                        locprod.Description = (string)row[colDescr];
-                        locprod.LockOrderno = (string)row[colLockOrderno];
-                        locprod.PickOrder = (int)row[colPickOrder];
+                        prdtl2.RowSeq = (int)row[colRowSeq];
+                        prdtl2.Unsaleable = (Double)row[colUnsaleable];
+                        prdtl2.Reserved = (Double)row[colReserved];
+                        prdtl2.Locseg = (string)row[colLocseg];
+                        prdtl2.SortString = (string)row[colSortString];
+                        prdtl2.Description = (string)row[colDescr];
+                        prdtl2.LockOrderno = (string)row[colLockOrderno];
+                        prdtl2.PickOrder = (int)row[colPickOrder];
 
                         string notes = (string)row[colNotes];
                         string notes1 = (string)row[colNotes1];
@@ -862,10 +862,10 @@ namespace GalleDor.InventoryLib
                             notelist.Add(nf);
                         }
 
-                        // A repeated trackid adds the same object to lplist again, so it may be
+                        // A repeated trackid adds the same object to prdtl2list again, so it may be
                         // saved more than once; the notes list can likewise hold one entry per
                         // row.
-                        lplist.Add(locprod);
+                        prdtl2list.Add(prdtl2);
                     }
 
                     //check for user pressing Cancel button on wait dialog
@@ -884,9 +884,9 @@ namespace GalleDor.InventoryLib
                 // until the next download; a failed save is rolled back.
                 BeginTransaction();
 
-                foreach (Prdtl2 lp in lplist)
+                foreach (Prdtl2 record in prdtl2list)
                 {
-                    SaveElement<Prdtl2>(lp);
+                    SaveElement<Prdtl2>(record);
                 }
                 Commit();
 

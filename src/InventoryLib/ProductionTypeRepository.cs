@@ -40,21 +40,21 @@ namespace GalleDor.InventoryLib
             return nvlist;
         }
 
-        public ProductionType GetProductionType(int prodid)
+        public ProductionType GetProductionType(int id)
         {
             lock (locker)
             {
-                ProductionType rec = base.Table<ProductionType>().FirstOrDefault(y => y.Id == prodid);
+                ProductionType rec = base.Table<ProductionType>().FirstOrDefault(y => y.Id == id);
                 if (rec == null)
                     return null;
                 return rec;
             }
         }
-        public ProductionType FindProductionType(string serverprodid)
+        public ProductionType FindProductionType(string pnt)
         {
             lock (locker)
             {
-                ProductionType rec = base.Table<ProductionType>().FirstOrDefault(y => y.Pnt == serverprodid);
+                ProductionType rec = base.Table<ProductionType>().FirstOrDefault(y => y.Pnt == pnt);
                 if (rec == null)
                     return null;
                 return rec;

@@ -18,7 +18,7 @@ namespace GalleDor.InventoryLib
         private static PlantRepository _plantdb;
         private static Prdtl2Repository _prdtl2db;
         private static ProductRepository _productdb;
-        private static ProductionTypeRepository _pntdb;
+        private static ProductionTypeRepository _productiontypedb;
         private static ReasonRepository _reasondb;
         private static TransactionRepository _transactiondb;
         private static NotesRepository _notesdb;
@@ -74,8 +74,8 @@ namespace GalleDor.InventoryLib
         {
             get
                     {
-                        if (_pntdb == null) _pntdb = new ProductionTypeRepository();
-                        return _pntdb;
+                        if (_productiontypedb == null) _productiontypedb = new ProductionTypeRepository();
+                        return _productiontypedb;
             }
         }
         public static ReasonRepository ReasonDB
@@ -116,7 +116,7 @@ namespace GalleDor.InventoryLib
             _prdtl2db = new Prdtl2Repository();
             _transactiondb = new TransactionRepository();
             _productdb = new ProductRepository();
-            _pntdb = new ProductionTypeRepository();
+            _productiontypedb = new ProductionTypeRepository();
             _reasondb = new ReasonRepository();
             _notesdb = new NotesRepository();
         }

@@ -703,21 +703,21 @@ namespace GalleDor.InventoryLib
 
         #region ToReason
         private Reason _toreason = null;
-        private int _toToReasonId = -1;
+        private int _toreasonid = -1;
 
         public int ToReasonId
         {
-            get { return this._toToReasonId; }
+            get { return this._toreasonid; }
             set
             {
                 // Same early return: clearing the reason raises no notifications.
                 if (value < 0)
                 {
                     this._toreason = null;
-                    this._toToReasonId = -1;
+                    this._toreasonid = -1;
                     return;
                 }
-                this._toToReasonId = value;
+                this._toreasonid = value;
                 this._toreason = CPGlobals.ReasonRepository.GetReason(value);
                 OnPropertyChanged("ToReasonId");
                 OnPropertyChanged("ReasonStr");
@@ -730,11 +730,11 @@ namespace GalleDor.InventoryLib
             {
                 if (this._toreason == null)
                 {
-                    if (this._toToReasonId < 0)
+                    if (this._toreasonid < 0)
                     {
                         return "";
                     }
-                    this._toreason = CPGlobals.ReasonRepository.GetReason(this._toToReasonId);
+                    this._toreason = CPGlobals.ReasonRepository.GetReason(this._toreasonid);
                     if (this._toreason == null)
                     {
                         return "NotFound";
@@ -749,11 +749,11 @@ namespace GalleDor.InventoryLib
         {
             get
             {
-                if (this._toToReasonId < 0)
+                if (this._toreasonid < 0)
                 {
                     return "";
                 }
-                return CPGlobals.ReasonRepository.GetReason(this._toToReasonId)?.ReasonCode ?? "";
+                return CPGlobals.ReasonRepository.GetReason(this._toreasonid)?.ReasonCode ?? "";
             }
         }
         #endregion
@@ -1118,10 +1118,10 @@ namespace GalleDor.InventoryLib
 
                 // If no reason with code "N" exists, the reason id stays -1 and ReasonStr shows
                 // "".
-                Reason tr = CPGlobals.ReasonRepository.FindReason("N");
-                if (tr != null)
+                Reason reason = CPGlobals.ReasonRepository.FindReason("N");
+                if (reason != null)
                 {
-                    _toToReasonId = tr.Id;
+                    _toreasonid = reason.Id;
                 }
                 this.ToRowSeq = 0;
                 this.ToPickOrder = 0;
@@ -1136,16 +1136,16 @@ namespace GalleDor.InventoryLib
             this._fromprdtl2id = prdtl2.Id;
 
             // Load Product object and Id into toproduct
-            Product p = CPGlobals.ProductRepository.GetProduct(prdtl2.ProductId);
-            if (p == null)
+            Product product = CPGlobals.ProductRepository.GetProduct(prdtl2.ProductId);
+            if (product == null)
             {
                 this._toproductid = -1;
                 _toproduct = null;
             }
             else
             {
-                this._toproductid = p.Id;
-                _toproduct = p;
+                this._toproductid = product.Id;
+                _toproduct = product;
             }
 
             // These go through the setters, so they raise notifications only when the value
@@ -1153,30 +1153,30 @@ namespace GalleDor.InventoryLib
             this.ToRowSeq = prdtl2.RowSeq;
             this.ToPickOrder = prdtl2.PickOrder;
 
-            Plant pt = CPGlobals.PlantRepository.GetPlant(prdtl2.PlantId);
-            if (pt == null)
+            Plant plant = CPGlobals.PlantRepository.GetPlant(prdtl2.PlantId);
+            if (plant == null)
             {
                 this._toplantid = -1;
                 _toplant = null;
             }
             else
             {
-                _toplantid = pt.Id;
-                _toplant = pt;
+                _toplantid = plant.Id;
+                _toplant = plant;
             }
 
             // Use the production type of the source record because it
             // cannot be changed. Grade moves and prod moves require a new record.
-            ProductionType po = CPGlobals.ProductionTypeRepository.GetProductionType(this._fromprdtl2.ProductionTypeId);
-            if (po == null)
+            ProductionType productiontype = CPGlobals.ProductionTypeRepository.GetProductionType(this._fromprdtl2.ProductionTypeId);
+            if (productiontype == null)
             {
                 this._toproductiontypeid = -1;
                 _toproductiontype = null;
             }
             else
             {
-                _toproductiontypeid = po.Id;
-                _toproductiontype = po;
+                _toproductiontypeid = productiontype.Id;
+                _toproductiontype = productiontype;
             }
 
             if (string.IsNullOrEmpty(this._fromprdtl2.Locseg))
@@ -1209,16 +1209,16 @@ namespace GalleDor.InventoryLib
             }
             else
             {
-                Category ca = CPGlobals.CategoryRepository.FindCategory(prdtl2.CategoryStr);
-                if (ca == null)
+                Category category = CPGlobals.CategoryRepository.FindCategory(prdtl2.CategoryStr);
+                if (category == null)
                 {
                     this._tocategoryid = -1;
                     _tocategory = null;
                 }
                 else
                 {
-                    this._tocategoryid = ca.Id;
-                    _tocategory = ca;
+                    this._tocategoryid = category.Id;
+                    _tocategory = category;
                 }
             }
 
