@@ -52,7 +52,7 @@ namespace GalleDor.InventoryLib
                 if (item.Id >= 0)
                 {
                     Update(item);
-                    return Convert.ToInt32(item.Id);
+                    return item.Id;
                 }
                 else
                 {

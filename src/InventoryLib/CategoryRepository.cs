@@ -66,9 +66,7 @@ namespace GalleDor.InventoryLib
         {
             lock (locker)
             {
-                // The cast assumes GetElements returns a List; any other collection type throws
-                // InvalidCastException here.
-                return (List<Category>) GetElements<Category>();
+                return GetElements<Category>();
             }
         }
 
@@ -79,7 +77,7 @@ namespace GalleDor.InventoryLib
             List<Category> cats=null;
             lock (locker)
             {
-                cats = (List<Category>)GetElements<Category>();
+                cats = GetElements<Category>();
             }
             // Runs outside the lock because the list has already been materialised.
             foreach (Category cat in cats)

@@ -285,9 +285,7 @@ namespace GalleDor.InventoryLib
                 }
             }
 
-            string insert = fields + values + ")";
-
-            return insert;
+            return fields + values + ")";
         }
     }
 }

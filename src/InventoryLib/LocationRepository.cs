@@ -41,13 +41,7 @@ namespace GalleDor.InventoryLib
         {
             lock (locker)
             {
-                var i = Table<Location>().FirstOrDefault(y => y.Id == id);
-                if (i == null)
-                {
-                    return null;
-                }
-
-                return i;
+                return Table<Location>().FirstOrDefault(y => y.Id == id);
             }
         }
         /// <summary>
@@ -58,13 +52,7 @@ namespace GalleDor.InventoryLib
         {
             lock (locker)
             {
-                var i = Table<Location>().FirstOrDefault(y => y.Source == source);
-                if (i == null)
-                {
-                    return null;
-                }
-
-                return i;
+                return Table<Location>().FirstOrDefault(y => y.Source == source);
             }
         }
 

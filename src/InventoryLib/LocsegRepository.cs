@@ -41,12 +41,7 @@ namespace GalleDor.InventoryLib
         {
             lock (locker)
             {
-                var i = Table<Locseg>().FirstOrDefault(y => y.Id == id);
-                if (i == null)
-                {
-                    return null;
-                }
-                return i;
+                return Table<Locseg>().FirstOrDefault(y => y.Id == id);
             }
         }
         /// <summary>
@@ -68,12 +63,7 @@ namespace GalleDor.InventoryLib
         {
             lock (locker)
             {
-                var i = Table<Locseg>().FirstOrDefault(y => y.ServerLocsegId == locsegid);
-                if (i == null)
-                {
-                    return null;
-                }
-                return i;
+                return Table<Locseg>().FirstOrDefault(y => y.ServerLocsegId == locsegid);
             }
         }
         /// <summary>

@@ -83,9 +83,9 @@ namespace GalleDor.InventoryLib
 
             lock (locker)
             {
-                // Reads every record into l, which is never used afterwards. Only the filtered
-                // query below forms the result.
-                List<Prdtl2> l = GetElements<Prdtl2>();
+                // Reads every record, and the result is never used. Only the filtered query below
+                // forms the result.
+                GetElements<Prdtl2>();
                 IsLoading = true;
 
                 // Only the location's current stock is returned, meaning Download and New records.
@@ -148,8 +148,6 @@ namespace GalleDor.InventoryLib
                     y.RecordType == "Download");
                 IsLoading = false;
 
-                if (itm == null)
-                    return null;
                 return itm;
             }
         }
@@ -166,8 +164,6 @@ namespace GalleDor.InventoryLib
                     y.RecordType == "From");
                 IsLoading = false;
 
-                if (itm == null)
-                    return null;
                 return itm;
             }
         }
@@ -184,8 +180,6 @@ namespace GalleDor.InventoryLib
                     (y.RecordType == "To" || y.RecordType == "New"));
                 IsLoading = false;
 
-                if (itm == null)
-                    return null;
                 return itm;
             }
         }
@@ -246,11 +240,9 @@ namespace GalleDor.InventoryLib
             cputilities.Log("Save: " + itm.TrackId + ", Qty=" + Convert.ToString(itm.Qty));
             SaveElement<Prdtl2>(itm);
 
-#pragma warning disable CS0219
             // Re-reads the saved row but never uses the result. It still takes the lock and counts
             // as a nested load.
-            Prdtl2 newItm = GetPrdtl2(itm.Id);
-#pragma warning restore CS0219
+            GetPrdtl2(itm.Id);
 
             // While any load is in progress, per-record messages are held back. Bulk operations
             // send a single Download message when they finish instead.
@@ -819,11 +811,9 @@ namespace GalleDor.InventoryLib
                         // string values with no DBNull. A null or a differently typed column
                         // throws, and the catch below turns that into a -1 return for the whole
                         // location.
-                        DateTime dt = (DateTime)row[colPlantDate];
-                        prdtl2.PlantDate = dt;
+                        prdtl2.PlantDate = (DateTime)row[colPlantDate];
 
-                        dt = (DateTime)row[colSellDate];
-                        prdtl2.SellDate = dt;
+                        prdtl2.SellDate = (DateTime)row[colSellDate];
 
                         prdtl2.Qty = (Double)row[colAvail];
                         // CancelQty starts equal to the downloaded quantity, giving a baseline to

@@ -44,20 +44,14 @@ namespace GalleDor.InventoryLib
         {
             lock (locker)
             {
-                ProductionType rec = base.Table<ProductionType>().FirstOrDefault(y => y.Id == id);
-                if (rec == null)
-                    return null;
-                return rec;
+                return base.Table<ProductionType>().FirstOrDefault(y => y.Id == id);
             }
         }
         public ProductionType FindProductionType(string pnt)
         {
             lock (locker)
             {
-                ProductionType rec = base.Table<ProductionType>().FirstOrDefault(y => y.Pnt == pnt);
-                if (rec == null)
-                    return null;
-                return rec;
+                return base.Table<ProductionType>().FirstOrDefault(y => y.Pnt == pnt);
             }
         }
         public string GetProductionTypeName(int id)

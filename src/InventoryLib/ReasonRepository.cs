@@ -26,10 +26,7 @@ namespace GalleDor.InventoryLib
         {
             lock (locker)
             {
-                Reason rec = base.Table<Reason>().FirstOrDefault(y => y.Id == id);
-                if (rec == null)
-                    return null;
-                return rec;
+                return base.Table<Reason>().FirstOrDefault(y => y.Id == id);
             }
         }
 
@@ -69,10 +66,7 @@ namespace GalleDor.InventoryLib
                 return null;
             lock (locker)
             {
-                Reason rec = base.Table<Reason>().FirstOrDefault(y => y.ReasonCode == reasoncode);
-                if (rec == null)
-                    return null;
-                return rec;
+                return base.Table<Reason>().FirstOrDefault(y => y.ReasonCode == reasoncode);
             }
         }
 

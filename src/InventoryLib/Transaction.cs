@@ -72,8 +72,7 @@ namespace GalleDor.InventoryLib
                 if (this._fromprdtl2 == null)
                 {
                     // Return an empty record for display
-                    Prdtl2 pr = Prdtl2.GetEmptyPrdtl2();
-                    return pr;
+                    return Prdtl2.GetEmptyPrdtl2();
                 }
                 return this._fromprdtl2;
             }

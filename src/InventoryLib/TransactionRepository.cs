@@ -120,9 +120,7 @@ namespace GalleDor.InventoryLib
         {
             lock (locker)
             {
-                var result = Table<Transaction>().FirstOrDefault(y => y.Id == id);
-                if (result == null) return null;
-                return result;
+                return Table<Transaction>().FirstOrDefault(y => y.Id == id);
             }
         }
     
