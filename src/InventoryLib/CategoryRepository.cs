@@ -131,7 +131,7 @@ namespace GalleDor.InventoryLib
         {
             _lasterror = "";
 
-            string strsql = $"SELECT `trxcategory`,`description` FROM `trxcategories` ORDER BY `description`";
+            string strsql = "SELECT `trxcategory`,`description` FROM `trxcategories` ORDER BY `description`";
 
             CP_RESULT _listobj = CPGlobals.CPServer.Query(strsql);
             if (_listobj == null)

@@ -215,7 +215,7 @@ namespace GalleDor.InventoryLib
         {
             _lasterror = "";
 
-            string qry = string.Format("SELECT `pltno`,`pltnme`,`genus` FROM `plants` WHERE `mobile_active`=1 ORDER BY `pltnme`");
+            string qry = "SELECT `pltno`,`pltnme`,`genus` FROM `plants` WHERE `mobile_active`=1 ORDER BY `pltnme`";
             CP_RESULT rslt = CPGlobals.CPServer.Query(qry);
             // This is the first cancellation check, made after the server query returns. A cancel
             // during the query takes effect only here.

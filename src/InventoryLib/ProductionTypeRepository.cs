@@ -103,7 +103,7 @@ namespace GalleDor.InventoryLib
         public int DownloadProductionTypes_BG()
         {
             _lasterror = "";
-            string qsql = string.Format("SELECT `productiontype`,`description` FROM `productiontypes` WHERE `mobile_active`=1 ORDER BY `description`");
+            string qsql = "SELECT `productiontype`,`description` FROM `productiontypes` WHERE `mobile_active`=1 ORDER BY `description`";
             CpNetApi.CP_RESULT rtable = CPGlobals.CPServer.Query(qsql);
             if (rtable == null)
             {

@@ -99,7 +99,7 @@ namespace GalleDor.InventoryLib
         public int DownloadReasons_BG()
         {
             _lasterror = "";
-            string qsql = string.Format("SELECT `reason`,`name` FROM `ireasons` ORDER BY `name`");
+            string qsql = "SELECT `reason`,`name` FROM `ireasons` ORDER BY `name`";
             CpNetApi.CP_RESULT rtable = CPGlobals.CPServer.Query(qsql);
             if (rtable == null)
             {
