@@ -53,7 +53,7 @@ namespace GalleDor
         async void GoDownload(object sender, EventArgs e)
         {
             CPGlobals.Click();
-            if (CPGlobals.CPServer.CanConnect() != 0)
+            if (CPGlobals.CPServer.CanConnect() != ConnectionError.Connected)
             {
                 UserDialogs.Instance.Alert(CPGlobals.CPServer.LastError, "Error!");
                 return;

@@ -90,7 +90,7 @@ namespace GalleDor
         {
             _items = new ObservableCollection<Transaction>(TransactionDB.GetAllTransactions());
 
-            if (CPGlobals.CPServer.CanConnect() == 0)
+            if (CPGlobals.CPServer.CanConnect() == ConnectionError.Connected)
             {
                 IsNetworkAvailable = true;
             }
@@ -163,8 +163,8 @@ namespace GalleDor
                     if (isconnected)
                     {
                         // Device connectivity alone is not enough; the server must also be
-                        // reachable, and a result of 0 counts as reachable.
-                        if (CPGlobals.CPServer.CanConnect() == 0)
+                        // reachable, and a result of ConnectionError.Connected counts as reachable.
+                        if (CPGlobals.CPServer.CanConnect() == ConnectionError.Connected)
                         {
                             IsNetworkAvailable = true;
                         }

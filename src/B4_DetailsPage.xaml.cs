@@ -135,9 +135,8 @@ namespace GalleDor
 
         async void downloadwrapper()
         {
-            // Any nonzero status is treated as a failure to connect.
-            int serverstatus = CPGlobals.CPServer.CanConnect();
-            if (serverstatus != 0)
+            // Any status other than Connected is treated as a failure to connect.
+            if (CPGlobals.CPServer.CanConnect() != ConnectionError.Connected)
             {
 
                 string errmsg = CPGlobals.CPServer.LastError;

@@ -428,7 +428,7 @@ namespace GalleDor
         {
             // Only the connection state is set here; the record arrives with
             // StartListenForMessages.
-            if (CPGlobals.CPServer.CanConnect() == 0)
+            if (CPGlobals.CPServer.CanConnect() == ConnectionError.Connected)
             {
                 IsNetworkAvailable = true;
             }
@@ -445,7 +445,7 @@ namespace GalleDor
 
         public void CheckConnection()
         {
-            if (CPGlobals.CPServer.CanConnect() == 0)
+            if (CPGlobals.CPServer.CanConnect() == ConnectionError.Connected)
             {
                 IsNetworkAvailable = true;
             }
@@ -466,7 +466,7 @@ namespace GalleDor
                 MessagingCenter.Subscribe<ConnectionMessage, bool>(this, "ConnectionChange", (sender, isconnected) => {
                     if (isconnected)
                     {
-                        if (CPGlobals.CPServer.CanConnect() == 0)
+                        if (CPGlobals.CPServer.CanConnect() == ConnectionError.Connected)
                         {
                             IsNetworkAvailable = true;
                         }

@@ -115,8 +115,7 @@ namespace GalleDor
         /// </summary>
         async void downloadwrapper()
         {
-            int rv = CPGlobals.CPServer.CanConnect();
-            if (rv != 0) // indicates a problem
+            if (CPGlobals.CPServer.CanConnect() != ConnectionError.Connected) // indicates a problem
             {
                 string msg = CPGlobals.CPServer.LastError;
                 if (!String.IsNullOrEmpty(msg))
@@ -217,8 +216,7 @@ namespace GalleDor
         /// </summary>
         async void uploadtouchup()
         {
-            int rv = CPGlobals.CPServer.CanConnect();
-            if (rv != 0)
+            if (CPGlobals.CPServer.CanConnect() != ConnectionError.Connected)
             {
                 string msg = CPGlobals.CPServer.LastError;
                 if (!String.IsNullOrEmpty(msg))

@@ -64,8 +64,7 @@ namespace GalleDor
 		public B4_TransactionListPageViewModel(string trackid)
         {
 			_displayList = new ObservableCollection<Transaction> ();
-			int retv = CPGlobals.CPServer.CanConnect ();
-			if (retv == 0) {
+			if (CPGlobals.CPServer.CanConnect () == ConnectionError.Connected) {
 				IsNetworkAvailable = true;
 			} else {
 				IsNetworkAvailable = false;
@@ -78,8 +77,7 @@ namespace GalleDor
 		}
 		public void CheckConnection()
 		{
-			int retv = CPGlobals.CPServer.CanConnect ();
-			if (retv == 0) {
+			if (CPGlobals.CPServer.CanConnect () == ConnectionError.Connected) {
 				IsNetworkAvailable = true;
 			} else {
 				IsNetworkAvailable = false;
@@ -98,8 +96,7 @@ namespace GalleDor
 					// A connected notice is rechecked against the server; a disconnected notice is
 					// taken as is.
 					if (isconnected) {
-						int retv = CPGlobals.CPServer.CanConnect ();
-						if (retv == 0) {
+						if (CPGlobals.CPServer.CanConnect () == ConnectionError.Connected) {
 							IsNetworkAvailable = true;
 						} else {
 							IsNetworkAvailable = false;
