@@ -52,7 +52,7 @@ namespace GalleDor
         public void GoUpload(object sender, EventArgs e)
         {
             Click();
-            uploadtouchup();
+            UploadTransactions();
         }
 
         public async void GoClear(object sender, EventArgs e)
@@ -71,7 +71,7 @@ namespace GalleDor
                 _viewmodel.ClearTransactions();
             }
         }
-        private async void uploadtouchup()
+        private async void UploadTransactions()
         {
             // this is the upload transactions function.
             if (CPGlobals.CPServer.CanConnect() == ConnectionError.Connected)

@@ -52,7 +52,7 @@ namespace GalleDor
         /// </summary>
         string _subscribeto = "";
         // Holds a string which depends on the specific item in the DB
-        // Provides the subscribe string for MessageCenter
+        // Provides the subscribe string for MessagingCenter
         int _serialnumber = -1;
 
         public B2_TrackIdCell()

@@ -48,16 +48,16 @@ namespace GalleDor
             _mygrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(0.5, GridUnitType.Star) });
             _mygrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(0.5, GridUnitType.Star) });
             View = _mygrid;
-            MenuItem x = new MenuItem() { Text = "Delete", IsDestructive = true };
+            MenuItem deleteItem = new MenuItem() { Text = "Delete", IsDestructive = true };
             // Binding "." passes the row's own binding context, the Transaction, as the menu
             // item's CommandParameter. The Clicked handler reads it back from there.
-            x.SetBinding(MenuItem.CommandParameterProperty, new Binding("."));
-            x.Clicked += async (sender, e) =>
+            deleteItem.SetBinding(MenuItem.CommandParameterProperty, new Binding("."));
+            deleteItem.Clicked += async (sender, e) =>
             {
                 Transaction victim = (Transaction)((MenuItem)sender).CommandParameter;
                 OnDelete(victim);
             };
-            ContextActions.Add(x);
+            ContextActions.Add(deleteItem);
 
             _doubleTapped = new TapGestureRecognizer();
             // A double tap leads to the same confirmation and deletion as the Delete context
@@ -85,10 +85,10 @@ namespace GalleDor
             {
                 // Any notes record found for this row is deleted before the transaction itself is
                 // removed.
-                var temp = InventoryLib.Repository.NotesDB.FindNotes(CellItem);
-                if (temp != null)
+                var notes = InventoryLib.Repository.NotesDB.FindNotes(CellItem);
+                if (notes != null)
                 {
-                    InventoryLib.Repository.NotesDB.DeleteChanges(temp);
+                    InventoryLib.Repository.NotesDB.DeleteChanges(notes);
                 }
                 InventoryLib.Repository.TransactionDB.DeleteTransaction(victim);
                 // Listeners subscribed to "Repaint" from this cell type are expected to redraw the
@@ -129,7 +129,7 @@ namespace GalleDor
                 return;
             }
 
-            var transdescr = CellItem.ReasonStr;
+            var reasonStr = CellItem.ReasonStr;
             var beforestr = "Before:";
             var before = CellItem.FromPrdtl2.QtyStr;
             var beforechanges = "";
@@ -141,9 +141,9 @@ namespace GalleDor
             var change = "";
             var unsaleable = "";
             var reserved = "";
-            double dummy = 0;
-            var owner = "";
-            double intduummy = 0;
+            double available = 0;
+            var availableStr = "";
+            double startQty = 0;
             // Quantity available at the source once the other changes are applied and unsaleable
             // and reserved stock is taken out. Example: Qty 1000, otherchanges −200, Unsaleable
             // 10, Reserved 5 gives 785.
@@ -177,19 +177,19 @@ namespace GalleDor
                 beforechanges = string.Format("{0:#,0}", Convert.ToInt32(otherchanges));
                 // Start quantity including the earlier changes. Example: Qty 1000 plus
                 // otherchanges −200 gives 800.
-                intduummy = CellItem.FromPrdtl2.Qty + otherchanges;
-                start = string.Format("{0:#,0}", Convert.ToInt32(intduummy));
+                startQty = CellItem.FromPrdtl2.Qty + otherchanges;
+                start = string.Format("{0:#,0}", Convert.ToInt32(startQty));
             }
 
-            var s2Prdctline = "";
-            var s2PltName = "";
-            var s4Prdctline = "";
-            var s4PltName = "";
-            var s2Trackid = "";
-            var s2Srcname = "";
-            var ProductionTypeStr = "";
-            var s4Trackid = "";
-            var s4Srcname = "";
+            var fromProductLine = "";
+            var fromPlantName = "";
+            var toProductLine = "";
+            var toPlantName = "";
+            var fromTrackid = "";
+            var fromSourceName = "";
+            var productionTypeStr = "";
+            var toTrackid = "";
+            var toSourceName = "";
             var strSLocsegDescr = "";
             var strSCatDescr = "";
             var strDRowSeqStr = "";
@@ -200,30 +200,30 @@ namespace GalleDor
             switch (CellItem.TransType)
             {
                 case "Loss":
-                    s2Prdctline = CellItem.FromPrdtl2.ProductStr;
-                    s2PltName = CellItem.FromPrdtl2.Pltnme;
-                    s2Trackid = CellItem.FromTrackid;
-                    s2Srcname = CellItem.FromPrdtl2.SourceName;
+                    fromProductLine = CellItem.FromPrdtl2.ProductStr;
+                    fromPlantName = CellItem.FromPrdtl2.Pltnme;
+                    fromTrackid = CellItem.FromTrackid;
+                    fromSourceName = CellItem.FromPrdtl2.SourceName;
                     // A loss is shown as the negated DeltaQty.
                     change = string.Format("{0:#,0}", Convert.ToInt32(-CellItem.DeltaQty));
                     // For a loss, DeltaQty is subtracted from the source. Example: 1000 − 200 − 50
                     // − 10 − 5 leaves 735 available.
-                    dummy = CellItem.FromPrdtl2.Qty + otherchanges - CellItem.DeltaQty - CellItem.Unsaleable - CellItem.Reserved;
-                    owner = string.Format("{0:#,0}", Convert.ToInt32(dummy));
+                    available = CellItem.FromPrdtl2.Qty + otherchanges - CellItem.DeltaQty - CellItem.Unsaleable - CellItem.Reserved;
+                    availableStr = string.Format("{0:#,0}", Convert.ToInt32(available));
                     break;
 
                 case "Move":
-                    s2Prdctline = CellItem.FromPrdtl2.ProductStr;
-                    s2PltName = CellItem.FromPrdtl2.Pltnme;
-                    s2Trackid = "Fr: " + CellItem.FromTrackid;
-                    s2Srcname = CellItem.FromPrdtl2.SourceName;
-                    s4Trackid = "To: " + CellItem.ToTrackid;
-                    s4Srcname = CellItem.ToPrdtl2.SourceName;
+                    fromProductLine = CellItem.FromPrdtl2.ProductStr;
+                    fromPlantName = CellItem.FromPrdtl2.Pltnme;
+                    fromTrackid = "Fr: " + CellItem.FromTrackid;
+                    fromSourceName = CellItem.FromPrdtl2.SourceName;
+                    toTrackid = "To: " + CellItem.ToTrackid;
+                    toSourceName = CellItem.ToPrdtl2.SourceName;
                     // For a move and for new stock, the available figure comes only from the
                     // quantity moved or added. Example: DeltaQty 100, Unsaleable 10, Reserved 5
                     // gives 85.
-                    dummy = CellItem.DeltaQty - CellItem.Unsaleable - CellItem.Reserved;
-                    owner = string.Format("{0:#,0}", Convert.ToInt32(dummy));
+                    available = CellItem.DeltaQty - CellItem.Unsaleable - CellItem.Reserved;
+                    availableStr = string.Format("{0:#,0}", Convert.ToInt32(available));
                     strSLocsegDescr = CellItem.ToPrdtl2.LocsegDescr;
                     strDRowSeqStr = CellItem.ToPrdtl2.RowSeqStr;
                     strDSell = CellItem.ToPrdtl2.SellDateStr;
@@ -240,22 +240,22 @@ namespace GalleDor
                     break;
 
                 case "Adj":
-                    s2Prdctline = CellItem.FromPrdtl2.ProductStr;
-                    s2PltName = CellItem.FromPrdtl2.Pltnme;
-                    s2Trackid = CellItem.FromTrackid;
-                    s2Srcname = CellItem.FromPrdtl2.SourceName;
+                    fromProductLine = CellItem.FromPrdtl2.ProductStr;
+                    fromPlantName = CellItem.FromPrdtl2.Pltnme;
+                    fromTrackid = CellItem.FromTrackid;
+                    fromSourceName = CellItem.FromPrdtl2.SourceName;
                     // The "Fr:"/"To:" prefixes and the second tracking row are added only when the
                     // adjustment changes the source.
                     if (CellItem.ToPrdtl2.Source != CellItem.FromPrdtl2.Source)
                     {
-                        s2Trackid = "Fr: " + s2Trackid;
-                        s4Trackid = "To: " + CellItem.ToTrackid;
-                        s4Srcname = CellItem.ToPrdtl2.SourceName;
+                        fromTrackid = "Fr: " + fromTrackid;
+                        toTrackid = "To: " + CellItem.ToTrackid;
+                        toSourceName = CellItem.ToPrdtl2.SourceName;
                     }
                     // Unlike a loss, an adjustment adds DeltaQty. Example: 1000 − 200 + 30 − 10 −
                     // 5 gives 815.
-                    dummy = CellItem.FromPrdtl2.Qty + otherchanges + CellItem.DeltaQty - CellItem.Unsaleable - CellItem.Reserved;
-                    owner = string.Format("{0:#,0}", Convert.ToInt32(dummy));
+                    available = CellItem.FromPrdtl2.Qty + otherchanges + CellItem.DeltaQty - CellItem.Unsaleable - CellItem.Reserved;
+                    availableStr = string.Format("{0:#,0}", Convert.ToInt32(available));
                     strSLocsegDescr = CellItem.ToPrdtl2.LocsegDescr;
                     strSCatDescr = CellItem.ToPrdtl2.CategoryDescr;
                     strDRowSeqStr = CellItem.ToPrdtl2.RowSeqStr;
@@ -266,13 +266,13 @@ namespace GalleDor
 
                 // New stock has no source, so only the destination ("To") fields are filled.
                 case "New":
-                    s4Prdctline = CellItem.ToPrdtl2.ProductStr;
-                    s4PltName = CellItem.ToPrdtl2.Pltnme;
-                    s4Trackid = CellItem.ToTrackid;
-                    s4Srcname = CellItem.ToPrdtl2.SourceName;
-                    dummy = CellItem.DeltaQty - CellItem.Unsaleable - CellItem.Reserved;
-                    owner = string.Format("{0:#,0}", Convert.ToInt32(dummy));
-                    ProductionTypeStr = CellItem.ToPrdtl2.ProductionTypeStr;
+                    toProductLine = CellItem.ToPrdtl2.ProductStr;
+                    toPlantName = CellItem.ToPrdtl2.Pltnme;
+                    toTrackid = CellItem.ToTrackid;
+                    toSourceName = CellItem.ToPrdtl2.SourceName;
+                    available = CellItem.DeltaQty - CellItem.Unsaleable - CellItem.Reserved;
+                    availableStr = string.Format("{0:#,0}", Convert.ToInt32(available));
+                    productionTypeStr = CellItem.ToPrdtl2.ProductionTypeStr;
                     strSLocsegDescr = CellItem.ToPrdtl2.LocsegDescr;
                     strSCatDescr = CellItem.ToPrdtl2.CategoryDescr;
                     strDRowSeqStr = CellItem.ToPrdtl2.RowSeqStr;
@@ -282,10 +282,10 @@ namespace GalleDor
                     break;
 
                 case "Notes":
-                    s2Prdctline = CellItem.FromPrdtl2.ProductStr;
-                    s2PltName = CellItem.FromPrdtl2.Pltnme;
-                    s2Trackid = CellItem.FromTrackid;
-                    s2Srcname = CellItem.FromPrdtl2.SourceName;
+                    fromProductLine = CellItem.FromPrdtl2.ProductStr;
+                    fromPlantName = CellItem.FromPrdtl2.Pltnme;
+                    fromTrackid = CellItem.FromTrackid;
+                    fromSourceName = CellItem.FromPrdtl2.SourceName;
                     break;
 
                 default:
@@ -307,46 +307,46 @@ namespace GalleDor
             }
             _mygrid.Children.Add(TxTypeLabel, 0, rownum);
             Grid.SetColumnSpan(TxTypeLabel, 1);
-            if (!(String.IsNullOrEmpty(s2Prdctline)))
+            if (!(String.IsNullOrEmpty(fromProductLine)))
             {
                 Label1 = MakeALabel(TextAlignment.Center);
                 Label1.FontAttributes = FontAttributes.Bold;
-                Label1.Text = s2Prdctline;
+                Label1.Text = fromProductLine;
                 _mygrid.Children.Add(Label1, 1, rownum);
                 Grid.SetColumnSpan(Label1, 1);
 
                 Label2 = MakeALabel(TextAlignment.Start);
                 Label2.FontAttributes = FontAttributes.Bold;
-                Label2.Text = s2PltName;
+                Label2.Text = fromPlantName;
                 _mygrid.Children.Add(Label2, 2, rownum);
                 Grid.SetColumnSpan(Label2, namecolumnspan - 1);
             }
             // The first row is always used up, even when no source product line is shown.
             rownum++;
 
-            if (!(String.IsNullOrEmpty(s4Prdctline)))
+            if (!(String.IsNullOrEmpty(toProductLine)))
             {
                 Label3 = MakeALabel(TextAlignment.Center);
-                Label3.Text = s4Prdctline;
+                Label3.Text = toProductLine;
                 _mygrid.Children.Add(Label3, 0, rownum);
                 Grid.SetColumnSpan(Label3, 1);
 
                 Label4 = MakeALabel(TextAlignment.Start);
-                Label4.Text = s4PltName;
+                Label4.Text = toPlantName;
                 _mygrid.Children.Add(Label4, 1, rownum);
                 Grid.SetColumnSpan(Label4, namecolumnspan);
                 rownum++;
             }
 
-            if (!(String.IsNullOrEmpty(s2Trackid)))
+            if (!(String.IsNullOrEmpty(fromTrackid)))
             {
                 Label7 = MakeALabel(TextAlignment.Center);
-                Label7.Text = s2Trackid;
+                Label7.Text = fromTrackid;
                 _mygrid.Children.Add(Label7, 0, rownum);
                 Grid.SetColumnSpan(Label7, 1);
 
                 Label8 = MakeALabel(TextAlignment.Start);
-                Label8.Text = s2Srcname;
+                Label8.Text = fromSourceName;
                 _mygrid.Children.Add(Label8, 1, rownum);
                 Grid.SetColumnSpan(Label8, namecolumnspan);
                 rownum++;
@@ -360,15 +360,15 @@ namespace GalleDor
                 return;
             }
 
-            if (!(String.IsNullOrEmpty(s4Trackid)))
+            if (!(String.IsNullOrEmpty(toTrackid)))
             {
                 Label11 = MakeALabel(TextAlignment.Center);
-                Label11.Text = s4Trackid;
+                Label11.Text = toTrackid;
                 _mygrid.Children.Add(Label11, 0, rownum);
                 Grid.SetColumnSpan(Label11, 1);
 
                 Label12 = MakeALabel(TextAlignment.Start);
-                Label12.Text = s4Srcname;
+                Label12.Text = toSourceName;
                 _mygrid.Children.Add(Label12, 1, rownum);
                 Grid.SetColumnSpan(Label12, namecolumnspan);
                 rownum++;
@@ -495,12 +495,12 @@ namespace GalleDor
             }
             Label19 = MakeALabel(TextAlignment.Center);
             Label19.FontAttributes = FontAttributes.Bold;
-            Label19.Text = owner;
+            Label19.Text = availableStr;
             _mygrid.Children.Add(Label19, 3, rownum);
             Grid.SetColumnSpan(Label19, 2);
             rownum++;
 
-            if (!(String.IsNullOrEmpty(transdescr)))
+            if (!(String.IsNullOrEmpty(reasonStr)))
             {
                 Label20 = MakeALabel(TextAlignment.Center);
                 Label20.Text = ("Reason:");
@@ -508,13 +508,13 @@ namespace GalleDor
                 Grid.SetColumnSpan(Label20, 1);
 
                 var label20a = MakeALabel(TextAlignment.Start);
-                label20a.Text = transdescr;
+                label20a.Text = reasonStr;
                 _mygrid.Children.Add(label20a, 1, rownum);
                 Grid.SetColumnSpan(label20a, namecolumnspan);
                 rownum++;
             }
 
-            if (!(String.IsNullOrEmpty(ProductionTypeStr)))
+            if (!(String.IsNullOrEmpty(productionTypeStr)))
             {
                 var label20b = MakeALabel(TextAlignment.Center);
                 label20b.Text = ("Production Type:");
@@ -522,7 +522,7 @@ namespace GalleDor
                 Grid.SetColumnSpan(label20b, 1);
 
                 var label20c = MakeALabel(TextAlignment.Start);
-                label20c.Text = ProductionTypeStr;
+                label20c.Text = productionTypeStr;
                 _mygrid.Children.Add(label20c, 1, rownum);
                 Grid.SetColumnSpan(label20c, namecolumnspan);
                 rownum++;
@@ -626,73 +626,73 @@ namespace GalleDor
             int rownum = startrowidx;
             if (CellItem.ToPrdtl2.NotesFlagStr.Length > 0)
             {
-                var temp = InventoryLib.Repository.NotesDB.FindNotes(CellItem.FromTrackid);
-                if (temp != null)
+                var notes = InventoryLib.Repository.NotesDB.FindNotes(CellItem.FromTrackid);
+                if (notes != null)
                 {
-                    if (!String.IsNullOrEmpty(temp.Notes))
+                    if (!String.IsNullOrEmpty(notes.Notes))
                     {
                         Label19 = MakeALabel(TextAlignment.Center);
                         Label19.Text = ("Notes: ");
                         _mygrid.Children.Add(Label19, 0, rownum);
                         Grid.SetColumnSpan(Label19, 1);
-                        var label355 = MakeALabel(TextAlignment.Start);
+                        var notesValueLabel = MakeALabel(TextAlignment.Start);
                         // The outer check already rules out empty values, so the fallback to ""
                         // never applies here. The same holds for the fields below.
-                        label355.Text = (String.IsNullOrEmpty(temp.Notes)) ? "" : temp.Notes;
-                        _mygrid.Children.Add(label355, 1, rownum);
-                        Grid.SetColumnSpan(label355, namecolumnspan);
+                        notesValueLabel.Text = (String.IsNullOrEmpty(notes.Notes)) ? "" : notes.Notes;
+                        _mygrid.Children.Add(notesValueLabel, 1, rownum);
+                        Grid.SetColumnSpan(notesValueLabel, namecolumnspan);
                         rownum++;
                     }
 
-                    if (!String.IsNullOrEmpty(temp.Notes1))
+                    if (!String.IsNullOrEmpty(notes.Notes1))
                     {
                         Label20 = MakeALabel(TextAlignment.Center);
                         Label20.Text = ("Notes1: ");
                         _mygrid.Children.Add(Label20, 0, rownum);
                         Grid.SetColumnSpan(Label20, 1);
-                        var label356 = MakeALabel(TextAlignment.Start);
-                        label356.Text = (String.IsNullOrEmpty(temp.Notes1)) ? "" : temp.Notes1;
-                        _mygrid.Children.Add(label356, 1, rownum);
-                        Grid.SetColumnSpan(label356, namecolumnspan);
+                        var notesValueLabel = MakeALabel(TextAlignment.Start);
+                        notesValueLabel.Text = (String.IsNullOrEmpty(notes.Notes1)) ? "" : notes.Notes1;
+                        _mygrid.Children.Add(notesValueLabel, 1, rownum);
+                        Grid.SetColumnSpan(notesValueLabel, namecolumnspan);
                         rownum++;
                     }
 
-                    if (!String.IsNullOrEmpty(temp.Notes2))
+                    if (!String.IsNullOrEmpty(notes.Notes2))
                     {
                         Label20 = MakeALabel(TextAlignment.Center);
                         Label20.Text = ("Notes2: ");
                         _mygrid.Children.Add(Label20, 0, rownum);
                         Grid.SetColumnSpan(Label20, 1);
-                        var label357 = MakeALabel(TextAlignment.Start);
-                        label357.Text = (String.IsNullOrEmpty(temp.Notes2)) ? "" : temp.Notes2;
-                        _mygrid.Children.Add(label357, 1, rownum);
-                        Grid.SetColumnSpan(label357, namecolumnspan);
+                        var notesValueLabel = MakeALabel(TextAlignment.Start);
+                        notesValueLabel.Text = (String.IsNullOrEmpty(notes.Notes2)) ? "" : notes.Notes2;
+                        _mygrid.Children.Add(notesValueLabel, 1, rownum);
+                        Grid.SetColumnSpan(notesValueLabel, namecolumnspan);
                         rownum++;
                     }
 
-                    if (!String.IsNullOrEmpty(temp.Notes3))
+                    if (!String.IsNullOrEmpty(notes.Notes3))
                     {
                         Label20 = MakeALabel(TextAlignment.Center);
                         Label20.Text = ("Notes3: ");
                         _mygrid.Children.Add(Label20, 0, rownum);
                         Grid.SetColumnSpan(Label20, 1);
-                        var label358 = MakeALabel(TextAlignment.Start);
-                        label358.Text = (String.IsNullOrEmpty(temp.Notes3)) ? "" : temp.Notes3;
-                        _mygrid.Children.Add(label358, 1, rownum);
-                        Grid.SetColumnSpan(label358, namecolumnspan);
+                        var notesValueLabel = MakeALabel(TextAlignment.Start);
+                        notesValueLabel.Text = (String.IsNullOrEmpty(notes.Notes3)) ? "" : notes.Notes3;
+                        _mygrid.Children.Add(notesValueLabel, 1, rownum);
+                        Grid.SetColumnSpan(notesValueLabel, namecolumnspan);
                         rownum++;
                     }
 
-                    if (!(String.IsNullOrEmpty(temp.Spec01)))
+                    if (!(String.IsNullOrEmpty(notes.Spec01)))
                     {
                         Label20 = MakeALabel(TextAlignment.Center);
                         Label20.Text = ("Spec01: ");
                         _mygrid.Children.Add(Label20, 0, rownum);
                         Grid.SetColumnSpan(Label20, 1);
-                        var label359 = MakeALabel(TextAlignment.Start);
-                        label359.Text = (String.IsNullOrEmpty(temp.Spec01)) ? "" : temp.Spec01;
-                        _mygrid.Children.Add(label359, 1, rownum);
-                        Grid.SetColumnSpan(label359, namecolumnspan);
+                        var notesValueLabel = MakeALabel(TextAlignment.Start);
+                        notesValueLabel.Text = (String.IsNullOrEmpty(notes.Spec01)) ? "" : notes.Spec01;
+                        _mygrid.Children.Add(notesValueLabel, 1, rownum);
+                        Grid.SetColumnSpan(notesValueLabel, namecolumnspan);
                         rownum++;
                     }
                 }

@@ -11,7 +11,7 @@ namespace GalleDor
     {
         B3_TransactionViewModel _viewmodel;
 
-        ChooseAStringPage _chooseB2_TrackIdListPage;
+        ChooseAStringPage _chooseLocationPage;
         ChooseAStringViewModel _chooseLocationVM;
         TapGestureRecognizer _locationTapped;
 
@@ -43,13 +43,13 @@ namespace GalleDor
             NameValueList locationList = CPGlobals.LocationRepository.GetLocationList();
             // Blank-code "None" entry lets the user clear a location; picking it stores " " rather
             // than null, since the code is a single space.
-            CodeNamePair emptylocation = new CodeNamePair();
-            emptylocation.Code = " ";
-            emptylocation.DisplayName = "None";
-            locationList.Add(emptylocation);
+            CodeNamePair none = new CodeNamePair();
+            none.Code = " ";
+            none.DisplayName = "None";
+            locationList.Add(none);
             _chooseLocationVM = new ChooseAStringViewModel(locationList);
             _chooseLocationVM.ScreenTitle = "Choose a Location";
-            _chooseB2_TrackIdListPage = new ChooseAStringPage(Navigation, _chooseLocationVM);
+            _chooseLocationPage = new ChooseAStringPage(Navigation, _chooseLocationVM);
             _locationTapped = new TapGestureRecognizer();
             _locationTapped.Tapped += async (sender, e) =>
             {
@@ -68,7 +68,7 @@ namespace GalleDor
                     // Clearing the filter makes every reopen of the picker start with the full
                     // list.
                     _chooseLocationVM.FilterString = "";
-                    CodeNamePair resultlocation = await _chooseB2_TrackIdListPage.ChooseAString(null);
+                    CodeNamePair resultlocation = await _chooseLocationPage.ChooseAString(null);
                     CodeNamePair locationstr = resultlocation;
                     // A null result means the picker was dismissed without a choice, so the
                     // current value is kept.
@@ -86,7 +86,7 @@ namespace GalleDor
             NameValueList reasonList = CPGlobals.ReasonRepository.GetReasonList();
             // The same CodeNamePair instance is appended to every list, so editing it after
             // construction changes the "None" entry of all four pickers.
-            reasonList.Add(emptylocation);
+            reasonList.Add(none);
             _chooseReasonVM = new ChooseAStringViewModel(reasonList);
             _chooseReasonVM.ScreenTitle = "Choose a Reason";
             _chooseReasonPage = new ChooseAStringPage(Navigation, _chooseReasonVM);
@@ -118,7 +118,7 @@ namespace GalleDor
             ReasonArrow.GestureRecognizers.Add(_reasonTapped);
 
             NameValueList locsegList = CPGlobals.LocsegRepository.GetLocsegList();
-            locsegList.Add(emptylocation);
+            locsegList.Add(none);
             _chooseLocsegVM = new ChooseAStringViewModel(locsegList);
             _chooseLocsegVM.ScreenTitle = "Choose a Locseg";
             _chooseLocsegPage = new ChooseAStringPage(Navigation, _chooseLocsegVM);
@@ -150,7 +150,7 @@ namespace GalleDor
             LocsegArrow.GestureRecognizers.Add(_locsegTapped);
 
             NameValueList categoryList = CPGlobals.CategoryRepository.GetCategoryList();
-            categoryList.Add(emptylocation);
+            categoryList.Add(none);
             _chooseCategoryVM = new ChooseAStringViewModel(categoryList);
             _chooseCategoryVM.ScreenTitle = "Choose a Category";
             _chooseCategoryPage = new ChooseAStringPage(Navigation, _chooseCategoryVM);
@@ -176,10 +176,10 @@ namespace GalleDor
                         // The picker yields a code but the view model stores an id, so the code is
                         // looked up; an unmatched code, including the " " of "None", sets
                         // CategoryId to -1.
-                        GalleDor.InventoryLib.Category resultc = CPGlobals.CategoryRepository.FindCategory(result.Code);
-                        if (resultc != null)
+                        GalleDor.InventoryLib.Category category = CPGlobals.CategoryRepository.FindCategory(result.Code);
+                        if (category != null)
                         {
-                            _viewmodel.CategoryId = resultc.Id;
+                            _viewmodel.CategoryId = category.Id;
                         }
                         else
                         {

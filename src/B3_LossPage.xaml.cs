@@ -94,8 +94,8 @@ namespace GalleDor
         /// </summary>
         public bool savetherecord()
         {
-            string rv = _viewmodel.Save();
-            if (!String.IsNullOrEmpty(rv))
+            string failedField = _viewmodel.Save();
+            if (!String.IsNullOrEmpty(failedField))
             {
                 UserDialogs.Instance.Alert(_viewmodel.ErrorMessage, "Error!", null);
                 return false;

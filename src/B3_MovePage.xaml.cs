@@ -82,11 +82,11 @@ namespace GalleDor
         /// </summary>
         public bool savetherecord()
         {
-            string rv = _viewmodel.Save();
-            if (!String.IsNullOrEmpty(rv))
+            string failedField = _viewmodel.Save();
+            if (!String.IsNullOrEmpty(failedField))
             {
                 UserDialogs.Instance.Alert(_viewmodel.ErrorMessage, "Error!", null);
-                if (rv == "Location")
+                if (failedField == "Location")
                 {
                     LocationLabel.Focus();
                 }

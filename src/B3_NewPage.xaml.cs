@@ -62,15 +62,15 @@ namespace GalleDor
             BindingContext = _viewmodel;
 
             // LOCATION TAPPED
-            NameValueList list1 = LocationDB.GetLocationListWithout("");
+            NameValueList locationList = LocationDB.GetLocationListWithout("");
             // A single "None" entry with a blank code is appended to every string list below. For
             // location and segment the blank code is stored as is; for production type and
             // category it is looked up and, when no match is found, stored as -1.
-            CodeNamePair _none = new CodeNamePair();
-            _none.Code = " ";
-            _none.DisplayName = "None";
-            list1.Add(_none);
-            _chooseLocationVM = new ChooseAStringViewModel(list1);
+            CodeNamePair none = new CodeNamePair();
+            none.Code = " ";
+            none.DisplayName = "None";
+            locationList.Add(none);
+            _chooseLocationVM = new ChooseAStringViewModel(locationList);
             _chooseLocationVM.ScreenTitle = "Choose a Location";
 
             _chooseLocationPage = new ChooseAStringPage(Navigation, _chooseLocationVM);
@@ -90,10 +90,10 @@ namespace GalleDor
                     // model are built once and reused for every tap.
                     _chooseLocationVM.FilterString = "";
 
-                    CodeNamePair staTemp9 = await _chooseLocationPage.ChooseAString(null);
-                    if (staTemp9 != null)
+                    CodeNamePair chosenLocation = await _chooseLocationPage.ChooseAString(null);
+                    if (chosenLocation != null)
                     {
-                        _viewmodel.LocationStr = staTemp9.Code;
+                        _viewmodel.LocationStr = chosenLocation.Code;
                     }
 
                     _navigating = false;
@@ -135,10 +135,10 @@ namespace GalleDor
                     // The chooser is given the current product so it can start from the existing
                     // selection; products come from the plant chosen earlier, so pick the plant
                     // first.
-                    Product proTemp19 = await ChooseAProductPage.ChooseAProduct(Navigation, _viewmodel.Plant, _viewmodel.Product);
-                    if (proTemp19 != null)
+                    Product product = await ChooseAProductPage.ChooseAProduct(Navigation, _viewmodel.Plant, _viewmodel.Product);
+                    if (product != null)
                     {
-                        _viewmodel.ProductId = proTemp19.Id;
+                        _viewmodel.ProductId = product.Id;
                     }
                     else
                     {
@@ -168,10 +168,10 @@ namespace GalleDor
                 {
                     _navigating = true;
 
-                    Plant plaTemp18 = await ChooseAPlantPage.ChooseAPlant(Navigation);
-                    if (plaTemp18 != null)
+                    Plant plant = await ChooseAPlantPage.ChooseAPlant(Navigation);
+                    if (plant != null)
                     {
-                        _viewmodel.PlantId = plaTemp18.Id;
+                        _viewmodel.PlantId = plant.Id;
                     }
                     else
                     {
@@ -188,9 +188,9 @@ namespace GalleDor
 
 
             //Choose Productions Type
-            NameValueList list2 = ProductionTypeDB.GetProductionTypeList();
-            list2.Add(_none);
-            _choosePntVM = new ChooseAStringViewModel(list2);
+            NameValueList productionTypeList = ProductionTypeDB.GetProductionTypeList();
+            productionTypeList.Add(none);
+            _choosePntVM = new ChooseAStringViewModel(productionTypeList);
             _choosePntVM.ScreenTitle = "Choose a Production Type";
 
             _choosePntPage = new ChooseAStringPage(Navigation, _choosePntVM);
@@ -205,15 +205,15 @@ namespace GalleDor
                 {
                     _navigating = true;
                     _choosePntVM.FilterString = "";
-                    CodeNamePair pntTemp4 = await _choosePntPage.ChooseAString(null);
+                    CodeNamePair chosenType = await _choosePntPage.ChooseAString(null);
                     // A null result means the chooser was left without a pick, so the current
                     // production type is kept.
-                    if (pntTemp4 != null)
+                    if (chosenType != null)
                     {
-                        ProductionType pntype = ProductionTypeDB.FindProductionType(pntTemp4.Code);
-                        if (pntype != null)
+                        ProductionType productionType = ProductionTypeDB.FindProductionType(chosenType.Code);
+                        if (productionType != null)
                         {
-                            _viewmodel.ProductionTypeId = pntype.Id;
+                            _viewmodel.ProductionTypeId = productionType.Id;
                         }
                         else
                         {
@@ -233,9 +233,9 @@ namespace GalleDor
 
 
             //locseg TAPPED
-            NameValueList list3 = LocsegDB.GetLocsegList();
-            list3.Add(_none);
-            _chooseLocsegVM = new ChooseAStringViewModel(list3);
+            NameValueList locsegList = LocsegDB.GetLocsegList();
+            locsegList.Add(none);
+            _chooseLocsegVM = new ChooseAStringViewModel(locsegList);
             _chooseLocsegVM.ScreenTitle = "Choose a Locseg";
 
             _chooseLocsegPage = new ChooseAStringPage(Navigation, _chooseLocsegVM);
@@ -249,11 +249,11 @@ namespace GalleDor
                 {
                     _navigating = true;
                     _chooseLocsegVM.FilterString = "";
-                    CodeNamePair staTemp8 = await _chooseLocsegPage.ChooseAString(null);
-                    if (staTemp8 != null)
+                    CodeNamePair chosenLocseg = await _chooseLocsegPage.ChooseAString(null);
+                    if (chosenLocseg != null)
                     {
 
-                        _viewmodel.Locseg = staTemp8.Code;
+                        _viewmodel.Locseg = chosenLocseg.Code;
                     }
 
                     _navigating = false;
@@ -263,9 +263,9 @@ namespace GalleDor
             LocsegLabel.GestureRecognizers.Add(_locsegTapped);
             LocsegArrow.GestureRecognizers.Add(_locsegTapped);
 
-            NameValueList list4 = CategoryDB.GetCategoryList();
-            list4.Add(_none);
-            _chooseCategoryVM = new ChooseAStringViewModel(list4);
+            NameValueList categoryList = CategoryDB.GetCategoryList();
+            categoryList.Add(none);
+            _chooseCategoryVM = new ChooseAStringViewModel(categoryList);
             _chooseCategoryVM.ScreenTitle = "Choose a Category";
 
             _chooseCategoryPage = new ChooseAStringPage(Navigation, _chooseCategoryVM);
@@ -280,10 +280,10 @@ namespace GalleDor
                 {
                     _navigating = true;
                     _chooseCategoryVM.FilterString = "";
-                    CodeNamePair catTemop4 = await _chooseCategoryPage.ChooseAString(null);
-                    if (catTemop4 != null)
+                    CodeNamePair chosenCategory = await _chooseCategoryPage.ChooseAString(null);
+                    if (chosenCategory != null)
                     {
-                        Category cat = CategoryDB.FindCategory(catTemop4.Code);
+                        Category cat = CategoryDB.FindCategory(chosenCategory.Code);
                         if (cat != null)
                         {
                             _viewmodel.CategoryId = cat.Id;
@@ -366,8 +366,8 @@ namespace GalleDor
             // 2023-01-01.
             if (!_viewmodel.IsPlantDateVisible)
             {
-                int _yearnow = DateTime.Today.Year;
-                DateTime startOfSearch = new DateTime(_yearnow - 1, 1, 1);
+                int yearnow = DateTime.Today.Year;
+                DateTime startOfSearch = new DateTime(yearnow - 1, 1, 1);
 
                 PlantDatePicker.MinimumDate = startOfSearch;
 

@@ -108,9 +108,9 @@ namespace GalleDor
 
             _navigating = true;
 
-			// downloadwrapper is async void and returns at its first await; the flag stays set
-			// until downloadtouchupBG is done, or the server cannot be reached.
-			downloadwrapper();
+			// DownloadServerTransactions is async void and returns at its first await; the flag
+			// stays set until DownloadServerTransactions_BG is done, or the server cannot be reached.
+			DownloadServerTransactions();
         }
 
 		public void GoTransactions(object sender, System.EventArgs e)
@@ -133,7 +133,7 @@ namespace GalleDor
 			_navigating = false;
 		}
 
-        async void downloadwrapper()
+        async void DownloadServerTransactions()
         {
             // Any status other than Connected is treated as a failure to connect.
             if (CPGlobals.CPServer.CanConnect() != ConnectionError.Connected)
@@ -153,7 +153,7 @@ namespace GalleDor
 
             // The server view model is built from FromTrackId, not from the track id passed to the
             // constructor.
-            B5_ServerTransactionPageViewModel B5vm =
+            B5_ServerTransactionPageViewModel serverViewModel =
                 new B5_ServerTransactionPageViewModel(_viewmodel.FromTrackId);
 
             bool cancelled = false;
@@ -164,8 +164,8 @@ namespace GalleDor
             {
                 dlg.Title = "Download";
                 // The download runs on a worker thread. Every dialog or navigation from
-                // downloadtouchupBG is therefore posted back with BeginInvokeOnMainThread.
-                await System.Threading.Tasks.Task.Run<bool>(() => downloadtouchupBG(B5vm));
+                // DownloadServerTransactions_BG is therefore posted back with BeginInvokeOnMainThread.
+                await System.Threading.Tasks.Task.Run<bool>(() => DownloadServerTransactions_BG(serverViewModel));
                 if (cancelled == true)
                 {
                     Acr.UserDialogs.UserDialogs.Instance.Alert("Cancelled", "Download");
@@ -173,7 +173,7 @@ namespace GalleDor
             }
         }
 
-        bool downloadtouchupBG(B5_ServerTransactionPageViewModel B5vm)
+        bool DownloadServerTransactions_BG(B5_ServerTransactionPageViewModel serverViewModel)
         {
 
             if (!CPGlobals.CPServer.StartTransaction("DownloadTransactions"))
@@ -192,7 +192,7 @@ namespace GalleDor
             }
             try
             {
-                B5vm.DownloadTransactions();
+                serverViewModel.DownloadTransactions();
             }
             catch (System.Exception e)
             {
@@ -209,7 +209,7 @@ namespace GalleDor
             CPGlobals.CPServer.StopTransaction();
 
 
-            bool cancelledwork = false;
+            bool succeeded = false;
 
             // Download errors are read from the repository's LastError, not from an exception.
             string result = CPGlobals.TransactionRepository.LastError;
@@ -227,13 +227,12 @@ namespace GalleDor
 
                 if (lastPage.GetType() != typeof(B5_ServerTransactionPage))
                     Device.BeginInvokeOnMainThread(
-                        () => Navigation.PushAsync(new B5_ServerTransactionPage(B5vm)));
-                // Despite its name, this is true only when no repository error was reported.
-                cancelledwork = true;
+                        () => Navigation.PushAsync(new B5_ServerTransactionPage(serverViewModel)));
+                succeeded = true;
             }
             _navigating = false;
 
-            return cancelledwork;
+            return succeeded;
         }
 
 	}

@@ -531,19 +531,19 @@ namespace GalleDor
                     // It is kept so the same key can be unsubscribed later.
                     _subscribeto = "P" + Convert.ToString(_prdtl2.Id);
 
-                    MessagingCenter.Subscribe<InventoryLib.TransactionMessage>(this, _subscribeto, (sender) => {
-                        if (sender != null)
+                    MessagingCenter.Subscribe<InventoryLib.TransactionMessage>(this, _subscribeto, (msg) => {
+                        if (msg != null)
                         {
                             // Synchronize this Prdtl obj with the DB (its quantity probably changed)
-                            if (sender.Operation.Value == InventoryLib.TxMessageType.Clear.Value)
+                            if (msg.Operation.Value == InventoryLib.TxMessageType.Clear.Value)
                             {
                                 // Clear means every transaction for this record is gone, so the
                                 // count drops to zero without a query.
                                 _txcount = 0;
                             }
-                            else if (sender.Operation.Value == InventoryLib.TxMessageType.Delete.Value)
+                            else if (msg.Operation.Value == InventoryLib.TxMessageType.Delete.Value)
                             {
-                                int id = sender.TransactionId;
+                                int id = msg.TransactionId;
                                 // A negative id skips the recount; the quantity is still re-read
                                 // below.
                                 if (id >= 0)
@@ -566,9 +566,9 @@ namespace GalleDor
                             OnPropertyChanged(string.Empty); // cause page to update the view
                         }
                     });
-                    MessagingCenter.Subscribe<InventoryLib.TransactionMessage>(this, InventoryLib.TxMessageType.ClearAll.Value, (sender) => {
+                    MessagingCenter.Subscribe<InventoryLib.TransactionMessage>(this, InventoryLib.TxMessageType.ClearAll.Value, (msg) => {
                         // Synchronize this Prdtl obj with the DB (its quantity changed)
-                        if (sender != null)
+                        if (msg != null)
                         {
                             // ClearAll removes every transaction, so this record has none left.
                             _txcount = 0;

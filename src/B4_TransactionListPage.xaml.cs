@@ -97,23 +97,23 @@ namespace GalleDor
             if (!_navigating)
             {
                 _navigating = true;
-                // downloadwrapper is async void and returns at its first await. The flag stays set
-                // until the background worker completes, or the server cannot be reached.
-                downloadwrapper();
+                // DownloadServerTransactions is async void and returns at its first await. The flag
+                // stays set until the background worker completes, or the server cannot be reached.
+                DownloadServerTransactions();
             }
         }
 
         public void GoUpload(object sender, EventArgs e)
         {
             CPGlobals.Click();
-            uploadtouchup();
+            UploadTransactions();
         }
 
         /// <summary>
         /// The connection is checked on the calling thread before the progress dialog opens, so no
         /// dialog appears when the server is unreachable.
         /// </summary>
-        async void downloadwrapper()
+        async void DownloadServerTransactions()
         {
             if (CPGlobals.CPServer.CanConnect() != ConnectionError.Connected) // indicates a problem
             {
@@ -130,14 +130,14 @@ namespace GalleDor
                 _navigating = false;
                 return;
             }
-            B5_ServerTransactionPageViewModel B5vm = new B5_ServerTransactionPageViewModel(_viewmodel.FromTrackId);
+            B5_ServerTransactionPageViewModel serverViewModel = new B5_ServerTransactionPageViewModel(_viewmodel.FromTrackId);
             bool cancelled = false;
             // The cancel callback only sets a flag. The background download keeps running, and the
             // flag is read only after it returns.
             using (IProgressDialog dlg = UserDialogs.Instance.Loading("Downloading...", () => { cancelled = true; }))
             {
                 dlg.Title = "Download";
-                bool result = await Task.Run<bool>(() => downloadtouchupBG(B5vm)); // run in background
+                bool result = await Task.Run<bool>(() => DownloadServerTransactions_BG(serverViewModel)); // run in background
                 if (cancelled) // user pressed cancel
                 {
                     UserDialogs.Instance.Alert("Cancelled", "Download", null);
@@ -151,7 +151,7 @@ namespace GalleDor
         /// BeginInvokeOnMainThread. Returns true only when the repository reports no error after
         /// the download.
         /// </summary>
-        bool downloadtouchupBG(B5_ServerTransactionPageViewModel B5vm)
+        bool DownloadServerTransactions_BG(B5_ServerTransactionPageViewModel serverViewModel)
         {
             if (!CPGlobals.CPServer.StartTransaction("DownloadTransactions"))
             {
@@ -168,7 +168,7 @@ namespace GalleDor
 
             try
             {
-                B5vm.DownloadTransactions();
+                serverViewModel.DownloadTransactions();
             }
             catch (Exception ex)
             {
@@ -183,7 +183,7 @@ namespace GalleDor
 
             CPGlobals.CPServer.StopTransaction();
 
-            bool rv = false;
+            bool succeeded = false;
             // DownloadTransactions does not report failure directly, so the repository's LastError
             // is the only error signal here.
             string result = CPGlobals.TransactionRepository.LastError;
@@ -202,19 +202,19 @@ namespace GalleDor
                 bool onpage = (stack[count - 1].GetType() == typeof(B5_ServerTransactionPage)) ? true : false;
                 if (!onpage)
                 {
-                    Device.BeginInvokeOnMainThread(() => Navigation.PushAsync(new B5_ServerTransactionPage(B5vm)));
+                    Device.BeginInvokeOnMainThread(() => Navigation.PushAsync(new B5_ServerTransactionPage(serverViewModel)));
                 }
-                rv = true;
+                succeeded = true;
             }
             _navigating = false;
-            return rv;
+            return succeeded;
         }
 
         /// <summary>
         /// Upload runs on the calling thread without a progress dialog. The result and any error
         /// alert are shown once it returns.
         /// </summary>
-        async void uploadtouchup()
+        async void UploadTransactions()
         {
             if (CPGlobals.CPServer.CanConnect() != ConnectionError.Connected)
             {

@@ -220,11 +220,11 @@ namespace GalleDor
 		public bool UploadTransactions()
         {
 			// The list is copied before upload; it reloads only on success.
-			bool rconn = CPGlobals.TransactionRepository.UploadTransactionList (_displayList.ToList ());
-			if (rconn == true) {
+			bool uploaded = CPGlobals.TransactionRepository.UploadTransactionList (_displayList.ToList ());
+			if (uploaded == true) {
 				Reset ();
 			}
-			return rconn;
+			return uploaded;
         }
 		public void ClearTransactions()
         {

@@ -193,29 +193,29 @@ namespace GalleDor
                         Label3.FontAttributes = Xamarin.Forms.FontAttributes.Bold;
                         Label3.HorizontalTextAlignment = Xamarin.Forms.TextAlignment.End;
                         grid.Children.Add(Label3, 4, 0);
-                        // cnt is the next free grid row for the adjustment detail list; rows 0 to
+                        // row is the next free grid row for the adjustment detail list; rows 0 to
                         // 3 hold the common header and row 4 holds the column captions, so the
                         // first changed detail lands on row 5.
-                        int cnt = 4;
+                        int row = 4;
 
                         Label1a = MakeALabel();
                         Label1a.Text = "Adjust:";
                         Label1a.FontAttributes = Xamarin.Forms.FontAttributes.Bold;
-                        grid.Children.Add(Label1a, 0, cnt);
+                        grid.Children.Add(Label1a, 0, row);
 
                         Label2a = MakeALabel();
                         Label2a.Text = "From:";
                         Label2a.FontAttributes = Xamarin.Forms.FontAttributes.Bold;
-                        grid.Children.Add(Label2a, 1, cnt);
+                        grid.Children.Add(Label2a, 1, row);
 
                         Label3a = MakeALabel();
                         Label3a.Text = "To:";
                         Label3a.FontAttributes = Xamarin.Forms.FontAttributes.Bold;
-                        grid.Children.Add(Label3a, 3, cnt);
-                        cnt++;
+                        grid.Children.Add(Label3a, 3, row);
+                        row++;
 
                         // Each detail block below adds one star-height row before placing labels
-                        // on it, so the number of row definitions keeps pace with cnt. Example: a
+                        // on it, so the number of row definitions keeps pace with row. Example: a
                         // quantity change plus a plant change gives rows 5 and 6 and seven rows in
                         // all.
                         if (CellItem.Qty > 0)
@@ -225,18 +225,18 @@ namespace GalleDor
                             label.Text = "Qty: ";
                             label.FontAttributes = Xamarin.Forms.FontAttributes.Bold;
                             label.HorizontalTextAlignment = Xamarin.Forms.TextAlignment.End;
-                            grid.Children.Add(label, 0, cnt);
+                            grid.Children.Add(label, 0, row);
 
                             Label3a = MakeALabel();
                             Label3a.Text = CellItem.FromQty.ToString();
                             Label3a.FontAttributes = Xamarin.Forms.FontAttributes.Bold;
-                            grid.Children.Add(Label3a, 1, cnt);
+                            grid.Children.Add(Label3a, 1, row);
 
                             Label4a = MakeALabel();
                             Label4a.Text = CellItem.EndingQty.ToString();
                             Label4a.FontAttributes = Xamarin.Forms.FontAttributes.Bold;
-                            grid.Children.Add(Label4a, 3, cnt);
-                            cnt++;
+                            grid.Children.Add(Label4a, 3, row);
+                            row++;
                         }
 
                         // Each block compares an old value with a new one and adds a row only when
@@ -249,18 +249,18 @@ namespace GalleDor
                             label.Text = "Plant :";
                             label.FontAttributes = Xamarin.Forms.FontAttributes.Bold;
                             label.HorizontalTextAlignment = Xamarin.Forms.TextAlignment.End;
-                            grid.Children.Add(label, 0, cnt);
+                            grid.Children.Add(label, 0, row);
 
                             Xamarin.Forms.Label fromLabel = MakeALabel();
                             fromLabel.Text = CellItem.FromPlantName;
                             fromLabel.FontAttributes = Xamarin.Forms.FontAttributes.Bold;
-                            grid.Children.Add(fromLabel, 1, cnt);
+                            grid.Children.Add(fromLabel, 1, row);
 
                             Xamarin.Forms.Label toLabel = MakeALabel();
                             toLabel.Text = CellItem.ToPltnme;
                             toLabel.FontAttributes = Xamarin.Forms.FontAttributes.Bold;
-                            grid.Children.Add(toLabel, 3, cnt);
-                            cnt++;
+                            grid.Children.Add(toLabel, 3, row);
+                            row++;
                         }
 
                         if (CellItem.FromProductionTypeName != CellItem.ToProductionTypeName)
@@ -270,18 +270,18 @@ namespace GalleDor
                             label.Text = "P. Type :";
                             label.FontAttributes = Xamarin.Forms.FontAttributes.Bold;
                             label.HorizontalTextAlignment = Xamarin.Forms.TextAlignment.End;
-                            grid.Children.Add(label, 0, cnt);
+                            grid.Children.Add(label, 0, row);
 
                             Xamarin.Forms.Label fromLabel = MakeALabel();
                             fromLabel.Text = CellItem.FromProductionTypeName;
                             fromLabel.FontAttributes = Xamarin.Forms.FontAttributes.Bold;
-                            grid.Children.Add(fromLabel, 1, cnt);
+                            grid.Children.Add(fromLabel, 1, row);
 
                             Xamarin.Forms.Label toLabel = MakeALabel();
                             toLabel.Text = CellItem.ToProductionTypeName;
                             toLabel.FontAttributes = Xamarin.Forms.FontAttributes.Bold;
-                            grid.Children.Add(toLabel, 3, cnt);
-                            cnt++;
+                            grid.Children.Add(toLabel, 3, row);
+                            row++;
                         }
 
                         if (CellItem.FromSourceName != CellItem.ToSourceName)
@@ -291,18 +291,18 @@ namespace GalleDor
                             label.Text = "Location :";
                             label.FontAttributes = Xamarin.Forms.FontAttributes.Bold;
                             label.HorizontalTextAlignment = Xamarin.Forms.TextAlignment.End;
-                            grid.Children.Add(label, 0, cnt);
+                            grid.Children.Add(label, 0, row);
 
                             Xamarin.Forms.Label fromLabel = MakeALabel();
                             fromLabel.Text = CellItem.FromSourceName;
                             fromLabel.FontAttributes = Xamarin.Forms.FontAttributes.Bold;
-                            grid.Children.Add(fromLabel, 1, cnt);
+                            grid.Children.Add(fromLabel, 1, row);
 
                             Xamarin.Forms.Label toLabel = MakeALabel();
                             toLabel.Text = CellItem.ToSourceName;
                             toLabel.FontAttributes = Xamarin.Forms.FontAttributes.Bold;
-                            grid.Children.Add(toLabel, 3, cnt);
-                            cnt++;
+                            grid.Children.Add(toLabel, 3, row);
+                            row++;
                         }
 
                         if (CellItem.FromLocsegName != CellItem.ToLocsegName)
@@ -314,18 +314,18 @@ namespace GalleDor
                             label.Text = CPGlobals.Settings.Iseg01Label + " :";
                             label.FontAttributes = Xamarin.Forms.FontAttributes.Bold;
                             label.HorizontalTextAlignment = Xamarin.Forms.TextAlignment.End;
-                            grid.Children.Add(label, 0, cnt);
+                            grid.Children.Add(label, 0, row);
 
                             Xamarin.Forms.Label fromLabel = MakeALabel();
                             fromLabel.Text = CellItem.FromLocsegName;
                             fromLabel.FontAttributes = Xamarin.Forms.FontAttributes.Bold;
-                            grid.Children.Add(fromLabel, 1, cnt);
+                            grid.Children.Add(fromLabel, 1, row);
 
                             Xamarin.Forms.Label toLabel = MakeALabel();
                             toLabel.Text = CellItem.ToLocsegName;
                             toLabel.FontAttributes = Xamarin.Forms.FontAttributes.Bold;
-                            grid.Children.Add(toLabel, 3, cnt);
-                            cnt++;
+                            grid.Children.Add(toLabel, 3, row);
+                            row++;
                         }
 
                         if (CellItem.FromCategoryDesc != CellItem.ToCategoryDescr)
@@ -335,18 +335,18 @@ namespace GalleDor
                             label.Text = "Category:";
                             label.FontAttributes = Xamarin.Forms.FontAttributes.Bold;
                             label.HorizontalTextAlignment = Xamarin.Forms.TextAlignment.End;
-                            grid.Children.Add(label, 0, cnt);
+                            grid.Children.Add(label, 0, row);
 
                             Xamarin.Forms.Label fromLabel = MakeALabel();
                             fromLabel.Text = CellItem.FromCategoryDesc;
                             fromLabel.FontAttributes = Xamarin.Forms.FontAttributes.Bold;
-                            grid.Children.Add(fromLabel, 1, cnt);
+                            grid.Children.Add(fromLabel, 1, row);
 
                             Xamarin.Forms.Label toLabel = MakeALabel();
                             toLabel.Text = CellItem.ToCategoryDescr;
                             toLabel.FontAttributes = Xamarin.Forms.FontAttributes.Bold;
-                            grid.Children.Add(toLabel, 3, cnt);
-                            cnt++;
+                            grid.Children.Add(toLabel, 3, row);
+                            row++;
                         }
 
                         // The check uses the date values, but the row shows the preformatted
@@ -359,18 +359,18 @@ namespace GalleDor
                             label.Text = "Plant Dte :";
                             label.FontAttributes = Xamarin.Forms.FontAttributes.Bold;
                             label.HorizontalTextAlignment = Xamarin.Forms.TextAlignment.End;
-                            grid.Children.Add(label, 0, cnt);
+                            grid.Children.Add(label, 0, row);
 
                             Xamarin.Forms.Label fromLabel = MakeALabel();
                             fromLabel.Text = CellItem.FromPlantDateStr;
                             fromLabel.FontAttributes = Xamarin.Forms.FontAttributes.Bold;
-                            grid.Children.Add(fromLabel, 1, cnt);
+                            grid.Children.Add(fromLabel, 1, row);
 
                             Xamarin.Forms.Label toLabel = MakeALabel();
                             toLabel.Text = CellItem.ToPlantDateStr;
                             toLabel.FontAttributes = Xamarin.Forms.FontAttributes.Bold;
-                            grid.Children.Add(toLabel, 3, cnt);
-                            cnt++;
+                            grid.Children.Add(toLabel, 3, row);
+                            row++;
                         }
 
                         if (CellItem.FromSellDate != CellItem.ToSellDate)
@@ -380,18 +380,18 @@ namespace GalleDor
                             label.Text = "Sell Dte :";
                             label.FontAttributes = Xamarin.Forms.FontAttributes.Bold;
                             label.HorizontalTextAlignment = Xamarin.Forms.TextAlignment.End;
-                            grid.Children.Add(label, 0, cnt);
+                            grid.Children.Add(label, 0, row);
 
                             Xamarin.Forms.Label fromLabel = MakeALabel();
                             fromLabel.Text = CellItem.FromSellDateStr;
                             fromLabel.FontAttributes = Xamarin.Forms.FontAttributes.Bold;
-                            grid.Children.Add(fromLabel, 1, cnt);
+                            grid.Children.Add(fromLabel, 1, row);
 
                             Xamarin.Forms.Label toLabel = MakeALabel();
                             toLabel.Text = CellItem.ToSellDateStr;
                             toLabel.FontAttributes = Xamarin.Forms.FontAttributes.Bold;
-                            grid.Children.Add(toLabel, 3, cnt);
-                            cnt++;
+                            grid.Children.Add(toLabel, 3, row);
+                            row++;
                         }
 
                         if (CellItem.FromRowSeqStr != CellItem.ToRowSeqStr)
@@ -401,18 +401,18 @@ namespace GalleDor
                             label.Text = "Row :";
                             label.FontAttributes = Xamarin.Forms.FontAttributes.Bold;
                             label.HorizontalTextAlignment = Xamarin.Forms.TextAlignment.End;
-                            grid.Children.Add(label, 0, cnt);
+                            grid.Children.Add(label, 0, row);
 
                             Xamarin.Forms.Label fromLabel = MakeALabel();
                             fromLabel.Text = CellItem.FromRowSeqStr;
                             fromLabel.FontAttributes = Xamarin.Forms.FontAttributes.Bold;
-                            grid.Children.Add(fromLabel, 1, cnt);
+                            grid.Children.Add(fromLabel, 1, row);
 
                             Xamarin.Forms.Label toLabel = MakeALabel();
                             toLabel.FontAttributes = Xamarin.Forms.FontAttributes.Bold;
                             toLabel.Text = CellItem.ToRowSeqStr;
-                            grid.Children.Add(toLabel, 3, cnt);
-                            cnt++;
+                            grid.Children.Add(toLabel, 3, row);
+                            row++;
                         }
 
                         if (CellItem.FromPickOrderStr != CellItem.ToPickOrderStr)
@@ -422,18 +422,18 @@ namespace GalleDor
                             label.Text = "Pick Order :";
                             label.FontAttributes = Xamarin.Forms.FontAttributes.Bold;
                             label.HorizontalTextAlignment = Xamarin.Forms.TextAlignment.End;
-                            grid.Children.Add(label, 0, cnt);
+                            grid.Children.Add(label, 0, row);
 
                             Xamarin.Forms.Label fromLabel = MakeALabel();
                             fromLabel.Text = CellItem.FromPickOrderStr;
                             fromLabel.FontAttributes = Xamarin.Forms.FontAttributes.Bold;
-                            grid.Children.Add(fromLabel, 1, cnt);
+                            grid.Children.Add(fromLabel, 1, row);
 
                             Xamarin.Forms.Label toLabel = MakeALabel();
                             toLabel.FontAttributes = Xamarin.Forms.FontAttributes.Bold;
                             toLabel.Text = CellItem.ToPickOrderStr;
-                            grid.Children.Add(toLabel, 3, cnt);
-                            cnt++;
+                            grid.Children.Add(toLabel, 3, row);
+                            row++;
                         }
 
                         // The old reserved value is formatted with ToString while the new one
@@ -446,18 +446,18 @@ namespace GalleDor
                             label.Text = "Reserved :";
                             label.FontAttributes = Xamarin.Forms.FontAttributes.Bold;
                             label.HorizontalTextAlignment = Xamarin.Forms.TextAlignment.End;
-                            grid.Children.Add(label, 0, cnt);
+                            grid.Children.Add(label, 0, row);
 
                             Xamarin.Forms.Label fromLabel = MakeALabel();
                             fromLabel.Text = CellItem.FromReserved.ToString();
                             fromLabel.FontAttributes = Xamarin.Forms.FontAttributes.Bold;
-                            grid.Children.Add(fromLabel, 1, cnt);
+                            grid.Children.Add(fromLabel, 1, row);
 
                             Xamarin.Forms.Label toLabel = MakeALabel();
                             toLabel.Text = CellItem.ToReservedStr;
                             toLabel.FontAttributes = Xamarin.Forms.FontAttributes.Bold;
-                            grid.Children.Add(toLabel, 3, cnt);
-                            cnt++;
+                            grid.Children.Add(toLabel, 3, row);
+                            row++;
                         }
 
                         // As with Reserved, the old side is converted with ToString and the new
@@ -469,18 +469,18 @@ namespace GalleDor
                             label.Text = "Unsalable :";
                             label.FontAttributes = Xamarin.Forms.FontAttributes.Bold;
                             label.HorizontalTextAlignment = Xamarin.Forms.TextAlignment.End;
-                            grid.Children.Add(label, 0, cnt);
+                            grid.Children.Add(label, 0, row);
 
                             Xamarin.Forms.Label fromLabel = MakeALabel();
                             fromLabel.Text = CellItem.FromUnsaleable.ToString();
                             fromLabel.FontAttributes = Xamarin.Forms.FontAttributes.Bold;
-                            grid.Children.Add(fromLabel, 1, cnt);
+                            grid.Children.Add(fromLabel, 1, row);
 
                             Xamarin.Forms.Label toLabel = MakeALabel();
                             toLabel.Text = CellItem.ToUnsaleableStr;
                             toLabel.FontAttributes = Xamarin.Forms.FontAttributes.Bold;
-                            grid.Children.Add(toLabel, 3, cnt);
-                            cnt++;
+                            grid.Children.Add(toLabel, 3, row);
+                            row++;
                         }
 
                         // Unlike the Loss case, which shows a placeholder, an adjustment with an
@@ -492,16 +492,16 @@ namespace GalleDor
                             label.Text = "Reason: ";
                             label.FontAttributes = Xamarin.Forms.FontAttributes.Bold;
                             label.HorizontalTextAlignment = Xamarin.Forms.TextAlignment.End;
-                            grid.Children.Add(label, 0, cnt);
+                            grid.Children.Add(label, 0, row);
 
                             Xamarin.Forms.Label reasonLabel = MakeALabel();
                             reasonLabel.Text = CellItem.ReasonStr;
                             reasonLabel.FontAttributes = Xamarin.Forms.FontAttributes.Bold;
-                            grid.Children.Add(reasonLabel, 1, cnt);
+                            grid.Children.Add(reasonLabel, 1, row);
                             // Spanning three columns lets a long reason run across the From, gap
                             // and To columns instead of being clipped in a single narrow one.
                             Grid.SetColumnSpan(reasonLabel, 3);
-                            cnt++;
+                            row++;
                         }
                         break;
                 }
