@@ -19,8 +19,7 @@ namespace GalleDor
             InitializeComponent();
             _viewmodel = new B2_AllTransactionsListPageViewModel();
             this.BindingContext = _viewmodel;
-            DataTemplate dt = new DataTemplate(typeof(B2_TransactionCell));
-            this.itemList.ItemTemplate = dt;
+            this.itemList.ItemTemplate = new DataTemplate(typeof(B2_TransactionCell));
             NavigationPage.SetHasNavigationBar(this, false);
         }
         protected override void OnAppearing()
@@ -115,9 +114,8 @@ namespace GalleDor
                 }
                 else if (result == false)
                 {
-                    var errormsg = TransactionDB.LastError;
                     // post the error message.
-                    UserDialogs.Instance.Alert(errormsg, "Error!");
+                    UserDialogs.Instance.Alert(TransactionDB.LastError, "Error!");
                 }
                 else
                 {

@@ -56,9 +56,7 @@ namespace GalleDor
             {
                 if (e.Item == null) return;
 
-                var item = (Prdtl2Bundle)e.Item;
-
-                _viewmodel.SelectedItem = item;
+                _viewmodel.SelectedItem = (Prdtl2Bundle)e.Item;
             }
         }
 

@@ -68,13 +68,12 @@ namespace GalleDor
                     // Clearing the filter makes every reopen of the picker start with the full
                     // list.
                     _chooseLocationVM.FilterString = "";
-                    CodeNamePair resultlocation = await _chooseLocationPage.ChooseAString(null);
-                    CodeNamePair locationstr = resultlocation;
+                    CodeNamePair chosen = await _chooseLocationPage.ChooseAString(null);
                     // A null result means the picker was dismissed without a choice, so the
                     // current value is kept.
-                    if (locationstr != null)
+                    if (chosen != null)
                     {
-                        _viewmodel.LocationStr = locationstr.Code;
+                        _viewmodel.LocationStr = chosen.Code;
                     }
                     _navigating = false;
                 }
@@ -104,11 +103,10 @@ namespace GalleDor
                 {
                     _navigating = true;
                     _chooseReasonVM.FilterString = "";
-                    CodeNamePair resultreason = await _chooseReasonPage.ChooseAString(null);
-                    CodeNamePair reasonstr = resultreason;
-                    if (reasonstr != null)
+                    CodeNamePair chosen = await _chooseReasonPage.ChooseAString(null);
+                    if (chosen != null)
                     {
-                        _viewmodel.Reason = reasonstr.Code;
+                        _viewmodel.Reason = chosen.Code;
                     }
                     _navigating = false;
                 }
@@ -137,11 +135,10 @@ namespace GalleDor
                 {
                     _navigating = true;
                     _chooseLocsegVM.FilterString = "";
-                    CodeNamePair resultlocseg = await _chooseLocsegPage.ChooseAString(null);
-                    CodeNamePair locsegstr = resultlocseg;
-                    if (locsegstr != null)
+                    CodeNamePair chosen = await _chooseLocsegPage.ChooseAString(null);
+                    if (chosen != null)
                     {
-                        _viewmodel.Locseg = locsegstr.Code;
+                        _viewmodel.Locseg = chosen.Code;
                     }
                     _navigating = false;
                 }
@@ -169,14 +166,13 @@ namespace GalleDor
                 {
                     _navigating = true;
                     _chooseCategoryVM.FilterString = "";
-                    CodeNamePair resultcategory = await _chooseCategoryPage.ChooseAString(null);
-                    CodeNamePair result = resultcategory;
-                    if (result != null)
+                    CodeNamePair chosen = await _chooseCategoryPage.ChooseAString(null);
+                    if (chosen != null)
                     {
                         // The picker yields a code but the view model stores an id, so the code is
                         // looked up; an unmatched code, including the " " of "None", sets
                         // CategoryId to -1.
-                        GalleDor.InventoryLib.Category category = CPGlobals.CategoryRepository.FindCategory(result.Code);
+                        GalleDor.InventoryLib.Category category = CPGlobals.CategoryRepository.FindCategory(chosen.Code);
                         if (category != null)
                         {
                             _viewmodel.CategoryId = category.Id;

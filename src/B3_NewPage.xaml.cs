@@ -115,13 +115,12 @@ namespace GalleDor
                 {
                     CancellationTokenSource cancelTokenSrc = new CancellationTokenSource();
                     _navigating = true;
-                    cancelTokenSrc = new CancellationTokenSource();
                     using (IProgressDialog loading = UserDialogs.Instance.Loading("Downloading Products", cancelTokenSrc.Cancel, null, true))
                     {
                         // The download runs on a worker thread so the loading dialog stays
                         // responsive; its cancel button signals the same token source, which is
                         // checked afterwards rather than relying on an exception.
-                        int intTemp6 = await Task.Run(() => ProductDB.DownloadProductsForPlant_BG(_viewmodel.Plant, cancelTokenSrc));
+                        await Task.Run(() => ProductDB.DownloadProductsForPlant_BG(_viewmodel.Plant, cancelTokenSrc));
                         // A cancelled download returns before the chooser opens and leaves the
                         // current product unchanged.
                         if (cancelTokenSrc.IsCancellationRequested)

@@ -271,8 +271,7 @@ namespace GalleDor
             {
                 int count = _spec01.Length;
                 // 12 characters give "12/30 chars". The 30 must match the setter's limit.
-                string retstring = Convert.ToString(count) + "/30 chars";
-                return retstring;
+                return Convert.ToString(count) + "/30 chars";
             }
         }
 
@@ -302,8 +301,7 @@ namespace GalleDor
             {
                 // The 78 here must match the limit in the Notes setter.
                 int count = _notes.Length;
-                string retstring = Convert.ToString(count) + "/78 chars";
-                return retstring;
+                return Convert.ToString(count) + "/78 chars";
             }
         }
 
@@ -333,8 +331,7 @@ namespace GalleDor
             {
                 // The 500 here must match the limit in the Notes1 setter.
                 int count = _notes1.Length;
-                string retstring = Convert.ToString(count) + "/500 chars";
-                return retstring;
+                return Convert.ToString(count) + "/500 chars";
             }
         }
 
@@ -363,8 +360,7 @@ namespace GalleDor
             get
             {
                 int count = _notes2.Length;
-                string retstring = Convert.ToString(count) + "/500 chars";
-                return retstring;
+                return Convert.ToString(count) + "/500 chars";
             }
         }
 
@@ -393,8 +389,7 @@ namespace GalleDor
             get
             {
                 int count = _notes3.Length;
-                string retstring = Convert.ToString(count) + "/500 chars";
-                return retstring;
+                return Convert.ToString(count) + "/500 chars";
             }
         }
 

@@ -68,8 +68,7 @@ namespace GalleDor
             dlgconfig.SetTitle("Just Checking");
             dlgconfig.SetMessage(alert);
             dlgconfig.UseYesNo();
-            bool delete = await UserDialogs.Instance.ConfirmAsync(dlgconfig);
-            if (delete == true)
+            if (await UserDialogs.Instance.ConfirmAsync(dlgconfig))
             {
                 _viewmodel.ClearTransactions();
             }
@@ -137,7 +136,7 @@ namespace GalleDor
             using (IProgressDialog dlg = UserDialogs.Instance.Loading("Downloading...", () => { cancelled = true; }))
             {
                 dlg.Title = "Download";
-                bool result = await Task.Run<bool>(() => DownloadServerTransactions_BG(serverViewModel)); // run in background
+                await Task.Run<bool>(() => DownloadServerTransactions_BG(serverViewModel)); // run in background
                 if (cancelled) // user pressed cancel
                 {
                     UserDialogs.Instance.Alert("Cancelled", "Download", null);
@@ -199,8 +198,7 @@ namespace GalleDor
                 count = stack.Count;
                 // Checks only the top of the stack, so a second download does not push a duplicate
                 // server transaction page when one is already showing.
-                bool onpage = (stack[count - 1].GetType() == typeof(B5_ServerTransactionPage)) ? true : false;
-                if (!onpage)
+                if (stack[count - 1].GetType() != typeof(B5_ServerTransactionPage))
                 {
                     Device.BeginInvokeOnMainThread(() => Navigation.PushAsync(new B5_ServerTransactionPage(serverViewModel)));
                 }

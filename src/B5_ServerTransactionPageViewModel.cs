@@ -51,9 +51,7 @@ namespace GalleDor
         /// </summary>
         public bool DownloadTransactions()
         {
-            DateTime now1 = DateTime.Now;
             _transactions = CPGlobals.TransactionRepository.DownloadTransactions(_trackid);
-            DateTime now2 = DateTime.Now;
             var error = CPGlobals.TransactionRepository.LastError;
             if (error.Length>0) { return false; }
             return true;
