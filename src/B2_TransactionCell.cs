@@ -305,7 +305,7 @@ namespace GalleDor
             {
                 TxTypeLabel.Text = CellItem.TransType;
             }
-            _mygrid.Children.Add(TxTypeLabel, 0, rownum);
+            _mygrid.Children.Add(TxTypeLabel, transtypeidx, rownum);
             Grid.SetColumnSpan(TxTypeLabel, 1);
             if (!(String.IsNullOrEmpty(fromProductLine)))
             {
@@ -333,7 +333,7 @@ namespace GalleDor
 
                 Label4 = MakeALabel(TextAlignment.Start);
                 Label4.Text = toPlantName;
-                _mygrid.Children.Add(Label4, 1, rownum);
+                _mygrid.Children.Add(Label4, nameidx, rownum);
                 Grid.SetColumnSpan(Label4, namecolumnspan);
                 rownum++;
             }
@@ -347,7 +347,7 @@ namespace GalleDor
 
                 Label8 = MakeALabel(TextAlignment.Start);
                 Label8.Text = fromSourceName;
-                _mygrid.Children.Add(Label8, 1, rownum);
+                _mygrid.Children.Add(Label8, nameidx, rownum);
                 Grid.SetColumnSpan(Label8, namecolumnspan);
                 rownum++;
             }
@@ -369,7 +369,7 @@ namespace GalleDor
 
                 Label12 = MakeALabel(TextAlignment.Start);
                 Label12.Text = toSourceName;
-                _mygrid.Children.Add(Label12, 1, rownum);
+                _mygrid.Children.Add(Label12, nameidx, rownum);
                 Grid.SetColumnSpan(Label12, namecolumnspan);
                 rownum++;
             }
@@ -404,13 +404,13 @@ namespace GalleDor
                 var label = MakeALabel(TextAlignment.Center);
                 label.TextColor = Color.Gray;
                 label.Text = before;
-                _mygrid.Children.Add(label, 1, rownum);
-                Grid.SetColumnSpan(label, 1);
+                _mygrid.Children.Add(label, prevvaluecolumnidx, rownum);
+                Grid.SetColumnSpan(label, prevvaluecolspan);
 
                 Label14 = MakeALabel(TextAlignment.Center);
                 Label14.Text = start;
-                _mygrid.Children.Add(Label14, 2, rownum);
-                Grid.SetColumnSpan(Label14, 1);
+                _mygrid.Children.Add(Label14, currentvaluecolumnidx, rownum);
+                Grid.SetColumnSpan(Label14, currentvaluecolspan);
 
                 rownum++;
             }
@@ -426,14 +426,14 @@ namespace GalleDor
                 Label9 = MakeALabel(TextAlignment.Center);
                 Label9.TextColor = Color.Gray;
                 Label9.Text = beforechanges;
-                _mygrid.Children.Add(Label9, 1, rownum);
-                Grid.SetColumnSpan(Label9, 1);
+                _mygrid.Children.Add(Label9, prevvaluecolumnidx, rownum);
+                Grid.SetColumnSpan(Label9, prevvaluecolspan);
             }
 
             Label10 = MakeALabel(TextAlignment.Center);
             Label10.Text = change;
-            _mygrid.Children.Add(Label10, 2, rownum);
-            Grid.SetColumnSpan(Label10, 1);
+            _mygrid.Children.Add(Label10, currentvaluecolumnidx, rownum);
+            Grid.SetColumnSpan(Label10, currentvaluecolspan);
             rownum++;
 
             // The row appears when either this transaction's unsaleable amount or the source's
@@ -448,13 +448,13 @@ namespace GalleDor
                 var label = MakeALabel(TextAlignment.Center);
                 label.TextColor = Color.Gray;
                 label.Text = before_un;
-                _mygrid.Children.Add(label, 1, rownum);
-                Grid.SetColumnSpan(label, 1);
+                _mygrid.Children.Add(label, prevvaluecolumnidx, rownum);
+                Grid.SetColumnSpan(label, prevvaluecolspan);
 
                 Label13 = MakeALabel(TextAlignment.Center);
                 Label13.Text = unsaleable;
-                _mygrid.Children.Add(Label13, 2, rownum);
-                Grid.SetColumnSpan(Label13, 1);
+                _mygrid.Children.Add(Label13, currentvaluecolumnidx, rownum);
+                Grid.SetColumnSpan(Label13, currentvaluecolspan);
                 rownum++;
             }
 
@@ -469,13 +469,13 @@ namespace GalleDor
                 var label = MakeALabel(TextAlignment.Center);
                 label.TextColor = Color.Gray;
                 label.Text = before_res;
-                _mygrid.Children.Add(label, 1, rownum);
-                Grid.SetColumnSpan(label, 1);
+                _mygrid.Children.Add(label, prevvaluecolumnidx, rownum);
+                Grid.SetColumnSpan(label, prevvaluecolspan);
 
                 Label16 = MakeALabel(TextAlignment.Center);
                 Label16.Text = reserved;
-                _mygrid.Children.Add(Label16, 2, rownum);
-                Grid.SetColumnSpan(Label16, 1);
+                _mygrid.Children.Add(Label16, currentvaluecolumnidx, rownum);
+                Grid.SetColumnSpan(Label16, currentvaluecolspan);
                 rownum++;
             }
 
@@ -490,14 +490,14 @@ namespace GalleDor
                 Label18 = MakeALabel(TextAlignment.Center);
                 Label18.TextColor = Color.Gray;
                 Label18.Text = current;
-                _mygrid.Children.Add(Label18, 1, rownum);
-                Grid.SetColumnSpan(Label18, 1);
+                _mygrid.Children.Add(Label18, prevvaluecolumnidx, rownum);
+                Grid.SetColumnSpan(Label18, prevvaluecolspan);
             }
             Label19 = MakeALabel(TextAlignment.Center);
             Label19.FontAttributes = FontAttributes.Bold;
             Label19.Text = availableStr;
-            _mygrid.Children.Add(Label19, 3, rownum);
-            Grid.SetColumnSpan(Label19, 2);
+            _mygrid.Children.Add(Label19, qtyidx, rownum);
+            Grid.SetColumnSpan(Label19, qtycolspan);
             rownum++;
 
             if (!(String.IsNullOrEmpty(reasonStr)))
