@@ -96,7 +96,7 @@ namespace GalleDor
             _items = new ObservableCollection<Transaction>(CPGlobals.TransactionRepository.GetAllTransactions());
             // CanConnect returning 0 means the server is reachable; any other result counts as
             // offline.
-            if (CPGlobals.CPServer.CanConnect() == 0)
+            if (CPGlobals.CPServer.CanConnect() == ConnectionError.Connected)
             {
                 IsNetworkAvailable = true;
             }
@@ -154,7 +154,7 @@ namespace GalleDor
                 MessagingCenter.Subscribe<ConnectionMessage, bool>(this, "ConnectionChange", (sender, isconnected) => {
                     if (isconnected)
                     {
-                        if (CPGlobals.CPServer.CanConnect() == 0)
+                        if (CPGlobals.CPServer.CanConnect() == ConnectionError.Connected)
                         {
                             IsNetworkAvailable = true;
                         }

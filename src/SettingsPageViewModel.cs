@@ -333,7 +333,7 @@ namespace GalleDor
             get
             {
                 //Will return TRUE if can connect else false
-                if (CPGlobals.CPServer.CanConnect() == 0)
+                if (CPGlobals.CPServer.CanConnect() == ConnectionError.Connected)
                     return true;
                 else
                     return false;

@@ -31,8 +31,8 @@ namespace GalleDor.Droid
             Xamarin.Forms.Application.Current.On<Xamarin.Forms.PlatformConfiguration.Android>().
               UseWindowSoftInputModeAdjust(WindowSoftInputModeAdjust.Resize);
 
-            // 21 is the API level that introduced Window.SetStatusBarColor.
-            if ((int)Build.VERSION.SdkInt >= 21)
+            // Lollipop (API level 21) introduced Window.SetStatusBarColor.
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
             {
                 Window.DecorView.SystemUiVisibility = StatusBarVisibility.Visible;
 
