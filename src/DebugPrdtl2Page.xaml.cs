@@ -10,7 +10,7 @@ using GalleDor.InventoryLib;
 
 namespace GalleDor
 {
-    public class dbvm
+    public class DebugPrdtl2PageViewModel
     {
         //list of prdtl2 records
         private List<Prdtl2> _items;
@@ -24,7 +24,7 @@ namespace GalleDor
         /// Records are read once when the page is built. A plain List is not observable, so later
         /// changes are not shown.
         /// </summary>
-        public dbvm()
+        public DebugPrdtl2PageViewModel()
         {
             _items = GalleDor.InventoryLib.Repository.Prdtl2DB.GetAllPrdtl2s();
         }
@@ -34,16 +34,16 @@ namespace GalleDor
     public partial class DebugPrdtl2Page : ContentPage
     {
 
-        dbvm _viewmodel;
+        DebugPrdtl2PageViewModel _viewmodel;
 
         public DebugPrdtl2Page()
         {
             InitializeComponent();
 
-            _viewmodel = new dbvm();
+            _viewmodel = new DebugPrdtl2PageViewModel();
             BindingContext = _viewmodel;
 
-            (this.FindByName("itemList") as ListView).ItemTemplate = new DataTemplate(typeof(DebugPrdtl2Cell));
+            itemList.ItemTemplate = new DataTemplate(typeof(DebugPrdtl2Cell));
             // With the navigation bar hidden, GoBack is the on-screen way to leave the page.
             NavigationPage.SetHasNavigationBar(this, false);
 
@@ -197,7 +197,7 @@ namespace GalleDor
                 }
 
             };
-            // Row 0 holds the tracking id, then the pallet name across columns 1 to 4, and the
+            // Row 0 holds the tracking id, then the plant name across columns 1 to 4, and the
             // quantity in the last column.
             gridlayout.Children.Add(TrackidLabel, 0, 0);
             gridlayout.Children.Add(PltnmeLabel, 1, 0); Grid.SetColumnSpan(PltnmeLabel, 4);
@@ -236,8 +236,8 @@ namespace GalleDor
                 // Each cell queries the database on every binding change. A record with no
                 // transactions at all shows "none" and returns early, skipping the matching
                 // lookups below.
-                var list = GalleDor.InventoryLib.Repository.TransactionDB.GetTransactionsForPrdtl2(CellItem.TrackId, null);
-                if (list.Count <= 0)
+                var transactions = GalleDor.InventoryLib.Repository.TransactionDB.GetTransactionsForPrdtl2(CellItem.TrackId, null);
+                if (transactions.Count <= 0)
                 {
                     TransactionIdLabel.Text = "none";
                     return;

@@ -6,12 +6,12 @@ using Xamarin.Forms.Xaml;
 
 namespace GalleDor
 {
-    public class dbprodvm
+    public class DebugProductsPageViewModel
     {
         //list of products
         private List<Product> _items;
 
-        public List<Product> Prdtl2List
+        public List<Product> ProductList
         {
             get { return _items; }
         }
@@ -21,7 +21,7 @@ namespace GalleDor
         /// Products are read once when the page is built. A plain List is not observable, so later
         /// changes are not shown.
         /// </summary>
-        public dbprodvm()
+        public DebugProductsPageViewModel()
         {
              _items = GalleDor.InventoryLib.Repository.ProductDB.GetAllProducts();
 
@@ -31,14 +31,14 @@ namespace GalleDor
 
     public partial class DebugProductsPage : ContentPage
     {
-        dbprodvm _viewmodel;
+        DebugProductsPageViewModel _viewmodel;
         public DebugProductsPage()
         {
             // itemList exists only after InitializeComponent, so the template must be assigned
             // after it.
             InitializeComponent();
 
-            _viewmodel = new dbprodvm();
+            _viewmodel = new DebugProductsPageViewModel();
             BindingContext = _viewmodel;
 
             //Since it's easier to use xaml based or custom controls
@@ -148,27 +148,27 @@ namespace GalleDor
 
          
             //Build the View
-            Grid DataLayout = new Grid();
-            DataLayout.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
-            DataLayout.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
-            DataLayout.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
+            Grid dataLayout = new Grid();
+            dataLayout.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
+            dataLayout.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
+            dataLayout.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
             // The first column takes one quarter of the width and the second takes three quarters.
-            DataLayout.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
-            DataLayout.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(3, GridUnitType.Star) });
+            dataLayout.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+            dataLayout.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(3, GridUnitType.Star) });
 
-            DataLayout.Children.Add(IdLabel, 0, 0);
-            DataLayout.Children.Add(ServerProdidLabel, 1, 0);
+            dataLayout.Children.Add(IdLabel, 0, 0);
+            dataLayout.Children.Add(ServerProdidLabel, 1, 0);
 
-            DataLayout.Children.Add(PltnoLabel, 0, 1);
+            dataLayout.Children.Add(PltnoLabel, 0, 1);
 
-            DataLayout.Children.Add(PltnmeLabel, 1, 1);
+            dataLayout.Children.Add(PltnmeLabel, 1, 1);
 
-            DataLayout.Children.Add(ProdDescrLabel, 1, 2);
+            dataLayout.Children.Add(ProdDescrLabel, 1, 2);
 
 
             //Set the View property so we display the contents of our layout
-            DataLayout.Padding = new Thickness(2, 7, 2, 7);
-            View = DataLayout;
+            dataLayout.Padding = new Thickness(2, 7, 2, 7);
+            View = dataLayout;
 
         }
 
