@@ -13,7 +13,7 @@ namespace GalleDor
 	public class DebugTransactionCell : ViewCell
 	{
 		Label TxTypeLabel;
-		Label Prdtl2IdLabel;
+		Label TrackIdLabel;
 		Label Label2;
 		Label Label3;
 		Label Label4;
@@ -32,11 +32,10 @@ namespace GalleDor
 		/// </summary>
 		public async void OnDelete (Transaction victim)
 		{
-			var okcancel = "Do you want to completely remove this transaction? It cannot be undone.";
 			var dlgconfirm = new Acr.UserDialogs.ConfirmConfig () {
 			};
 			dlgconfirm.SetTitle ("Just Checking");
-			dlgconfirm.SetMessage (okcancel);
+			dlgconfirm.SetMessage ("Do you want to completely remove this transaction? It cannot be undone.");
 			dlgconfirm.UseYesNo ();
 
 				var result =  await Acr.UserDialogs.UserDialogs.Instance.ConfirmAsync (dlgconfirm);
@@ -86,30 +85,27 @@ namespace GalleDor
 			View = _mygrid;
 
 			// delete swipe / longpress action
-			var delmnu = new MenuItem () { Text = "Delete", IsDestructive = true };
+			var deleteMenuItem = new MenuItem () { Text = "Delete", IsDestructive = true };
 			// Binding to "." makes the menu's CommandParameter the cell's current Transaction, so
 			// the handler deletes whatever item the cell is showing when it is clicked.
-			delmnu.SetBinding (MenuItem.CommandParameterProperty, new Binding ("."));
-			delmnu.Clicked += async (sender, e) => {
-				var mi = (MenuItem)sender;
-				var tx = (Transaction)mi.CommandParameter;
-				// victim is the transaction designated for deletion
-				OnDelete (tx);
+			deleteMenuItem.SetBinding (MenuItem.CommandParameterProperty, new Binding ("."));
+			deleteMenuItem.Clicked += async (sender, e) => {
+				var menuItem = (MenuItem)sender;
+				OnDelete ((Transaction)menuItem.CommandParameter);
 			};
 			// Context actions show up as a long-press menu on Android.
-			ContextActions.Add (delmnu);
+			ContextActions.Add (deleteMenuItem);
 
 		}
 
 		Label MakeALabel ()
 		{
-			var l = new Label () {
+			return new Label () {
 				LineBreakMode = LineBreakMode.NoWrap,
 				VerticalTextAlignment = TextAlignment.Center, 
 				HorizontalTextAlignment = TextAlignment.Start,
 				Style = (Style)Application.Current.Resources ["SmallText"],  // Special smaller type
 			};
-			return l;
 		}
 
 		/// <summary>
@@ -122,8 +118,8 @@ namespace GalleDor
 			base.OnBindingContextChanged ();
 			// This copies the binding context into CellItem, so the rest of the method can read
 			// either one. A null context leaves the cell with an empty grid.
-			var i = CellItem = (Transaction)BindingContext;
-			if (i == null)
+			var transaction = CellItem = (Transaction)BindingContext;
+			if (transaction == null)
 				return;
 
 			// Every type looks up the source Prdtl2 first, even "Move" and "New", which don't use
@@ -131,26 +127,26 @@ namespace GalleDor
 			// place of the grid.
 			_fromprdtl2 = CPGlobals.Prdtl2Repository.GetPrdtl2 (CellItem.FromPrdtl2Id);
 			if (_fromprdtl2 == null) {
-				var tl = new Label ();	//in case asqlception, just mention error
-				tl.Text = "ERROR! Fromprdtl2 not found!";
+				var errorLabel = new Label ();	//in case a SQLite exception, just mention error
+				errorLabel.Text = "ERROR! Fromprdtl2 not found!";
 				// Replacing View drops _mygrid from this cell. A later binding that does find the
 				// Prdtl2 fills _mygrid again but doesn't put it back as the View.
-				View = tl;
+				View = errorLabel;
 				return;
 			}
 
 			// n is the first grid row. Column 0 always holds the track id in row n and the type in
 			// row n+1, so the grid's two starting rows are always used.
 			var n = 0;
-			Prdtl2IdLabel = MakeALabel ();
-			Prdtl2IdLabel.Text = CellItem.FromTrackid;
-			_mygrid.Children.Add (Prdtl2IdLabel, 0, n);
+			TrackIdLabel = MakeALabel ();
+			TrackIdLabel.Text = CellItem.FromTrackid;
+			_mygrid.Children.Add (TrackIdLabel, 0, n);
 
 			TxTypeLabel = MakeALabel ();
 			TxTypeLabel.Text = CellItem.TransType;
 			_mygrid.Children.Add (TxTypeLabel, 0, n + 1);
 
-			Prdtl2 to;
+			Prdtl2 original;
 			int row;
 
 			// make cell
@@ -162,8 +158,7 @@ namespace GalleDor
 				if (CellItem.ToReasonId < 0) {
 					Label2.Text = "No reason...";
 				} else {
-					var rn = (string)CellItem.ReasonStr;
-					Label2.Text = rn;
+					Label2.Text = CellItem.ReasonStr;
 				}
 				_mygrid.Children.Add (Label2, 1, n);
 				// The reason spans columns 1 to 3, leaving column 5 for the right-aligned
@@ -176,13 +171,12 @@ namespace GalleDor
 				_mygrid.Children.Add (Label3, 5, n);
 				break;
 			case "Adj":
-				//To (the original, if present)
 				row = 0;
 				// The Prdtl2 named by OriginalValuesId holds the values from before the
 				// adjustment. Each field below is shown only if it differs from that original. If
 				// there is no original, an "Adj" row shows just the track id and the type.
-				to = CPGlobals.Prdtl2Repository.GetPrdtl2 (_fromprdtl2.OriginalValuesId);
-				if (to != null) {
+				original = CPGlobals.Prdtl2Repository.GetPrdtl2 (_fromprdtl2.OriginalValuesId);
+				if (original != null) {
 					// Quantity isn't compared with the original. Any positive Qty is shown, and
 					// zero or negative is hidden.
 					if (CellItem.Qty > 0) {
@@ -199,7 +193,7 @@ namespace GalleDor
 					}
 					// This compares the source code string, but the label shows ToSourceName.
 					// Locseg below works the same way.
-					if (CellItem.ToSourceStr != to.Source) {
+					if (CellItem.ToSourceStr != original.Source) {
 						if (row > 0) {
 							_mygrid.RowDefinitions.Add (new RowDefinition () { Height = new GridLength (1, GridUnitType.Auto) });
 						}
@@ -216,7 +210,7 @@ namespace GalleDor
 						row++;
 
 					}
-					if (CellItem.ToReserved != to.Reserved) {
+					if (CellItem.ToReserved != original.Reserved) {
 						if (row > 0) {
 							_mygrid.RowDefinitions.Add (new RowDefinition () { Height = new GridLength (1, GridUnitType.Auto) });
 						}
@@ -232,7 +226,7 @@ namespace GalleDor
 						_mygrid.Children.Add (Label3, 5, n + row);
 						row++;
 					}
-					if (CellItem.ToUnsalable != to.Unsaleable) {
+					if (CellItem.ToUnsalable != original.Unsaleable) {
 						if (row > 0) {
 							_mygrid.RowDefinitions.Add (new RowDefinition () { Height = new GridLength (1, GridUnitType.Auto) });
 						}
@@ -267,7 +261,7 @@ namespace GalleDor
 						row++;
 
 					}
-					if (CellItem.ToLocsegStr != to.Locseg) {
+					if (CellItem.ToLocsegStr != original.Locseg) {
 						if (row > 0) {
 							_mygrid.RowDefinitions.Add (new RowDefinition () { Height = new GridLength (1, GridUnitType.Auto) });
 						}
@@ -284,7 +278,7 @@ namespace GalleDor
 						row++;
 
 					}
-					if (CellItem.ToCategoryId != to.CategoryId) {
+					if (CellItem.ToCategoryId != original.CategoryId) {
 						if (row > 0) {
 							_mygrid.RowDefinitions.Add (new RowDefinition () { Height = new GridLength (1, GridUnitType.Auto) });
 						}
@@ -301,7 +295,7 @@ namespace GalleDor
 						row++;
 
 					}
-					if (CellItem.ToRowSeq != to.RowSeq) {
+					if (CellItem.ToRowSeq != original.RowSeq) {
 						if (row > 0) {
 							_mygrid.RowDefinitions.Add (new RowDefinition () { Height = new GridLength (1, GridUnitType.Auto) });
 						}
@@ -318,7 +312,7 @@ namespace GalleDor
 						_mygrid.Children.Add (Label3, 3, n + row);
 						row++;
 					}
-					if (CellItem.ToPickOrder != to.PickOrder) {
+					if (CellItem.ToPickOrder != original.PickOrder) {
 						if (row > 0) {
 							_mygrid.RowDefinitions.Add (new RowDefinition () { Height = new GridLength (1, GridUnitType.Auto) });
 						}
@@ -334,7 +328,7 @@ namespace GalleDor
 						row++;
 
 					}
-					if (CellItem.ToPlantDate != to.PlantDate) {
+					if (CellItem.ToPlantDate != original.PlantDate) {
 						if (row > 0) {
 							_mygrid.RowDefinitions.Add (new RowDefinition () { Height = new GridLength (1, GridUnitType.Auto) });
 						}
@@ -350,7 +344,7 @@ namespace GalleDor
 						Grid.SetColumnSpan (Label3, 2);
 						row++;
 					}
-					if (CellItem.ToSellDate != to.SellDate) {
+					if (CellItem.ToSellDate != original.SellDate) {
 						if (row > 0) {
 							_mygrid.RowDefinitions.Add (new RowDefinition () { Height = new GridLength (1, GridUnitType.Auto) });
 						}
@@ -458,11 +452,10 @@ namespace GalleDor
 					row++;
 				}
 
-				var r1 = CellItem.ToReserved;
 				// Using -.001 in place of 0 lets a zero amount through even if it is stored
 				// slightly below zero, so 0 is shown and only clearly negative values are hidden.
 				// For example, -0.0005 passes and -0.01 does not.
-				if (r1 > -.001) {
+				if (CellItem.ToReserved > -.001) {
 					if (row > 0) {
 						_mygrid.RowDefinitions.Add (new RowDefinition () { Height = new GridLength (1, GridUnitType.Auto) });
 					}

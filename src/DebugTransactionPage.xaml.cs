@@ -25,8 +25,7 @@ namespace GalleDor
 			_viewmodel = new DebugTransactionPageViewModel();
 			BindingContext = _viewmodel;
 
-			DataTemplate t = new DataTemplate(typeof(DebugTransactionCell));
-			itemList.ItemTemplate = t;
+			itemList.ItemTemplate = new DataTemplate(typeof(DebugTransactionCell));
 
 			NavigationPage.SetHasNavigationBar(this, false);
 		}
@@ -64,30 +63,29 @@ namespace GalleDor
 		public void GoUpload(object sender, EventArgs e)
 		{
 			CPGlobals.Click();
-			uploadtouchup();  
+			UploadTransactions();  
 		}
 
 		public async void GoClear(object sender, EventArgs e)
 		{
 			CPGlobals.Click();
 
-			string msg = "Do you want to completely remove all transactions? It cannot be undone.";
-			ConfirmConfig cf = new ConfirmConfig();
-			cf.SetTitle("Just Checking");
-			cf.SetMessage(msg);
-			cf.UseYesNo();
+			ConfirmConfig confirm = new ConfirmConfig();
+			confirm.SetTitle("Just Checking");
+			confirm.SetMessage("Do you want to completely remove all transactions? It cannot be undone.");
+			confirm.UseYesNo();
 
 
 			// Transactions are removed only on an explicit Yes; No or dismissing the dialog leaves
 			// them untouched.
-			bool answer = await UserDialogs.Instance.ConfirmAsync(cf);
+			bool answer = await UserDialogs.Instance.ConfirmAsync(confirm);
 			if (answer == true)
 			{
 				_viewmodel.ClearTransactions();
 			}
 		}
 
-        private async void uploadtouchup()
+        private async void UploadTransactions()
         {
 			// check for network access
 			if (CPGlobals.CPServer.CanConnect() != ServerResult.SUCCESS)
@@ -111,8 +109,7 @@ namespace GalleDor
 
 			if (success == false)
 			{
-				string error = CPGlobals.TransactionRepository.LastError;
-				UserDialogs.Instance.Alert(error, "Error!");
+				UserDialogs.Instance.Alert(CPGlobals.TransactionRepository.LastError, "Error!");
 			}
 			else
 			{
