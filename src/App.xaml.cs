@@ -52,8 +52,8 @@ namespace GalleDor
             CPGlobals.CPServer = CpNetApi.CpNetService.InitializeService(CPGlobals.Settings);
 
             var mainDisplayInfo = DeviceDisplay.MainDisplayInfo;
-            double height = (mainDisplayInfo.Width);
-            double width = (mainDisplayInfo.Height);
+            double height = mainDisplayInfo.Width;
+            double width = mainDisplayInfo.Height;
             // After the swap, width always holds the shorter side, so the size check is the same
             // in either orientation.
             if (width > height)
@@ -67,18 +67,13 @@ namespace GalleDor
             // Scales fonts by 1.3 and standard rows by 1.4, e.g. a font size of 20 becomes 26.
             if (width > 720)
             {
-                double howbig = (double)Application.Current.Resources["LgFontSize"] * 1.3;
-                Application.Current.Resources["LgFontSize"] = howbig;
-                howbig = (double)Application.Current.Resources["GiantFontSize"] * 1.3;
-                Application.Current.Resources["GiantFontSize"] = howbig;
-                howbig = (double)Application.Current.Resources["StdFontSize"] * 1.3;
-                Application.Current.Resources["StdFontSize"] = howbig;
-                howbig = (double)Application.Current.Resources["StdRowHeight"] * 1.4;
-                Application.Current.Resources["StdRowHeight"] = howbig;
+                Application.Current.Resources["LgFontSize"] = (double)Application.Current.Resources["LgFontSize"] * 1.3;
+                Application.Current.Resources["GiantFontSize"] = (double)Application.Current.Resources["GiantFontSize"] * 1.3;
+                Application.Current.Resources["StdFontSize"] = (double)Application.Current.Resources["StdFontSize"] * 1.3;
+                Application.Current.Resources["StdRowHeight"] = (double)Application.Current.Resources["StdRowHeight"] * 1.4;
                 // LgRowHeight must be stored as a short, or the unbox fails. The result is rounded
                 // back to a short, e.g. 40 becomes 52.
-                short gain = Convert.ToInt16((short)Application.Current.Resources["LgRowHeight"] * 1.3);
-                Application.Current.Resources["LgRowHeight"] = gain;
+                Application.Current.Resources["LgRowHeight"] = Convert.ToInt16((short)Application.Current.Resources["LgRowHeight"] * 1.3);
                 CPGlobals.DisplayType = "Large";
             }
             else
@@ -87,10 +82,6 @@ namespace GalleDor
             CPGlobals.Settings.DatabaseLocation = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
             // Both locations must be set before InitializeRepository uses them.
             InventoryLib.Repository.DBLocation = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-
-#if __ANDROID__
-            var fs = Android.Content.Res.Resources.System.Configuration.FontScale;
-#endif
 
             InventoryLib.Repository.InitializeRepository();
         }

@@ -31,23 +31,23 @@ namespace GalleDor
             if (extendedButton is null)
                 return;
             // Unrecognised or unset alignment strings leave the text centred on both axes.
-            var gravity = GravityFlags.CenterHorizontal;
-            var gravityv = GravityFlags.CenterVertical;
+            var horizontalGravity = GravityFlags.CenterHorizontal;
+            var verticalGravity = GravityFlags.CenterVertical;
             if (extendedButton.HorizontalTextAlignment == "Start")
-                gravity = GravityFlags.Start;
+                horizontalGravity = GravityFlags.Start;
             else if (extendedButton.HorizontalTextAlignment == "Center")
-                gravity = GravityFlags.CenterHorizontal;
+                horizontalGravity = GravityFlags.CenterHorizontal;
             else if (extendedButton.HorizontalTextAlignment == "End")
-                gravity = GravityFlags.End;
+                horizontalGravity = GravityFlags.End;
             if (extendedButton.VerticalTextAlignment == "Start")
-                gravityv = GravityFlags.Top;
+                verticalGravity = GravityFlags.Top;
             else if (extendedButton.VerticalTextAlignment == "Center")
-                gravityv = GravityFlags.CenterVertical;
+                verticalGravity = GravityFlags.CenterVertical;
             else if (extendedButton.VerticalTextAlignment == "End")
-                gravityv = GravityFlags.Bottom;
+                verticalGravity = GravityFlags.Bottom;
             // Horizontal and vertical flags are combined, so setting one axis never resets the
             // other.
-            Control.Gravity = gravity  | gravityv;
+            Control.Gravity = horizontalGravity  | verticalGravity;
         }
 
         protected override void OnElementPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)

@@ -38,7 +38,6 @@ namespace GalleDor
                         Control.Gravity = GravityFlags.Center;
                     if (entry.VerticalTextAlignment == "Center")
                         Control.Gravity = GravityFlags.Center;
-                    var ty = Control.KeyListener.GetType();
                     // Only numeric key listeners are swapped. The new listener also accepts '^'
                     // and '#' besides digits.
                     if (Control.KeyListener.GetType() == typeof(DigitsKeyListener))
@@ -54,8 +53,6 @@ namespace GalleDor
         protected override void OnElementPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             base.OnElementPropertyChanged(sender, e);
-            var entry = (MyEntryField)this.Element;
-
         }
     }
 
@@ -78,13 +75,12 @@ namespace GalleDor
             base.OnElementChanged(e);
 
             SetNativeControl(new EditText(Context));
-            var dp = Element;
             if (Control == null || e.NewElement == null)
                 return;
 
             Control.Click += OnPickerClick;
 
-            if (dp.Date == DateTime.MinValue)
+            if (Element.Date == DateTime.MinValue)
                 Control.Text = "";
             else
                 Control.Text = Element.Date.ToString(Element.Format);
@@ -161,9 +157,8 @@ namespace GalleDor
                 SetDate(this.Element.Date);
                 return;
             });
-            _dialog.SetButton3("Today", (asender, e) =>
+            _dialog.SetButton3("Today", (sender, e) =>
             {
-                var myDate = Element;
                 Element.Date = DateTime.Today;
                 // Moves the dialog's wheel to today as well, so it matches the field.
                 _dialog.DatePicker.DateTime = DateTime.Today;
@@ -196,8 +191,6 @@ namespace GalleDor
         protected override void OnElementPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             base.OnElementPropertyChanged(sender, e);
-            var entry = (MyEditorField)this.Element;
-
         }
     }
 }

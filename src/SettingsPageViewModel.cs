@@ -96,14 +96,14 @@ namespace GalleDor
         {
             get
             {
-                Xamarin.Forms.FontAttributes _attribute = new Xamarin.Forms.FontAttributes();
+                Xamarin.Forms.FontAttributes attribute = new Xamarin.Forms.FontAttributes();
                 
                 if (_serveraddrvalid)
-                    _attribute = Xamarin.Forms.FontAttributes.None;
+                    attribute = Xamarin.Forms.FontAttributes.None;
                 else
-                    _attribute = Xamarin.Forms.FontAttributes.Bold;
+                    attribute = Xamarin.Forms.FontAttributes.Bold;
 
-                return _attribute;
+                return attribute;
             }
 
         }
@@ -146,14 +146,14 @@ namespace GalleDor
         {
             get
             {
-                Xamarin.Forms.FontAttributes _attribute = new Xamarin.Forms.FontAttributes();
+                Xamarin.Forms.FontAttributes attribute = new Xamarin.Forms.FontAttributes();
 
                 if (_serverportvalid)
-                    _attribute = Xamarin.Forms.FontAttributes.None;
+                    attribute = Xamarin.Forms.FontAttributes.None;
                 else
-                    _attribute = Xamarin.Forms.FontAttributes.Bold;
+                    attribute = Xamarin.Forms.FontAttributes.Bold;
 
-                return _attribute;
+                return attribute;
             }
 
         }
@@ -193,14 +193,14 @@ namespace GalleDor
         {
             get
             {
-                Xamarin.Forms.FontAttributes _attribute = new Xamarin.Forms.FontAttributes();
+                Xamarin.Forms.FontAttributes attribute = new Xamarin.Forms.FontAttributes();
 
                 if (_databasenamevalid)
-                    _attribute = Xamarin.Forms.FontAttributes.None;
+                    attribute = Xamarin.Forms.FontAttributes.None;
                 else
-                    _attribute = Xamarin.Forms.FontAttributes.Bold;
+                    attribute = Xamarin.Forms.FontAttributes.Bold;
 
-                return _attribute;
+                return attribute;
             }
 
         }
@@ -243,14 +243,14 @@ namespace GalleDor
         {
             get
             {
-                Xamarin.Forms.FontAttributes _attribute = new Xamarin.Forms.FontAttributes();
+                Xamarin.Forms.FontAttributes attribute = new Xamarin.Forms.FontAttributes();
 
                 if (_usernamevalid)
-                    _attribute = Xamarin.Forms.FontAttributes.None;
+                    attribute = Xamarin.Forms.FontAttributes.None;
                 else
-                    _attribute = Xamarin.Forms.FontAttributes.Bold;
+                    attribute = Xamarin.Forms.FontAttributes.Bold;
 
-                return _attribute;
+                return attribute;
             }
 
         }
@@ -293,14 +293,14 @@ namespace GalleDor
         {
             get
             {
-                Xamarin.Forms.FontAttributes _attribute = new Xamarin.Forms.FontAttributes();
+                Xamarin.Forms.FontAttributes attribute = new Xamarin.Forms.FontAttributes();
 
                 if (_passwordvalid)
-                    _attribute = Xamarin.Forms.FontAttributes.None;
+                    attribute = Xamarin.Forms.FontAttributes.None;
                 else
-                    _attribute = Xamarin.Forms.FontAttributes.Bold;
+                    attribute = Xamarin.Forms.FontAttributes.Bold;
 
-                return _attribute;
+                return attribute;
             }
 
         }
@@ -441,16 +441,16 @@ namespace GalleDor
         private void SetServerPortValid()
         {
 
-            string temp = System.Convert.ToString(_serverPort);
+            string portText = System.Convert.ToString(_serverPort);
 
             //The server port must have a value
-            if (String.IsNullOrEmpty(temp))
+            if (String.IsNullOrEmpty(portText))
             {
                 _serverportvalid = false;
             }
 
             //The server port must have at least 4 digits
-            else if (temp.Length < 4)
+            else if (portText.Length < 4)
             {
                 _serverportvalid = false;
             }
